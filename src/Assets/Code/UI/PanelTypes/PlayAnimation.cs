@@ -1,0 +1,16 @@
+using UnityEngine;
+
+public class PlayAnimation : MonoBehaviour
+{
+
+    [SerializeField]
+    Animation anim;
+
+    void Awake()
+    {
+        if (anim)
+        {
+            anim.Play();
+        }
+    }
+}

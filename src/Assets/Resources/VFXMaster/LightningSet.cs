@@ -1,0 +1,7 @@
+using UnityEngine;
+
+public class LightningSet : MonoBehaviour {
+
+    public Lightning_PreCache_Generator.LightningData[] myLightningData;
+
+}

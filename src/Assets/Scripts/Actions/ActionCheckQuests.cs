@@ -1,0 +1,15 @@
+using CinemaDirector;
+using QuestSystem;
+using UnityEngine;
+
+namespace InteractionSystem.Actions
+{
+	[CutsceneItemAttribute( "Quest Variables", "StartQuest", new CutsceneItemGenre[] { CutsceneItemGenre.GenericAction } )]
+	public class ActionCheckQuests : InteractionSystem.Action
+	{
+		protected override void DoActionImpl( InteractionContext context )
+		{
+			QuestManager.Instance.CheckQuestsAsync();
+		}
+	}
+}

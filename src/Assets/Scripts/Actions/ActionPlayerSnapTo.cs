@@ -1,0 +1,23 @@
+using CinemaDirector;
+using UnityEngine;
+
+namespace InteractionSystem.Actions
+{
+[CutsceneItemAttribute( "LocalPlayer", "SnapTo", new CutsceneItemGenre[] { CutsceneItemGenre.GenericAction } )]
+public class ActionPlayerSnapTo : InteractionSystem.Action
+{
+	public Transform target;
+	public bool lockPlayer = false;
+	
+	private LocalPlayer player { get { return ExplorableRoomLogic.instance.localPlayer; } }
+	
+
+	protected override void DoActionImpl( InteractionContext context )
+	{
+		if (lockPlayer)
+			ExplorableRoomLogic.instance.SetPlayerLock(true);
+		ExplorableRoomLogic.instance.localPlayer.StopAvatar();
+		player.SnapToTarget(target);
+	}
+}
+}

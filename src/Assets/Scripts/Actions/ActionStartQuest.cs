@@ -1,0 +1,17 @@
+using CinemaDirector;
+using QuestSystem;
+using UnityEngine;
+
+namespace InteractionSystem.Actions
+{
+	[CutsceneItemAttribute( "Quest Variables", "StartQuest", new CutsceneItemGenre[] { CutsceneItemGenre.GenericAction } )]
+	public class ActionStartQuest : InteractionSystem.Action
+	{
+		public string QuestKey = "";
+
+		protected override void DoActionImpl( InteractionContext context )
+		{
+			QuestManager.Instance.StartQuest(QuestKey, true);
+		}
+	}
+}

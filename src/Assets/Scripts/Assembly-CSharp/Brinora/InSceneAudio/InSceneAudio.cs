@@ -1,0 +1,10 @@
+using System.Collections.Generic;
+using UnityEngine;
+
+public abstract class InSceneAudio : MonoBehaviour
+{
+    public virtual List<string> GetSoundGroupNames()
+    {
+        return new List<string>();
+    }
+}

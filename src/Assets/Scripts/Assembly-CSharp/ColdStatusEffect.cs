@@ -1,0 +1,52 @@
+using SimpleJSON;
+using Sfs2X.Entities.Data;
+
+namespace Battle
+{
+	/// <summary>
+	///   Handler for cold status effect used primarily by ice creamy and iced cupcake
+	///   using attackTarget of dozer
+	/// </summary>
+	/// New status effect with following paramters 
+	/// <paramref name="round"> number of rounds left the effect should exists for</paramref>
+	/// <paramref name="value"> value caluclated as the level of effect plus one. DecreaseSpecialChance should use this as multiplier</paramref>
+	/// <paramref name="decreaseSpecialChance"> percentage of chance to hit special action</paramref>
+	public class ColdStatusEffect : BaseStatusEffect
+	{
+		private const string CheckForKey = "decreaseSpecialChance";
+
+		public float SpecialDecreaseValue { get; private set; }
+
+		public ColdStatusEffect(StatusEffectDefn defn) : base(defn)
+		{
+			this.SpecialDecreaseValue = 0.05f;
+		}
+
+		protected override void UpdateState(ISFSObject obj)
+		{
+			base.UpdateState(obj);
+
+			if (obj == null)
+			{
+				return;
+			}
+
+			if (obj.ContainsKey(CheckForKey))
+			{
+				this.SpecialDecreaseValue = obj.GetFloat(CheckForKey);
+			}
+		}
+
+		public override SpinnerData OnPreProcessSpinner(SpinnerData data)
+		{
+			data = base.OnPreProcessSpinner(data);
+
+			if (data == null)
+				return null;
+
+			data.DecreaseSpecialChance(this.SpecialDecreaseValue);
+
+			return data;
+		}
+	}
+}

@@ -1,0 +1,11 @@
+using SimpleJSON;
+
+namespace Battle
+{
+	public class RageStatusEffect : BaseStatusEffect
+	{
+		public RageStatusEffect(StatusEffectDefn defn) : base(defn)
+		{
+		}
+	}
+}

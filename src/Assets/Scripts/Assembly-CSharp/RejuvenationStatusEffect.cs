@@ -1,0 +1,11 @@
+using SimpleJSON;
+
+namespace Battle
+{
+	public class RejuvenationStatusEffect : BaseStatusEffect
+	{
+		public RejuvenationStatusEffect(StatusEffectDefn defn) : base(defn)
+		{
+		}
+	}
+}

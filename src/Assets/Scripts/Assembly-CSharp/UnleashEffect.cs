@@ -1,0 +1,9 @@
+namespace Battle
+{
+	public class UnleashEffect : BaseStatusEffect
+	{
+		public UnleashEffect(StatusEffectDefn defn) : base(defn)
+		{
+		}
+	}
+}

@@ -1,0 +1,8 @@
+using UnityEngine;
+
+public class NPCBindPointVisual : MonoBehaviour
+{
+    void OnDrawGizmos()
+    {
+    }
+}

@@ -1,0 +1,6 @@
+using UnityEngine;
+
+public class EpisodeObject : MonoBehaviour
+{
+	public virtual void Populate(Episode episode) {}
+}

@@ -1,0 +1,6 @@
+using UnityEngine;
+
+public class SceneReference : ScriptableObject
+{
+    public string sceneName = string.Empty;
+}

@@ -1,0 +1,9 @@
+using UnityEngine;
+
+public class EmailPostmanScript : MonoBehaviour {
+	
+	void OnMouseDown()
+	{
+		Debug.Log ("MouseDown - send email");
+	}
+}

@@ -1,0 +1,28 @@
+using System;
+
+public class MembershipNeededPromptElement : GenericTransactionElement<string>
+{
+    public const string Type = "MEMBERSHIP_NEEDED";
+
+    // --- Construction -------------------
+
+    public override string ElementType
+    {
+        get
+        {
+            return Type;
+        }
+    }
+
+    public MembershipNeededPromptElement(OnApplyHandler<string> onApplyHandler)
+        : base(onApplyHandler)
+    {
+    }
+
+    // --- Transaction element -------------------
+
+    public override bool Apply(Sfs2X.Entities.Data.ISFSObject obj)
+    {
+        throw new NotImplementedException();
+    }
+}

@@ -1,0 +1,17 @@
+using UnityEngine;
+
+public class AnimationEmissionHandler : MonoBehaviour
+{
+    public Renderer renderer;
+
+    private void SetEmissionValue(float val)
+    {
+        Debug.Log((object) ("Emission set to " + (object) val));
+        this.renderer.material.SetFloat("Emission", val);
+    }
+
+    private void SetEmissionValue(AnimationEvent evt)
+    {
+        this.SetEmissionValue(evt.floatParameter);
+    }
+}

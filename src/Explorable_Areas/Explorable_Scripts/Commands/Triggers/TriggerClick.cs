@@ -1,0 +1,12 @@
+using UnityEngine;
+
+namespace InteractionSystem.Triggers
+{
+    public class TriggerClick : Trigger
+    {
+        void OnMouseDown()
+        {
+            TriggerActions();
+        }
+    }
+}

@@ -1,0 +1,9 @@
+using UnityEngine;
+
+namespace InteractionSystem.Triggers
+{
+    public class TriggerCollider : Trigger
+    {
+
+    }
+}

@@ -1,0 +1,10 @@
+using UnityEngine;
+
+namespace InteractionSystem.Triggers
+{
+    public class TriggerSignal : Trigger
+    {
+        public string signalName;
+
+    }
+}

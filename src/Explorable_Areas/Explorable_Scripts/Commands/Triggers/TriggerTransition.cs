@@ -1,0 +1,13 @@
+using UnityEngine;
+
+namespace InteractionSystem.Triggers
+{
+    public class TriggerTransition : Trigger
+    {
+        void OnTransition()
+        {
+            TriggerActions();
+        }
+
+    }
+}

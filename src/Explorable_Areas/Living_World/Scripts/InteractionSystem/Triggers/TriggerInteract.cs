@@ -1,0 +1,14 @@
+using UnityEngine;
+
+namespace InteractionSystem.Triggers
+{
+    public class TriggerInteract : Trigger
+    {
+        void Update()
+        {
+
+        }
+
+    }
+
+}

@@ -1,0 +1,12 @@
+using UnityEngine;
+
+namespace InteractionSystem.Triggers
+{
+    public class TriggerOnEnable : Trigger
+    {
+        void OnEnable()
+        {
+            TriggerActions();
+        }
+    }
+}

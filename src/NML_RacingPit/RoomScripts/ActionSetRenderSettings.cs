@@ -1,0 +1,17 @@
+using UnityEngine;
+using CinemaDirector;
+using System;
+using Item;
+using InteractionSystem.Actions;
+using QuestSystem;
+
+[CutsceneItem("Room", "SetRenderSettings", CutsceneItemGenre.CameraItem)]
+public class ActionSetRenderSettings : Action
+{
+    public RenderSettingsDef newRenderSettings;
+
+    protected override void DoActionImpl(InteractionContext context)
+    {
+        newRenderSettings.ApplyRenderSettings();
+    }
+}

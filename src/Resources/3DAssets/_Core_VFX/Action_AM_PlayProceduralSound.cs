@@ -1,0 +1,58 @@
+using UnityEngine;
+using CinemaDirector;
+using InteractionSystem.Actions;
+
+[CutsceneItem ("Audio", "AM_PlayProceduralSound", new[] {CutsceneItemGenre.ActionItem})]
+public class Action_AM_PlayProceduralSound : Action {
+
+	private bool isDone;
+
+	public Transform target;
+	private AudioPlayProcedural audioPlayProcedural;
+
+	
+	private void Awake()
+	{
+		//If no target set, should assign to self here
+		if (target == null) {
+			target = this.transform;
+		}
+		//Try to get component from target gameObject.
+		audioPlayProcedural = target.GetComponent<AudioPlayProcedural> ();
+	}
+	
+	protected override void DoActionImpl(InteractionContext context)
+	{
+		isDone = false;
+		
+		//If couldn't find component. 
+		if (audioPlayProcedural == null) {
+			Debug.Log("[AUD] Tried to play sound on "+target.name+" but can't find the AudioPlayProcedural component.");
+		}
+		//Else, found it, tell it to play sound!
+		else {
+			audioPlayProcedural.StartPlaying();
+			Debug.Log("[AUD] Playing procedural sound on "+target.name);
+		}
+
+		isDone = true;
+	}
+	
+	public override bool IsFinished { get { return isDone; } }
+	
+	public override string ValidityErrors
+	{
+		get
+		{
+			var errors = "";
+			errors += base.ValidityErrors;
+			
+			if(target == null)
+			{
+				errors += "\n[Target] has not been assigned.";
+			}
+			
+			return errors;
+		}
+	}
+}

@@ -1,0 +1,6 @@
+using UnityEngine;
+
+public class AnimationClipAsset : ScriptableObject 
+{
+	public AnimationClip animationClip;
+}

@@ -1,0 +1,10 @@
+using UnityEngine;
+
+public class StaticBatcher : MonoBehaviour
+{
+   void Awake()
+   {
+       
+   }
+	
+}

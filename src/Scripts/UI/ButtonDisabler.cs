@@ -1,0 +1,9 @@
+using UnityEngine;
+
+[RequireComponent(typeof(UIButton))]
+public class ButtonDisabler : MonoBehaviour
+{
+    void Awake() {
+        this.GetComponent<UIButton>().isEnabled = false;
+    }
+}

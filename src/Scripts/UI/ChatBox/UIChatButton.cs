@@ -1,0 +1,14 @@
+using UnityEngine;
+
+public class UIChatButton : MonoBehaviour {
+    private UIChatPanel chatPanel;
+    public UIChatBox chatBox;
+
+    void OnClick() {
+        if(chatBox == null) {
+            return;
+        }
+
+        chatBox.ToggleChatBoxDisplay();
+    }
+}

@@ -1,0 +1,11 @@
+using UnityEngine;
+
+public class AutoRotate : MonoBehaviour {
+
+	public Vector3 speed = new Vector3(0,40,0);
+	
+	// Update is called once per frame
+	void Update () {
+		transform.Rotate( speed * Time.deltaTime );
+	}
+}

@@ -1,0 +1,7 @@
+using UnityEngine;
+using Bundles;
+
+
+public class OfflineVisualAvatar : MonoBehaviour 
+{
+}

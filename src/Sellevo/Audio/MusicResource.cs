@@ -1,0 +1,11 @@
+using UnityEngine;
+public class MusicResource : MonoBehaviour {
+    [SerializeField]
+    private AudioClip clip;
+
+    public MusicResource() { }
+
+    public AudioClip Clip {
+        get { return clip;  }
+    }
+}

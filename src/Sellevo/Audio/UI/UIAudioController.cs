@@ -1,0 +1,9 @@
+using System.Collections.Generic;
+using UnityEngine;
+
+/// <summary>
+/// Attach to Audio Holder prefab 
+/// </summary>
+public class UIAudioController : MonoBehaviour {
+    public List<UIAudio> AudioList = new List<UIAudio>();
+}

@@ -1,0 +1,8 @@
+using UnityEngine;
+
+public class UIAetherReward : MonoBehaviour
+{
+    public void Populate(int amount)
+    {
+    }
+}

@@ -1,0 +1,16 @@
+using UnityEngine;
+
+public class UIQuestDescriptionManager : MonoBehaviour
+{
+    private UILabel descriptionLabel;
+
+    public void Populate(string description)
+    {
+        if (descriptionLabel == null)
+        {
+            return;
+        }
+
+        descriptionLabel.text = description;
+    }
+}

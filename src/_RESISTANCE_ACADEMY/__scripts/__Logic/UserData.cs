@@ -1,0 +1,5 @@
+public class UserData
+{
+    public string userName;
+    public string avatarConfig = string.Empty;
+}

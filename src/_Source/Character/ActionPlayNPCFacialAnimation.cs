@@ -1,0 +1,47 @@
+using CinemaDirector;
+using InteractionSystem.Actions;
+using Prototyping;
+using UnityEngine;
+
+[CutsceneItem("NPC", "PlayFacialAnimation", CutsceneItemGenre.ActionClip)]
+public class ActionPlayNPCFacialAnimation : ActionNPCAnimationBase
+{
+
+    private float timer;
+
+    protected override void DoActionImpl(InteractionContext context)
+    {
+        if (animClip == null) return;
+
+        if (targetMode == TargetModes.NPC) 
+        {
+            npc.avatar.PlayFacialAnimation(animClip, blendTime);
+        }
+        else
+        {
+            PlayFacialAnimation(animClip);
+        }
+
+        timer = clipLength;
+    }
+
+    void PlayFacialAnimation(AnimationClip animationClip)
+    {
+        animatorObject.SwitchAndPlayOverrideAnimation(new AnimatorExtensions.AnimOverrideData(animationClip, "FacialAction",
+            "FacialAction", blendTime, 1));
+    }
+
+    private void Update()
+    {
+        if (timer > 0)
+            timer -= Time.deltaTime;
+    }
+
+    public override bool IsFinished
+    {
+        get
+        {
+            return timer < 0;
+        }
+    }
+}

@@ -1,0 +1,9 @@
+namespace Battle
+{
+	public enum WorldBindPoint
+	{
+		BattleCentre,
+		BehindAllies,
+		BehindEnemies
+	}
+}

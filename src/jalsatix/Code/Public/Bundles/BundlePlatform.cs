@@ -1,0 +1,10 @@
+namespace Bundles
+{
+	public enum BundlePlatform
+	{
+		macOS,
+		Windows,
+		iOS,
+		Android
+	}
+}

@@ -1,0 +1,11 @@
+using System.Collections.Generic;
+
+
+namespace Bundles
+{
+	public interface IBundleConfigValueCollection
+	{
+		IEnumerable<BundleKey> Keys { get; }
+		int NumKeys { get; }
+	}
+}

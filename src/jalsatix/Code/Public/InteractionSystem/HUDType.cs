@@ -1,0 +1,9 @@
+namespace InteractionSystem.Actions
+{
+	public enum HUDType
+	{
+		Overworld,
+		Battle,
+		Crafting
+	}
+}

@@ -1,0 +1,9 @@
+namespace Item
+{
+    public enum ClothingCategory
+    {
+        Body,
+        Mask,
+        Hat
+    }
+}

@@ -1,0 +1,10 @@
+using System.Collections.Generic;
+
+namespace QuestSystem
+{
+	public struct SideQuestResponse
+	{
+		public List<Quest> quests;
+		public int remaining;
+	}
+}

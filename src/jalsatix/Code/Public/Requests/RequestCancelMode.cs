@@ -1,0 +1,9 @@
+namespace Requests
+{
+	public enum RequestCancelMode
+	{
+		NeverCancel,
+		CancelAndRestartWhenPriority,
+		CancelAndForget
+	}
+}

@@ -1,0 +1,6 @@
+using UnityEngine;
+
+namespace Requests
+{
+	public delegate WWW StartRequestDelegate();
+}

@@ -1,0 +1,11 @@
+namespace ResistanceAcademy
+{
+    public enum ActivityType
+    {
+		Workbook,
+		ComparisonEngine,
+		ActionLearning,
+		FictionEngine,
+		ThemeMachine
+    }
+}

@@ -1,0 +1,10 @@
+namespace ResistanceAcademy
+{
+	public enum ToolType
+	{
+		None,
+		BibleReader,
+		PostmansJournal,
+		CallToAction
+	}
+}
