@@ -8,7 +8,6 @@ using Sfs2X.Entities.Data;
 using Sfs2X.Requests;
 using Transition;
 using UnityEngine;
-using Log = Lib.Log;
 using Random = UnityEngine.Random;
 using RequestManager = Requests.RequestManager;
 

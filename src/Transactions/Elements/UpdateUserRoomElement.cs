@@ -32,9 +32,18 @@ public class UpdateUserRoomElement : GenericTransactionElement<RoomUpdate>
     }
 
     // --- Transaction element -------------------
+    // A server outcome: ROOM_CHANGE {ROOM_KEY, DETAILS}, as ToSFSObject writes it.
     public override bool Apply(ISFSObject obj)
     {
-        throw new NotImplementedException();
+        ISFSObject change = obj.GetSFSObject("ROOM_CHANGE");
+        if ( change == null )
+            return false;
+
+        RoomUpdate update = new RoomUpdate();
+        update.RoomKey = change.GetUtfString("ROOM_KEY");
+        update.UserDetailsXml = change.GetUtfStringOrArray("DETAILS");
+
+        return Apply(update);
     }
 
     public override ISFSObject ToSFSObject()

@@ -15,13 +15,6 @@ using System.Linq;
 using Transition;
 using UnityEngine;
 
-public interface IRoom
-{
-    string RoomKey { get; }
-
-    string DisplayedName { get; }
-}
-
 public class ExplorableRoomLogic : MonoBehaviour, IRoom
 {
     #region Synchronisation Constants

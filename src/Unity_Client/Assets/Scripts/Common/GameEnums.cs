@@ -95,6 +95,7 @@ public enum GameStatus
 	NeedsUpdate = 8,
 	ActivationRequired = 9,
 	Ready = 10,
+	ConnectingToTribeAcademy = 11,
 }
 
 public enum HUDElement

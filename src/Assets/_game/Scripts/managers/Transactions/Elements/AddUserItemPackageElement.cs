@@ -23,9 +23,21 @@ public class AddUserItemPackageElement : GenericTransactionElement<Package>
 
     // --- Transaction element -------------------
 
+    // A server outcome: ITEM_CHANGES [{ITEM_KEY, COUNT}], as ToSFSObject writes it.
     public override bool Apply(ISFSObject obj)
     {
-        throw new NotImplementedException();
+        ISFSArray changes = obj.GetSFSArray("ITEM_CHANGES");
+        if ( changes == null )
+            return false;
+
+        var items = new System.Collections.Generic.List<PackageItem>();
+        for ( int i = 0; i < changes.Count; ++i )
+        {
+            ISFSObject change = changes.GetSFSObject(i);
+            items.Add(new PackageItem(change.GetUtfString("ITEM_KEY"), change.GetInt("COUNT")));
+        }
+
+        return Apply(new Package(items));
     }
 
     public override ISFSObject ToSFSObject()

@@ -20,9 +20,15 @@ public class EndUserEpisodeElement : GenericTransactionElement<Episode>
     }
 
     // --- Transaction element -------------------
+    // A server outcome: the episode's SFS data (name, episode_code, char_level_id), else just episodeCode.
     public override bool Apply(Sfs2X.Entities.Data.ISFSObject obj)
     {
-        throw new NotImplementedException();
+        if ( obj.ContainsKey("episode_code") )
+            return Apply(Episode.FromSFSObject(obj));
+
+        Episode episode = new Episode();
+        episode.Code = StringUtil.ParseEnum<EpisodeCode>(obj.GetUtfString("episodeCode"));
+        return Apply(episode);
     }
 
     public override Sfs2X.Entities.Data.ISFSObject ToSFSObject()

@@ -21,8 +21,9 @@ public class MembershipNeededPromptElement : GenericTransactionElement<string>
 
     // --- Transaction element -------------------
 
+    // A server outcome: MESSAGE, the text to show with the membership prompt.
     public override bool Apply(Sfs2X.Entities.Data.ISFSObject obj)
     {
-        throw new NotImplementedException();
+        return Apply(obj.GetUtfString("MESSAGE"));
     }
 }

@@ -22,9 +22,11 @@ public class StartUserQuestElement : GenericTransactionElement<Quest>
     }
 
     // --- Transaction element -------------------
+    // A server outcome: QUEST_KEY of a quest the quest manager knows.
     public override bool Apply(ISFSObject obj)
     {
-        throw new NotImplementedException();
+        Quest quest = QuestManager.Instance.GetQuest(obj.GetUtfString("QUEST_KEY"));
+        return quest != null && Apply(quest);
     }
 
     public override ISFSObject ToSFSObject()

@@ -23,9 +23,20 @@ public class UpdateUserItemElement : GenericTransactionElement<UserItem>
 
     // --- Transaction element -------------------
 
+    // A server outcome: ITEM_CHANGE {ITEM_KEY, COUNT, IS_SEEN, DETAILS}, as ToSFSObject writes it.
     public override bool Apply(ISFSObject obj)
     {
-        throw new NotImplementedException();
+        ISFSObject change = obj.GetSFSObject("ITEM_CHANGE");
+        if ( change == null )
+            return false;
+
+        UserItem ui = new UserItem(change.GetUtfString("ITEM_KEY"), change.GetInt("COUNT"));
+        if ( change.ContainsKey("IS_SEEN") )
+            ui.IsSeen = change.GetBool("IS_SEEN");
+        if ( change.ContainsKey("DETAILS") )
+            ui.SetDetails(Xml.XMLNodeHandler.convert(change.GetUtfString("DETAILS")));
+
+        return Apply(ui);
     }
 
     public override ISFSObject ToSFSObject()

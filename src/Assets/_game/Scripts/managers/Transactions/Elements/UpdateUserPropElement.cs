@@ -33,9 +33,20 @@ public class UpdateUserPropElement : GenericTransactionElement<PropUpdate>
     }
 
     // --- Transaction element -------------------
+    // A server outcome: PROP_CHANGE {ROOM_KEY, PROP_KEY, STATE, ACTIVE}, as ToSFSObject writes it.
     public override bool Apply(ISFSObject obj)
     {
-        throw new NotImplementedException();
+        ISFSObject change = obj.GetSFSObject("PROP_CHANGE");
+        if ( change == null )
+            return false;
+
+        PropUpdate update = new PropUpdate();
+        update.PropPath = change.GetUtfString("ROOM_KEY") + "." + change.GetUtfString("PROP_KEY");
+        update.NewState = change.GetUtfString("STATE");
+        if ( change.ContainsKey("ACTIVE") )
+            update.NewIsActive = bool.Parse(change.GetUtfString("ACTIVE"));
+
+        return Apply(update);
     }
 
     public override ISFSObject ToSFSObject()

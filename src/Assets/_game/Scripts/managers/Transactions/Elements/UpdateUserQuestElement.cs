@@ -22,9 +22,20 @@ public class UpdateUserQuestElement : GenericTransactionElement<UserQuest>
     }
 
     // --- Transaction element -------------------
+    // A server outcome: QUEST_CHANGE {QUEST_KEY, STATUS, DETAILS} for a quest the quest manager knows.
     public override bool Apply(ISFSObject obj)
     {
-        throw new NotImplementedException();
+        ISFSObject change = obj.GetSFSObject("QUEST_CHANGE");
+        Quest quest = change == null ? null : QuestManager.Instance.GetQuest(change.GetUtfString("QUEST_KEY"));
+        if ( quest == null )
+            return false;
+
+        SFSObject details = new SFSObject();
+        details.PutUtfString("DETAILS", change.GetUtfStringOrArray("DETAILS"));
+        UserQuest userQuest = new UserQuest(quest);
+        userQuest.FromUserSFSObject(details);
+
+        return Apply(userQuest);
     }
 
     public override ISFSObject ToSFSObject()

@@ -1,0 +1,27 @@
+// Bundle size on this machine: the size of the files that hold the bundle under the Resources folders.
+using System.IO;
+using UnityEngine;
+
+namespace Bundles
+{
+	public static class BundleUtility
+	{
+		public static float GetApproxBundleSizeInMBs(BundleKey key)
+		{
+			if (key == null || !Directory.Exists(Application.dataPath))
+				return 0f;
+
+			string relative = BundleManager.ResourcePath(key).Replace('/', Path.DirectorySeparatorChar);
+			long bytes = 0;
+			foreach (string folder in Directory.GetDirectories(Application.dataPath, "Resources", SearchOption.AllDirectories))
+			{
+				string dir = Path.GetDirectoryName(Path.Combine(folder, relative));
+				if (!Directory.Exists(dir))
+					continue;
+				foreach (string file in Directory.GetFiles(dir, Path.GetFileName(relative) + ".*"))
+					bytes += new FileInfo(file).Length;
+			}
+			return bytes / (1024f * 1024f);
+		}
+	}
+}
