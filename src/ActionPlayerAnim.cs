@@ -237,7 +237,7 @@ public class ActionPlayerSetLevel : global::InteractionSystem.Actions.Action
     {
         Debug.Log("player set level called!!!");
         
-        ItemManager.Instance.RP.Count = 0;//clear rp
+        Item.ItemManager.Instance.RP.Count = 0;//clear rp
         StatsManager.Instance.AssignClass(targetLevelId);
     }
 }

@@ -16,7 +16,7 @@ namespace QuestSystem
 		/// </summary>
 		/// <param name="type">Event type that is being emitted</param>
 		/// <param name="key">Key identifying what the event type to apply to.  This can be an empty string.</param>
-		public QuestEvent (string type, string key)
+		public QuestEvent (string type, string key = "")
 		{
 			this.type = type;
 			this.key = key;

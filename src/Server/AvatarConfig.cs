@@ -190,7 +190,7 @@ public class AvatarConfig {
         foreach(KeyValuePair<EquipableSlots, UserItem> pair in itemSlots) {
             ItemDefn defn = pair.Value.defn;
             BundleKey bundleKey = ItemDefn.CreateMediaBundleKey(defn.key, defn.IsGendered, gender);
-            Requests.RequestType requestType = downloadAsync ? Requests.RequestType.AvatarItemDownloadAsync : Requests.RequestType.AvatarItemDownload;
+            Requests.RequestType requestType = downloadAsync ? Requests.RequestType.PCAvatarBundleAsync : Requests.RequestType.PCAvatarBundle;
             BundleManager.Instance.IsAssetDownloadedAndStartIfNeeded(bundleKey, requestType);
         }
     }

@@ -33,6 +33,7 @@ namespace Rooms.Ftue { public static class NamespaceMarker { } }
 namespace UI { public static class NamespaceMarker { } }
 namespace UI.Battle { public static class NamespaceMarker { } }
 namespace Vectrosity { public static class NamespaceMarker { } }
+namespace BeldaRel.Effects { public static class NamespaceMarker { } }
 
 // The target of an unused alias (using StringExt = Expansions.Serialization.StringExtensions;).
 namespace Expansions.Serialization { public static class StringExtensions { } }

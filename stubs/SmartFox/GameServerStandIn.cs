@@ -37,6 +37,8 @@ public static class GameServerStandIn
     public static readonly List<(string Cmd, ISFSObject Params, string User)> ExtensionRequests = new List<(string, ISFSObject, string)>();
     // User variables the server sets on every login (sent as a USER_VARIABLES_UPDATE right after LOGIN).
     public static readonly Dictionary<string, object> LoginVariables = new Dictionary<string, object>();
+    // The data the LOGIN event carries (e.g. the account's characters), as a test or the example sets it.
+    public static ISFSObject LoginData = new SFSObject();
     // Payments, membership purchases, access keys and code redemptions are refused unless a test sets this.
     public static bool PaymentsAccepted;
 
@@ -53,6 +55,7 @@ public static class GameServerStandIn
         extensionHandlers.Clear(); webHandlers.Clear(); refusedLogins.Clear(); ExtensionRequests.Clear();
         nextUserId = nextRoomId = nextTransaction = 0;
         PaymentsAccepted = false;
+        LoginData = new SFSObject();
         LoginVariables.Clear();
         LoginVariables["permission"] = "";
         LoginVariables["membership"] = false;
@@ -223,6 +226,7 @@ public static class GameServerStandIn
         var p = new Peer { User = new SFSUser(++nextUserId, name), Client = c, Zone = zone };
         peers.Add(p);
         var me = SnapUser(p.User);
+        var data = ((SFSObject)LoginData).Clone();
         var roomList = rooms.Select(x => SnapRoom(x, false)).ToList();
         c.Post(() =>
         {
@@ -230,7 +234,7 @@ public static class GameServerStandIn
             c.CurrentZone = zone;
             c.MySelf = Mirror(c, me, true);
             foreach (var x in roomList) MirrorRoom(c, x, false);
-            c.Dispatch(SFSEvent.LOGIN, "user", c.MySelf, "zone", zone, "data", new SFSObject());
+            c.Dispatch(SFSEvent.LOGIN, "user", c.MySelf, "zone", zone, "data", data);
         });
         var vars = new Dictionary<string, object>(LoginVariables);
         if (!vars.ContainsKey("session")) vars["session"] = "standin-session-" + p.User.Id;

@@ -1,4 +1,3 @@
-using InteractionSystem.Prop;
 using Sfs2X;
 using Sfs2X.Entities;
 using Sfs2X.Entities.Data;
@@ -7,7 +6,6 @@ using Sfs2X.Requests;
 using System;
 using Xml;
 
-using Mob;
 using UnityEngine;
 
 [Serializable]

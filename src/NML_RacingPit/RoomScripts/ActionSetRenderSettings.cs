@@ -6,7 +6,7 @@ using InteractionSystem.Actions;
 using QuestSystem;
 
 [CutsceneItem("Room", "SetRenderSettings", CutsceneItemGenre.CameraItem)]
-public class ActionSetRenderSettings : Action
+public class ActionSetRenderSettings : InteractionSystem.Actions.Action
 {
     public RenderSettingsDef newRenderSettings;
 

@@ -2,7 +2,6 @@ using System.Collections.Generic;
 using System.Text;
 using System;
 using System.Linq;
-using QuestSystem.Requests;
 using BeldaRel;
 using System.Collections;
 using SimpleJSON;

@@ -227,7 +227,7 @@ public class UIUserItem : MonoBehaviour {
 
     public void ShowItemDescription() {
         if (InputManager.Instance.HasSecondaryActionOccurred() && UserItem != null && !string.IsNullOrEmpty(UserItem.ItemKey)) {
-            panel = UIGamePanelManager.Instance.Show<UIItemDescriptionPanel>(addToQueue: false);
+            panel = UIGamePanelManager.Instance.Show<UIItemDescriptionPanel>(false);
             panel.panel.depth = 5000;
             panel.OnHide = OnHide;
             panel.Populate(UserItem.defn);

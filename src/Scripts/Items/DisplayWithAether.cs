@@ -120,7 +120,7 @@ public class DisplayWithAether : MonoBehaviour {
 
         Item.UserItem dreamweaverUser = ItemManager.Instance.GetUserItem("ITM_DreamWeaver");
 
-        if ( UIGamePanelManager.Instance.TheHUD.Mode == HUD.HUDMode.Normal ) {
+        if ( UIGamePanelManager.Instance.TheHUD.Mode == HUDMode.Explorable ) {
             if (newStatus==DWStatus.NoInfo && myStatus!=DWStatus.Transition && myStatus!=DWStatus.Visible) {
                 if ( isCollecting && aetherCount>0 ) {
                     if (dreamweaverUser != null && dreamweaverUser.Count>0) {

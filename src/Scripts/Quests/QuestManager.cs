@@ -271,7 +271,7 @@ namespace QuestSystem {
 				return episode == InEpisodeOverride;
 			}
 
-			if (episode == EpisodeCode.FREE) {
+			if (episode == EpisodeCode.None) {
 				return true;
 			}
 			// Not subscribed.
@@ -281,7 +281,7 @@ namespace QuestSystem {
 			// No current[next] episode. Hold off on assuming the player is in any episode until the data arrives.
 			Episode currentEpisode = CurrentEpisode;
 
-			if (currentEpisode.Code == EpisodeCode.NONE) {
+			if (currentEpisode.Code == EpisodeCode.None) {
 				return true;
 			}
 			
@@ -812,7 +812,7 @@ namespace QuestSystem {
 			if (quest.prerequisites == null) {
 				return true;
 			}
-			for (int i = 0; i < quest.prerequisites.Length; i++) {
+			for (int i = 0; i < quest.prerequisites.Count; i++) {
 				var prereq = quest.prerequisites[i];
 
 				if (prereq is ItemPrerequisite && checkItems) {

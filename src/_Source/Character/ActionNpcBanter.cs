@@ -81,9 +81,9 @@ public class ActionNpcBanter : ActionNpcBase
                             Debug.Log("[NPC] Will come back to " + preBanterClips[0].clip.name);
 
                             if (preBanterStateInfo.IsName("Looped Action"))
-                                npc.avatar.PlayLoopedActionAnimation(preBanterClips[0].clip);
+                                npc.avatar.PlayLoopedActionAnimation(preBanterClips[0].clip, 2.2f);
 
-                            else npc.avatar.PlayActionAnimation(preBanterClips[0].clip);
+                            else npc.avatar.PlayActionAnimation(preBanterClips[0].clip, 2.2f);
                         }
                     }
                 }
@@ -190,7 +190,7 @@ public class ActionNpcBanter : ActionNpcBase
 				options);
 			panel.OnHide = SetFinished;
 
-			if (dialogType == UIDialog.DialogType.Banter)
+			if (dialogType == UIDialog.DialogType.Background)
 			{
 				Log.TrackGA("NPCTalk:" + NpcPropKey + ":" + graph.graphKey);
 			}

@@ -14,7 +14,7 @@ public class ActionPlayNPCActionAnimation : ActionNPCAnimationBase
     {
         if (animClip == null) return;
 
-        if (targetMode == TargetModes.NPC)
+        if (targetMode == TargetMode.Key)
         {
             npc.avatar.PlayActionAnimation(animClip, blendTime);
         }

@@ -14,7 +14,7 @@ public class ActionPlayNPCActionAnimationLooped : ActionNPCAnimationBase
     {
         if (animClip == null) return;
 
-        if (targetMode == TargetModes.NPC) 
+        if (targetMode == TargetMode.Key) 
         {
             npc.avatar.PlayLoopedActionAnimation(animClip, blendTime);
         }
@@ -60,7 +60,7 @@ public class ActionPlayNPCActionAnimationLooped : ActionNPCAnimationBase
         {
             if (timer <= 0 && loopCount > 0)
             {
-                if (targetMode == TargetModes.NPC)
+                if (targetMode == TargetMode.Key)
                 {
                     npc.avatar.StopLoopedActionAnimation();
                 }

@@ -13,7 +13,7 @@ public class ActionPlayNPCFacialAnimation : ActionNPCAnimationBase
     {
         if (animClip == null) return;
 
-        if (targetMode == TargetModes.NPC) 
+        if (targetMode == TargetMode.Key) 
         {
             npc.avatar.PlayFacialAnimation(animClip, blendTime);
         }

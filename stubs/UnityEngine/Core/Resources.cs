@@ -161,6 +161,7 @@ namespace UnityEngine
             }
             var typeName = rootEl.Name.LocalName == "ScriptableObject" ? (string)rootEl.Attribute("type") : rootEl.Name.LocalName;
             var t = EngineSerial.FindType(typeName);
+            if (t != null && typeof(RuntimeAnimatorController).IsAssignableFrom(t)) { var ctrl = (Object)EngineCore.Create(t); ctrl.name = (string)rootEl.Attribute("name") ?? Path.GetFileName(path); Resources.Remember(path, ctrl); SetFields(ctrl, rootEl, null, file); return ctrl; }
             if (t == null || !typeof(ScriptableObject).IsAssignableFrom(t) || t.IsAbstract) { Debug.LogError($"View {file}: '{typeName}' is not a ScriptableObject type"); return null; }
             var so = (ScriptableObject)EngineCore.Create(t);
             so.name = (string)rootEl.Attribute("name") ?? Path.GetFileName(path);

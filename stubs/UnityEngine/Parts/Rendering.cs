@@ -202,7 +202,7 @@ namespace UnityEngine
         public float characterSize = 1f;
     }
 
-    public class Font : Object { }
+    public class Font : Object { public void RequestCharactersInTexture(string characters) { } }
 
     public static class RenderSettings
     {

@@ -177,7 +177,6 @@ public partial class GameCore : Singleton<GameCore>
         }
         Status = status;
         Debug.Log("[GameCore] Status: " + status);
-        Log.TrackInfo("GameCore", "Status changed to " + status);
         if (OnGameStatusUpdate != null)
         {
             OnGameStatusUpdate(status);
@@ -382,13 +381,11 @@ public partial class GameCore : Singleton<GameCore>
         bool toGame = zone != LoginZone;
         if (toGame && string.IsNullOrEmpty(username))
         {
-            SetMessage("Please enter your username.", true);
-            return false;
+            return RefuseLogin("Please enter your username.", onResponse);
         }
         if (toGame && string.IsNullOrEmpty(password))
         {
-            SetMessage("Please enter your password.", true);
-            return false;
+            return RefuseLogin("Please enter your password.", onResponse);
         }
 
         startMode = null;
@@ -408,6 +405,15 @@ public partial class GameCore : Singleton<GameCore>
             SendPendingLogin();
         }
         return true;
+    }
+
+    // A login refused before it reached the server answers as a failed one, so the login page takes input again.
+    private bool RefuseLogin(string message, Action<LoginResult> onResponse)
+    {
+        SetMessage(message, true);
+        loginCallback = onResponse;
+        FireLoginResponse(new LoginResult { Success = false, ErrorMessage = message });
+        return false;
     }
 
     // Logs in with the saved credentials unless already in the game; returns once the game is ready or the login failed.
@@ -513,6 +519,8 @@ public partial class GameCore : Singleton<GameCore>
 
         if (!inGame)
         {
+            // The login scene's avatars (customise, character select) need the item definitions.
+            ItemManager.Instance.InitializeItemDefinitions();
             SetStatus(GameStatus.LoggedIn);
             FireLoginResponse(result);
             return;
@@ -545,29 +553,30 @@ public partial class GameCore : Singleton<GameCore>
 
         SetStatus(GameStatus.LoggedIn);
         TrackingManager.Instance.OnLogin(Username, CurrentTime);
+
+        TransitionRoomMode? mode = startMode;
+        startMode = null;
+        FireLoginResponse(result);
+
+        // The game starts once a character was chosen (or on a reconnect), unless the intro or the code panel runs first.
+        if (mode != null || MainMenu.inCharacterSelectScreen)
+        {
+            if (firstLogin)
+            {
+                firstLoginResponseEvent.Fire(null);
+            }
+            else if (result.UserStatus != TrialEndedStatus)
+            {
+                StartGame(mode ?? TransitionRoomMode.GoToStartRoom);
+            }
+        }
+
         InitialiseManagers(GameZone);
         SendUserVariablesUpdate(new SetUserVariablesRequest(new List<UserVariable>
         {
             new SFSUserVariable("spawnPointSet", false),
             new SFSUserVariable("battling", false)
         }));
-
-        TransitionRoomMode? mode = startMode;
-        startMode = null;
-        FireLoginResponse(result);
-
-        if (mode == null && !MainMenu.inCharacterSelectScreen)
-        {
-            return;
-        }
-        if (firstLogin)
-        {
-            firstLoginResponseEvent.Fire(null);
-        }
-        else if (result.UserStatus != TrialEndedStatus)
-        {
-            StartGame(mode ?? TransitionRoomMode.GoToStartRoom);
-        }
     }
 
     private void FireLoginResponse(LoginResult result)
@@ -634,10 +643,14 @@ public partial class GameCore : Singleton<GameCore>
     public void InitialiseManagers(string zone)
     {
         Log.TrackInfo("GameCore", "Initialising managers for zone=" + zone);
+        if (managersCoroutine != null)
+        {
+            StopCoroutine(managersCoroutine);
+        }
+        managersCoroutine = StartCoroutine(WaitForManagersCoroutine());
 
         var requests = RequestManager.Instance;
         var tracking = TrackingManager.Instance;
-        ItemManager.Instance.InitializeItemDefinitions();
         ItemManager.Instance.InitializeUserItems();
         StatsManager.Instance.Init();
         QuestManager.Instance.Init();
@@ -649,16 +662,11 @@ public partial class GameCore : Singleton<GameCore>
         }
         MapController.StopAllCoroutines();
         MapController.StartCoroutine(MapController.InitialiseRegionData());
-
-        if (managersCoroutine != null)
-        {
-            StopCoroutine(managersCoroutine);
-        }
-        managersCoroutine = StartCoroutine(WaitForManagersCoroutine());
     }
 
     private IEnumerator WaitForManagersCoroutine()
     {
+        yield return null;
         float started = Time.unscaledTime;
         bool warned = false;
         while (!(ItemManager.Instance.IsReady && StatsManager.Instance.IsInitialized && QuestManager.Instance.ReadyForRoomLoad

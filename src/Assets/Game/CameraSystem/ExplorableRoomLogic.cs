@@ -154,7 +154,7 @@ public class ExplorableRoomLogic : MonoBehaviour, IRoom
 
         // Initialise the local player.
         Log.TrackInfo($"[{GetType().Name}] Initialising local player");
-        string spawnPoint = data.Mode == TransitionRoomMode.FixedSpawnPoint ? data.SpawnPointKey : null;
+        string spawnPoint = data.Mode == ExplorableRoomTransitionData.SpawnMode.PointKey ? data.SpawnPointKey : null;
         SpawnLocalPlayer(spawnPoint, data.SpawnPosition);
         while (Singleton<GameCore>.Instance.PlayerAvatarConfig == null)
             yield return null;
@@ -501,7 +501,7 @@ public class ExplorableRoomLogic : MonoBehaviour, IRoom
 
             props.Add(prop.propKey, prop);
 
-            if (prop.ruleTypeToFollow != InteractionProfile.RuleType.None)
+            if (prop.ruleTypeToFollow != InteractionSystem.Manager.Rules.Rule.RuleType.None)
             {
                 PropManager.Instance.AddPropToRule(prop);
             }
@@ -597,7 +597,7 @@ public class ExplorableRoomLogic : MonoBehaviour, IRoom
     private IEnumerator ShowLevelUpOnLoadCoroutine()
     {
         yield return new WaitForSeconds(1);
-        ItemManager.Instance.AddItem("CUR_RP");
+        ItemManager.Instance.AddItem("CUR_RP", 1);
         yield return new WaitForSeconds(2);
         UIGamePanelManager.Instance.TryToShowNextInStack();
     }
@@ -718,14 +718,14 @@ public class ExplorableRoomLogic : MonoBehaviour, IRoom
         {
             if (chatPanel == null)
             {
-                UIChatPanel.TryOpenChat(slashPressed: Input.GetKeyUp(KeyCode.Slash));
+                UIChatPanel.TryOpenChat(true, Input.GetKeyUp(KeyCode.Slash));
             }
         }
         else if (Input.GetKeyUp(KeyCode.Slash))
         {
             if (chatPanel == null)
             {
-                UIChatPanel.TryOpenChat(slashPressed: Input.GetKeyUp(KeyCode.Slash));
+                UIChatPanel.TryOpenChat(true, Input.GetKeyUp(KeyCode.Slash));
                 SlashPressed = true;
             }
         }

@@ -5,7 +5,7 @@ using UnityEngine;
 namespace InteractionSystem.Actions
 {
 	[CutsceneItemAttribute( "Quest Variables", "AddToMainQuestVar", new CutsceneItemGenre[] { CutsceneItemGenre.GenericAction } )]
-	public class ActionAddToMainQuestVar : InteractionSystem.Action
+	public class ActionAddToMainQuestVar : InteractionSystem.Actions.Action
 	{
 		public string Key;
 		public string Value;

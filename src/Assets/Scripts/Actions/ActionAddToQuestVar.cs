@@ -5,7 +5,7 @@ using UnityEngine;
 namespace InteractionSystem.Actions
 {
 	[CutsceneItemAttribute( "Quest Variables", "AddToQuestVar", new CutsceneItemGenre[] { CutsceneItemGenre.GenericAction } )]
-	public class ActionAddToQuestVar : InteractionSystem.Action
+	public class ActionAddToQuestVar : InteractionSystem.Actions.Action
 	{
 		public string VarName = "";
 		public int Amount = 1;

@@ -5,7 +5,7 @@ using UnityEngine;
 namespace InteractionSystem.Actions
 {
 	[CutsceneItemAttribute( "Specialised", "AetherStepLogic", new CutsceneItemGenre[] { CutsceneItemGenre.GenericAction } )]
-	public class ActionAetherStepLogic : InteractionSystem.Action
+	public class ActionAetherStepLogic : InteractionSystem.Actions.Action
 	{
 		public Animator Anim;
 

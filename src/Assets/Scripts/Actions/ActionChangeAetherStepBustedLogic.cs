@@ -4,7 +4,7 @@ using UnityEngine;
 
 namespace InteractionSystem.Actions
 {
-	public class ActionChangeAetherStepBustedLogic : InteractionSystem.Action
+	public class ActionChangeAetherStepBustedLogic : InteractionSystem.Actions.Action
 	{
 		public enum BrokenState
 		{

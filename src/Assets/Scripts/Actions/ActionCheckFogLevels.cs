@@ -3,7 +3,7 @@ using UnityEngine;
 
 namespace InteractionSystem.Actions
 {
-	public class ActionCheckFogLevels : InteractionSystem.Action
+	public class ActionCheckFogLevels : InteractionSystem.Actions.Action
 	{
 		public float requiredFogLevel;
 

@@ -5,11 +5,11 @@ using UnityEngine;
 namespace InteractionSystem.Actions
 {
 	[CutsceneItemAttribute( "Quest Variables", "StartQuest", new CutsceneItemGenre[] { CutsceneItemGenre.GenericAction } )]
-	public class ActionCheckQuests : InteractionSystem.Action
+	public class ActionCheckQuests : InteractionSystem.Actions.Action
 	{
 		protected override void DoActionImpl( InteractionContext context )
 		{
-			QuestManager.Instance.CheckQuestsAsync();
+			QuestManager.Instance.CheckQuestsAsync(null);
 		}
 	}
 }

@@ -6,7 +6,7 @@ using UnityEngine;
 namespace InteractionSystem.Actions
 {
 	[CutsceneItemAttribute( "Audio", "ChangeQuestIconAction", new CutsceneItemGenre[] { CutsceneItemGenre.AnimationItem } )]
-	public class ActionEndEpisode : InteractionSystem.Action
+	public class ActionEndEpisode : InteractionSystem.Actions.Action
 	{
 		public EpisodeCode code;
 		

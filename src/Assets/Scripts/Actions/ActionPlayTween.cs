@@ -4,7 +4,7 @@ using UnityEngine;
 namespace InteractionSystem.Actions
 {
 	[CutsceneItemAttribute( "Tween", "PlayTween", new CutsceneItemGenre[] { CutsceneItemGenre.GenericAction } )]
-	public class ActionPlayTween : InteractionSystem.Action
+	public class ActionPlayTween : InteractionSystem.Actions.Action
 	{
 		public GameObject Target;
 

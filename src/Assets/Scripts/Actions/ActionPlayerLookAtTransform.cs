@@ -4,7 +4,7 @@ using UnityEngine;
 namespace InteractionSystem.Actions
 {
 [CutsceneItemAttribute( "LocalPlayer", "LookAtTransform", new CutsceneItemGenre[] { CutsceneItemGenre.GenericAction } )]
-public class ActionPlayerLookAtTransform : InteractionSystem.Action
+public class ActionPlayerLookAtTransform : InteractionSystem.Actions.Action
 {
 	public Transform Target;
 

@@ -4,7 +4,7 @@ using UnityEngine;
 namespace InteractionSystem.Actions
 {
 [CutsceneItemAttribute( "LocalPlayer", "SnapTo", new CutsceneItemGenre[] { CutsceneItemGenre.GenericAction } )]
-public class ActionPlayerSnapTo : InteractionSystem.Action
+public class ActionPlayerSnapTo : InteractionSystem.Actions.Action
 {
 	public Transform target;
 	public bool lockPlayer = false;

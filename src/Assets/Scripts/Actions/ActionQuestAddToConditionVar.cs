@@ -5,7 +5,7 @@ using UnityEngine;
 namespace InteractionSystem.Actions
 {
 	[CutsceneItemAttribute( "Quest Variables", "AddToConditionVar", new CutsceneItemGenre[] { CutsceneItemGenre.GenericAction } )]
-	public class ActionQuestAddToConditionVar : InteractionSystem.Action
+	public class ActionQuestAddToConditionVar : InteractionSystem.Actions.Action
 	{
 		public string VarName = "";
 		

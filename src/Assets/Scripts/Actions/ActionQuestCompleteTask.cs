@@ -5,7 +5,7 @@ using UnityEngine;
 namespace InteractionSystem.Actions
 {
 	[CutsceneItemAttribute( "Quest Variables", "AddToQuestVar", new CutsceneItemGenre[] { CutsceneItemGenre.GenericAction } )]
-	public class ActionQuestCompleteTask : InteractionSystem.Action
+	public class ActionQuestCompleteTask : InteractionSystem.Actions.Action
 	{
 		public string QuestKey = "";
 

@@ -5,7 +5,7 @@ using UnityEngine;
 namespace InteractionSystem.Actions
 {
 	[CutsceneItemAttribute( "Quest Variables", "RemoveFromMainQuestVar", new CutsceneItemGenre[] { CutsceneItemGenre.GenericAction } )]
-	public class ActionRemoveFromMainQuestVar : InteractionSystem.Action
+	public class ActionRemoveFromMainQuestVar : InteractionSystem.Actions.Action
 	{
 		public string Key;
 

@@ -5,7 +5,7 @@ using UnityEngine;
 namespace InteractionSystem.Actions
 {
 	[CutsceneItemAttribute( "Quest Variables", "SetUserQuestGlobal", new CutsceneItemGenre[] { CutsceneItemGenre.GenericAction } )]
-	public class ActionSetUserQuestGlobal : InteractionSystem.Action
+	public class ActionSetUserQuestGlobal : InteractionSystem.Actions.Action
 	{
 		public string VarName = "";
 		

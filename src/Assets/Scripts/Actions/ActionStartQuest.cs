@@ -5,7 +5,7 @@ using UnityEngine;
 namespace InteractionSystem.Actions
 {
 	[CutsceneItemAttribute( "Quest Variables", "StartQuest", new CutsceneItemGenre[] { CutsceneItemGenre.GenericAction } )]
-	public class ActionStartQuest : InteractionSystem.Action
+	public class ActionStartQuest : InteractionSystem.Actions.Action
 	{
 		public string QuestKey = "";
 

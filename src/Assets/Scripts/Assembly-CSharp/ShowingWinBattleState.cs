@@ -97,7 +97,7 @@ namespace Battle
                             }
                         }
                     }
-                });
+                }, false, false);
             // send event with amount parameters.
             foreach (KeyValuePair<string, int> kvp in defeatedEnemies)
             {

@@ -4,11 +4,8 @@ using BeldaRel;
 using Requests;
 using Sfs2X.Entities.Data;
 using Sfs2X.Logging;
-using BeldaRel.FunGraph;
 using Analytics;
 using Rooms;
-using BeldaRel.FunGraph.Definitions;
-using com.bradatec.quest;
 
 public class UIBanterPanel : UIGamePanel
 {
@@ -78,7 +75,7 @@ public class UIBanterPanel : UIGamePanel
         
         onBanterChange( BanterState.ShowingDialog );
 
-        if ( dialogType == UIDialog.DialogType.NPC )
+        if ( dialogType == UIDialog.DialogType.Foreground )
         {
             // Override any previous dialogs
             RequestManager.Instance.UserTransactionStack.Start( Singleton<GameCore>.Instance.SmartFox, "FGBanter" );
@@ -89,7 +86,7 @@ public class UIBanterPanel : UIGamePanel
 
         dialogGraph = graph;
 
-        dialogUI.SetUp( dialogType, graph, actor, avatar, options, isPlayerChat:isPlayerChat );
+        dialogUI.SetUp( dialogType, graph, actor, avatar, options, isPlayerChatDialog:isPlayerChat );
 
         if ( options != null && options.originator == DialogOptions.Originator.player )
         {

@@ -316,7 +316,7 @@ namespace Battle
 
 			var remainder = Mathf.Max(0, healthAmount - (maxHealth - currentHealth));
 
-			HealthBar.DamageNumbersController.GenerateHit((int)-healthAmount, IsAlly);
+			HealthBar.DamageNumbersController.GenerateHit((int)-healthAmount, IsAlly, null);
 			var newHealth = currentHealth + Mathf.RoundToInt(healthAmount - remainder);
 
 			var remainingAether = remainder * HealthToAetherRatio;

@@ -173,7 +173,7 @@ public class CommandManager : MonoBehaviour
 		{
 			return UIGamePanelManager.Instance.BeginBanter(graph,
 				npc.SpeechPoint ?? npc.transform,
-				npc.avatar, foreground ? UIDialog.DialogType.foreground : UIDialog.DialogType.background, 
+				npc.avatar, foreground ? UIDialog.DialogType.Foreground : UIDialog.DialogType.Background, 
                 npcPropKey);	
 		}
 		else
@@ -561,7 +561,7 @@ public class CommandManager : MonoBehaviour
 			Debug.LogError("Given quest is not active.");
 		}
 
-		QuestSystem.QuestManager.Instance.CheckQuestsAsync();
+		QuestSystem.QuestManager.Instance.CheckQuestsAsync(null);
 	}
 	public void CompleteAllSideQuests() {
 		//Go through all active quests, and mark all of their conditions as complete.
@@ -576,7 +576,7 @@ public class CommandManager : MonoBehaviour
 			quest.CheckQuestCompletion();
 		}
 
-		QuestSystem.QuestManager.Instance.CheckQuestsAsync();
+		QuestSystem.QuestManager.Instance.CheckQuestsAsync(null);
 	}
 
 	#region Mobs

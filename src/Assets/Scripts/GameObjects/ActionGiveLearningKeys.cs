@@ -41,7 +41,7 @@ public class ActionGiveLearningKeys : Action {
                 string raChapterKey = defn.details.GetString("chpkey");
                 Quest learningKeyQuest = QuestManager.Instance.FindQuestByRAChapter(raChapterKey);
                 if (learningKeyQuest != null) {
-                    if (learningKeyQuest.UserStatus.Equals(Quest.QuestStatus.DONE)) {
+                    if (learningKeyQuest.UserStatus.Equals(Quest.QuestStatus.H)) {
                         learningKeysToGive.Add(defn);
                     }
                 }

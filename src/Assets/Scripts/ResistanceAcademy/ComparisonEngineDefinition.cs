@@ -42,6 +42,8 @@ namespace ResistanceAcademy
         {
             comparisonData = new ComparisonEngine();
             comparisonData.FromXML(node);
+            ComparisonEngineXml = node.GetTextNode(ComparisonEngineXmlNodeName);
+            BibleChapters = node.GetTextNode(BibleChaptersXmlNodeName);
             base.FillWithDetailsNode(node);
         }
     }

@@ -135,7 +135,7 @@ namespace ResistanceAcademy
 
             ShowLoadingUI(true);
 
-            Bundles.BundleKey uri = null;
+            Bundles.BundleKey uri = new Bundles.BundleKey(Bundles.BundleType.Generic, currentActivityDef.Key);
 
             yield return StartCoroutine(Bundles.BundleManager.Instance.DownloadAndDo
                                         <GameObject>(uri,
@@ -206,7 +206,7 @@ namespace ResistanceAcademy
         public void OnBridgeButtonPress()
         {
             var activityData = CurrentEngine.UserData;
-            ResistanceAcademy.TAExtensionRequestUtility.UpdateRAUserActivity(Singleton<GameCore>.Instance.SmartFox,null, activityData);
+            TAExtensionRequestUtility.UpdateRAUserActivity(Singleton<GameCore>.Instance.SmartFox,null, activityData);
 
             if (Overwatch.instance != null)
             {

@@ -16,7 +16,8 @@ namespace Tracking
 
 		public void OnActivity(ActivityType type)
 		{
-			activityCounts[type]++;
+			int count;
+			activityCounts[type] = (activityCounts.TryGetValue(type, out count) ? count : 0) + 1;
 		}
 
 		public void Flush(DateTime time, string questKey, string questTaskKey)

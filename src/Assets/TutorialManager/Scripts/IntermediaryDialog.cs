@@ -21,7 +21,7 @@ public class IntermediaryDialog : MonoBehaviour
     /// </summary>
     private void Start()
     {
-        if (UIGamePanelManager.Instance.TheHUD.Mode != CommunicatorMode.Context)
+        if (UIGamePanelManager.Instance.TheHUD.Mode != HUDMode.Explorable)
         {
             return;
         }
@@ -30,7 +30,7 @@ public class IntermediaryDialog : MonoBehaviour
 
         UIGamePanelManager.Instance.OnShow.Subscribe(panel =>
         {
-            if (UIGamePanelManager.Instance.TheHUD.Mode == CommunicatorMode.Context)
+            if (UIGamePanelManager.Instance.TheHUD.Mode == HUDMode.Explorable)
             {
                 UIBanterPanel banterpanel = panel as UIBanterPanel;
                 if (banterpanel)

@@ -378,7 +378,7 @@ public class TapHelper : MonoBehaviour
 				ShowPointer(false);
 			}
 			//if we move out of range - there's a chance we won't drag the item unless it is the exact right point.
-			else if(UIGamePanelManager.Instance.TheHUD.Mode == CommunicatorMode.Context && !tutorialManager.arrowHelper.TargetClose){
+			else if(UIGamePanelManager.Instance.TheHUD.Mode == HUDMode.Explorable && !tutorialManager.arrowHelper.TargetClose){
 				TutorialLog.UpdateLog("Target out of range - switching off tap helper.");
 				tapSymbol.SetActive(false);
 				ShowPointer(false);

@@ -32,7 +32,7 @@ public class FogAudioManager : MonoBehaviour
     {
         fogAudioInitialisedForScene = false;
 
-        AudioService.Instance.SFX.AddToSoundEffectsPool(fogAudioClip, AudioServiceRequests.Request.RequestType.SoundEffectBundleDefault);
+        AudioService.Instance.SFX.AddToSoundEffectsPool(fogAudioClip, Requests.RequestType.SoundEffectBundleDefault);
 
         while (ExplorableRoomLogic.instance == null || ExplorableRoomLogic.instance.IsReady == false || ExplorableRoomLogic.instance.fogController == null)
         {

@@ -1,6 +1,5 @@
 using System.Collections;
 using System.Collections.Generic;
-using Requests = AudioServiceRequests.Request;
 using UnityEngine;
 
 public class AudioPlayOnStart : InSceneAudio
@@ -18,7 +17,7 @@ public class AudioPlayOnStart : InSceneAudio
 
     private IEnumerator Start()
     {
-        var requestType = isHighPriority ? Requests.RequestType.SoundEffectBundleHighPriority : Requests.RequestType.SoundEffectBundleDefault;
+        var requestType = isHighPriority ? Requests.RequestType.SoundEffectBundleCritical : Requests.RequestType.SoundEffectBundleDefault;
         AudioService.Instance.SFX.AddListToSoundEffectsPool(GetSoundGroupNames(), requestType);
 
         while (Transition.TransitionManager.IsTransitioning)

@@ -1,6 +1,5 @@
 using System.Collections;
 using System.Collections.Generic;
-using Requests = AudioServiceRequests.Request;
 using UnityEngine;
 
 public class AudioPlayProcedural : InSceneAudio

@@ -1,6 +1,5 @@
 using System.Collections;
 using System.Collections.Generic;
-using Requests = AudioServiceRequests.Request;
 using UnityEngine;
 
 public class AudioSwitchOnEnable : InSceneAudio
@@ -24,7 +23,7 @@ public class AudioSwitchOnEnable : InSceneAudio
 
     private void Awake()
     {
-        var requestType = isHighPriority ? Requests.RequestType.SoundEffectBundleHighPriority : Requests.RequestType.SoundEffectBundleDefault;
+        var requestType = isHighPriority ? Requests.RequestType.SoundEffectBundleCritical : Requests.RequestType.SoundEffectBundleDefault;
         AudioService.Instance.SFX.AddListToSoundEffectsPool(GetSoundGroupNames(), requestType);
         if (targetTransform == null)
             targetTransform = transform;

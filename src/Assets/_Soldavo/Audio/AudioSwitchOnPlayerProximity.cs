@@ -1,5 +1,4 @@
 using System.Collections.Generic;
-using Requests = AudioServiceRequests.Request;
 using UnityEngine;
 
 [RequireComponent(typeof(Collider))]

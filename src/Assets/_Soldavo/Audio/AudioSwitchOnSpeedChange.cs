@@ -49,7 +49,7 @@ public class AudioSwitchOnSpeedChange : MonoBehaviour
 		foreach (SoundSpeedSetting setting in soundSpeedSettings)
 		{
 			if (!string.IsNullOrEmpty(setting.SoundGroup))
-				AudioService.Instance.SFX.AddToSoundEffectsPool(setting.SoundGroup, AudioServiceRequests.Request.RequestType.SoundEffectBundleDefault);
+				AudioService.Instance.SFX.AddToSoundEffectsPool(setting.SoundGroup, Requests.RequestType.SoundEffectBundleDefault);
 		}
 
         StartCoroutine(Timer());

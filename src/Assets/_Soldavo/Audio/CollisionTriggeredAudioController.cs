@@ -23,7 +23,7 @@ public class CollisionTriggeredAudioController : MonoBehaviour
         // Preload the sounds
         for (int i = 0; i < colliderSounds.Length; i++)
         {
-            AudioService.Instance.SFX.AddToSoundEffectsPool(colliderSounds[i].soundKey, AudioServiceRequests.Request.RequestType.SoundEffectBundleDefault);
+            AudioService.Instance.SFX.AddToSoundEffectsPool(colliderSounds[i].soundKey, Requests.RequestType.SoundEffectBundleDefault);
         }
     }
 

@@ -401,11 +401,11 @@ public class UIChatBox : MonoBehaviour
 				{
 					if (command.Length == message.Length)
 					{
-						UIGamePanelManager.Instance.Show<GenericNotificationPanel>().Populate("Select or type a target to mute.");
+						UIGamePanelManager.Instance.Show<GenericNotificationPanel>().Populate("Mute", "Select or type a target to mute.");
 					}
 					else
 					{
-						UIGamePanelManager.Instance.Show<GenericNotificationPanel>().Populate("Mute target not found. Please try again.");
+						UIGamePanelManager.Instance.Show<GenericNotificationPanel>().Populate("Mute", "Mute target not found. Please try again.");
 					}
 				}
 				else

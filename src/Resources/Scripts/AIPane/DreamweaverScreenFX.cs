@@ -31,7 +31,7 @@ public class DreamweaverScreenFX : MonoBehaviour
 
 		var dreamWeaverItem = Item.ItemManager.Instance.GetUserItem("ITM_DreamWeaver");
 
-		if (UIGamePanelManager.Instance.TheHUD.Mode == UIHUD.HUDMode.AR)
+		if (UIGamePanelManager.Instance.TheHUD.Mode == HUDMode.Explorable)
 		{
 			if (isCollecting && aetherCount > 0)
 			{

@@ -8,7 +8,7 @@ using InteractionSystem.Actions;
 	 {
 		 CutsceneItemGenre.ActionItem
 	 })]
-public class ActionAnimationPlayClip:Action
+public class ActionAnimationPlayClip:InteractionSystem.Actions.Action
 {
 	public Animation Target;
 	public string Key;

@@ -186,7 +186,7 @@ namespace Battle
                 CombatantViewController controller;
                 if(context.CombatantManager.TryFindController( s, out controller))
                 {
-                    controller.Speak(speech);
+                    controller.Speak(speech, true, DialogOptions.Originator.npc);
                 }
             });
         }

@@ -13,7 +13,7 @@ public class BattleUIAttackDescription : MonoBehaviour
     private const string NoCol = "[000000]";
     public UILabel Title;
     public UILabel Description;
-    public void Create(ActionInfo actionInfo, string title, bool isEnemy, int chargeAmount = 0)
+    public void Create(ActionInfo actionInfo, string title, bool isEnemy = false, int chargeAmount = 0)
     {
         Title.text = title;
         if (actionInfo == null)

@@ -165,7 +165,7 @@ public class TutorialManager : UIHUDElement {
     /// <param name="mode"></param>
     public void UpdateMode(HUDMode mode) {
         switch (mode) {
-            case HUDMode.Normal:
+            case HUDMode.Explorable:
 				tapHelper.Depth = 9;
 
                 tapHelper.tutorialTapIconController.offsetIcon = false;
@@ -226,7 +226,7 @@ public class TutorialManager : UIHUDElement {
 
 	private bool IsTutorialObstructed () {
         UIGamePanelManager panelManager = UIGamePanelManager.Instance;
-        if (panelManager.TheHUD.Mode != HUDMode.Normal) return false;
+        if (panelManager.TheHUD.Mode != HUDMode.Explorable) return false;
 		
         if (panelManager.IsPanelShowing<UIItemGetPanel>()) return true;
         if (overrideTarget == null && panelManager.IsPanelShowing<UIBanterPanel>()) return true;

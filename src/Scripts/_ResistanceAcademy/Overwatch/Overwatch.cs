@@ -52,7 +52,7 @@ namespace ResistanceAcademy
 		void Awake()
 		{
 			StartCoroutine(
-					 UIGamePanelManager.InstantiateUICoroutine()
+					 UIGamePanelManager.InstantiateUICoroutine(true)
 			 );
 
 			instance = this;

@@ -5,5 +5,5 @@ using UnityEngine;
 /// Attach to Audio Holder prefab 
 /// </summary>
 public class UIAudioController : MonoBehaviour {
-    public List<UIAudio> AudioList = new List<UIAudio>();
+    public List<UIAudioInitialiser.UIAudioClip> AudioList = new List<UIAudioInitialiser.UIAudioClip>();
 }

@@ -7,12 +7,10 @@ using Ace.Framework;
 using Sfs2X.Entities.Variables;
 using Pathfinding;
 using Sfs2X.Requests;
-using Room;
 using InteractionSystem.Actions;
 using InteractionSystem.Conditions;
 using InteractionSystem.Manager;
 using InteractionSystem.Triggers;
-using Room.AvatarCustomization;
 using QuestSystem;
 using Requests;
 using UI;
@@ -379,7 +377,7 @@ public class LocalPlayer : NetworkedPlayer
 		var middlePoint = new Vector2 (Screen.width, Screen.height) * 0.5f;
 		Vector3 mousePos = (Vector2)Input.mousePosition;
 		if (Vector3.Distance (mousePos, middlePoint) < distance)
-			mousePos = middlePoint + (mousePos - middlePoint).normalized * distance;
+			mousePos = (Vector3)middlePoint + (mousePos - (Vector3)middlePoint).normalized * distance;
 		return mousePos;
 	}
 
@@ -902,7 +900,7 @@ public class LocalPlayer : NetworkedPlayer
 				else if(cachedItem != null)
 				{
 					var eventName = wasInteracted ? "ItemUse" : "ItemUseFail";
-					var activity = wasInteracted ? ActivityType.ItemUse : ActivityType.ItemFail;
+					var activity = wasInteracted ? ActivityType.ItemUse : ActivityType.ItemUseFail;
 					var itemKey = cachedItem.ItemKey;
 
 					var param = new Plist { {"itemkey", itemKey},   {"propKey", propId}};

@@ -4,6 +4,7 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Security;
 using InteractionSystem.Actions;
+using Action = System.Action;
 using UnityEngine;
 
 public class UIGamePanelManager : MonoBehaviour
@@ -555,7 +556,7 @@ public class UIGamePanelManager : MonoBehaviour
         o.originator = originator;
         o.isPlayerChat = true;
         banter.BeginDialog(graph, actor.SpeechPoint ?? actor.transform, actor.avatar, UIDialog.DialogType.Background, o,
-            originator == DialogOptions.Originator.local || originator == DialogOptions.Originator.player);
+            originator == DialogOptions.Originator.remote || originator == DialogOptions.Originator.player);
     }
 
 	public void DismissAllDialogueBubbles()

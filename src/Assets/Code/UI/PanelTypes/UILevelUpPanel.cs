@@ -83,7 +83,7 @@ public class UILevelUpPanel : UIGamePanel
         if (levelNumberLabel != null)
             levelNumberLabel.text = levelId.ToString();
 
-        if (!package.IsEmpty())
+        if (package != null && !package.IsEmpty())
             rewardManager.Populate(package);
         else
             newRecipesParent.SetActive(false);

@@ -235,7 +235,7 @@ public class Mob : AIPlayer {
     private static bool hasGlobalRepelInitd;
     private static bool isGlobalRepelApplied;
     public static bool IsGlobalRepelApplied {
-        get { return false; }
+        get { CheckGlobalRepel(); return isGlobalRepelApplied; }
         set {
             CheckGlobalRepel();
             isGlobalRepelApplied = value;

@@ -1,3 +1,5 @@
+using System.Collections;
+using Item;
 using UnityEngine;
 
 // A set of up to four colours picked together (e.g. a skin tone with its highlight and lips).
@@ -23,8 +25,13 @@ public class CustomizeAvatarLook : MonoBehaviour
 	public VisualAvatar avatar;
 	public AvatarConfig config;
 
-	void Awake()
+	// The default look needs the item definitions, which load once the game has connected.
+	IEnumerator Start()
 	{
+		while (config == null && !ItemManager.Instance.IsReady)
+		{
+			yield return null;
+		}
 		if (config == null)
 		{
 			SetupAvatarView();

@@ -213,7 +213,7 @@ namespace Battle
             return combatants;
         }
 
-        public void SyncCombatants(BaseCombatantState.UpdateType updateType)
+        public void SyncCombatants(BaseCombatantState.UpdateType updateType = BaseCombatantState.UpdateType.All)
         {
             CombatantViewController controller;
             SyncUsers(updateType);
@@ -300,7 +300,7 @@ namespace Battle
                 return;
             }
 
-            controller.Speak(message, overrideSpeakabilityCheck: false, originator: originator, sfx: "exclaimsmall");
+            controller.Speak(message, isNpc: false, originator: originator, phraseType: "exclaimsmall");
         }
 
         public IEnumerator TryRunOnCompleteCommands()
@@ -397,7 +397,7 @@ namespace Battle
 
         private IEnumerator BattlePingCoroutine()
         {
-            while (RoundState.WinState == RoundState.BattleEndState.None)
+            while (RoundState.WinState == RoundState.WinStateType.Pending)
             {
                 SmartFox.Send(new ExtensionRequest("BATTLE_PING", new SFSObject(), BattleRoom));
                 yield return new WaitForSeconds(5);

@@ -61,7 +61,7 @@ namespace InteractionSystem
             foreach (var trigger in targetProp.stateMachine.CurrentState.Triggers)
             {
                 if (trigger is TriggerCollider)
-                    trigger.TriggerActions(null);
+                    trigger.TriggerActions();
             }
         }
     }

@@ -3,7 +3,7 @@ using CinemaDirector;
 using InteractionSystem.Actions;
 
 [CutsceneItem ("Audio", "PlayTriggerItemSound", new[] {CutsceneItemGenre.ActionItem})]
-public class ActionPlayTriggerItemSound : Action {
+public class ActionPlayTriggerItemSound : InteractionSystem.Actions.Action {
 
 	public ItemSoundKey[] itemSounds;
 	[Serializable]

@@ -7,6 +7,7 @@ namespace Item
     public enum ItemCategory : Int32
     {
         // Start at 1 because we don't want to use 0 (none) as a valid category
+        None = 0,
         Clothes = 1, 
         Weapon = 2, 
         BodyPart = 4,

@@ -6,14 +6,14 @@ using UnityEngine;
 [ExecuteInEditMode]
 public class JournalViewerTemplate : MonoBehaviour
 {
-    private ResistanceAcademy.Module[] modules;
+    private Module[] modules;
     public int TemplateID = -1;
 
-    public IEnumerable<ResistanceAcademy.Module> Modules { get { return modules; } }
+    public IEnumerable<Module> Modules { get { return modules; } }
 
     void FindModules()
     {
-        modules = GetComponentsInChildren<ResistanceAcademy.Module>();
+        modules = GetComponentsInChildren<Module>();
     }
 
     void Awake()

@@ -4,8 +4,8 @@ using UnityEngine;
 
 public class FootStepEnterTrigger : MonoBehaviour
 {
-    public SoundEffectsManager.FootStepSoundType enterFootStepSoundType = SoundEffectsManager.FootStepSoundType.NONE;
-    public SoundEffectsManager.FootStepSoundType exitFootStepSoundType = SoundEffectsManager.FootStepSoundType.NONE;
+    public SoundEffectsManager.FootStepSoundType enterFootStepSoundType = SoundEffectsManager.FootStepSoundType.blank;
+    public SoundEffectsManager.FootStepSoundType exitFootStepSoundType = SoundEffectsManager.FootStepSoundType.blank;
 
     [Header("Particles")]
     public EntryStrategy Entry;
@@ -139,7 +139,7 @@ public class FootStepEnterTrigger : MonoBehaviour
 
     void SetFootStepHandlerSound(SoundEffectsManager.FootStepSoundType type, FootStepHandler handler)
     {
-        if (type != SoundEffectsManager.FootStepSoundType.NONE && handler != null)
+        if (type != SoundEffectsManager.FootStepSoundType.blank && handler != null)
             handler.footStepSoundType = type;
     }
 

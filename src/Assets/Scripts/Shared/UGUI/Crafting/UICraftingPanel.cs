@@ -285,7 +285,7 @@ public class UICraftingPanel : UIGamePanel
     {
         craftingView = c;
         scrollLeftButton.craftingBookWorkAround = scrollRightButton.craftingBookWorkAround = true;
-        HUD theHud = UIGamePanelManager.Instance.TheHUD;
+        var theHud = UIGamePanelManager.Instance.TheHUD;
         UIGamePanelManager.Instance.TheHUD.UIInventory.HideInventoryBarOverride( false );
 
         CraftingArea.ResetHiddenItems();
@@ -337,7 +337,7 @@ public class UICraftingPanel : UIGamePanel
 
     void ToCraftingView()
     {
-        HUD theHud = UIGamePanelManager.Instance.TheHUD;
+        var theHud = UIGamePanelManager.Instance.TheHUD;
         theHud.ShowElement( HUDElement.Aether );
         
         craftingBookScrollViewController.gameObject.SetActive( false );
@@ -370,7 +370,7 @@ public class UICraftingPanel : UIGamePanel
     {
         UIGamePanelManager.Instance.TheHUD.UIInventory.HideInventoryBarOverride( false );
         CraftingAnim.SetTrigger( "Idle" );
-        HUD theHud = UIGamePanelManager.Instance.TheHUD;
+        var theHud = UIGamePanelManager.Instance.TheHUD;
         theHud.HideElement( HUDElement.Aether );
 
         if ( leftArrow )

@@ -474,7 +474,7 @@ public class UIAetherMeter : UIHUDElement
             AudioService.Instance.UI.PlayUIAudio(AetherCollectSound, 0f);
 
             if (ItemManager.Instance.PlayerHas(AethermeterSocket.SocketType.Dreamweaver) &&
-                UIGamePanelManager.Instance.TheHUD.Mode == UIHUD.DisplayMode.Normal)
+                UIGamePanelManager.Instance.TheHUD.Mode == HUDMode.Explorable)
             {
                 ToggleDreamweaverEffects();
             }

@@ -54,7 +54,7 @@ public class ActionGivePostboxPage : Action
 
                 if (quest != null)
                 {
-                    if (quest.UserStatus.Equals(Quest.QuestStatus.Successful))
+                    if (quest.UserStatus.Equals(Quest.QuestStatus.H))
                     {
                         resultDefinitions.Add(itemDefn);
                     }

@@ -63,7 +63,7 @@ public class ActionGivePostboxTimedReward : Action
 
                 if (quest != null)
                 {
-                    if (quest.UserStatus.Equals(Quest.QuestStatus.Successful))
+                    if (quest.UserStatus.Equals(Quest.QuestStatus.H))
                     {
                         resultDefinitions.Add(itemDefn);
                     }

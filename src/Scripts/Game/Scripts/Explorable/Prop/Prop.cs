@@ -117,7 +117,7 @@ public class Prop : MonoBehaviour {
         if (isUserSaved)
             PropManager.Instance.UpdateCachedProp(this);
 
-        var propActiveChangeEvent = new QuestEvent("PropChangeActive");
+        var propActiveChangeEvent = new QuestEvent("PropChangeActive", null);
         propActiveChangeEvent.Path = Path;
         propActiveChangeEvent.parameters["isActive"] = isActive;
         QuestManager.Instance.ProcessEvent(propActiveChangeEvent);
@@ -134,7 +134,7 @@ public class Prop : MonoBehaviour {
         if (isUserSaved)
             PropManager.Instance.UpdateCachedProp(this);
 
-        var propActiveChangeEvent = new QuestEvent("PropChangeState");
+        var propActiveChangeEvent = new QuestEvent("PropChangeState", null);
         propActiveChangeEvent.Path = Path;
         propActiveChangeEvent.parameters["state"] = stateName;
         QuestManager.Instance.ProcessEvent(propActiveChangeEvent);
@@ -193,7 +193,7 @@ public class Prop : MonoBehaviour {
         isUserSaved = propNode.GetBoolean("isUser");
         isActive = propNode.GetBoolean("isActive", true);
         ruleTypeToFollow = (Rule.RuleType)propNode.GetInteger("rule").GetValueOrDefault();
-        if (ruleTypeToFollow != Rule.RuleType.NoRule)
+        if (ruleTypeToFollow != Rule.RuleType.None)
             propTypeForLimitRule = (RuleLimitPropsInStateByType.PropType)propNode.GetInteger("typeForLimitRule").GetValueOrDefault();
     }
 
@@ -217,7 +217,7 @@ public class Prop : MonoBehaviour {
         propNode.SetAttribute("rule", ((int)ruleTypeToFollow).ToString());
         propNode.SetAttribute("episode", ((int)EnableForEpisode).ToString());
         
-        if (ruleTypeToFollow != Rule.RuleType.NoRule)
+        if (ruleTypeToFollow != Rule.RuleType.None)
             propNode.SetAttribute("typeForLimitRule", ((int)propTypeForLimitRule).ToString());
 
         //Realtime Data

@@ -4,7 +4,7 @@ using UnityEngine;
 
 public class FootStepHandler : MonoBehaviour
 {
-    public SoundEffectsManager.FootStepSoundType footStepSoundType = SoundEffectsManager.FootStepSoundType.NONE;
+    public SoundEffectsManager.FootStepSoundType footStepSoundType = SoundEffectsManager.FootStepSoundType.blank;
 
     private VisualAvatar avatar;
     private FootStepCollider footstepCollider;

@@ -256,7 +256,7 @@ public class UICommunicator : UIHUDElement
 		{
 			UIBanterPanel panel = UIGamePanelManager.Instance.GetPanel<UIBanterPanel>();
 			yield return null;
-			if (panel && panel.DialogType == UIBanterPanel.DialogTypes.CUTSCENE)
+			if (panel && panel.DialogType == UIDialog.DialogType.Foreground)
 			{
 				yield return null;
 			}
@@ -512,7 +512,7 @@ public class UICommunicator : UIHUDElement
 		{
 			UIBanterPanel panel = UIGamePanelManager.Instance.GetPanel<UIBanterPanel>();
 			yield return null;
-			if (panel && panel.DialogType == UIBanterPanel.DialogTypes.CUTSCENE)
+			if (panel && panel.DialogType == UIDialog.DialogType.Foreground)
 			{
 				yield return null;
 			}

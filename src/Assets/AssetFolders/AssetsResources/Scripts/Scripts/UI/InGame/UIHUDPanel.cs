@@ -273,7 +273,7 @@ public class UIHUDPanel : UIGamePanel
     {
         Debug.Log("[HUD] Updating Mode Elements: " + _Mode);
         switch (_Mode) {
-            case HUDMode.Explore:
+            case HUDMode.Explorable:
                 this.ShowExplorableElements();
                 break;
             case HUDMode.Battle:
@@ -508,7 +508,7 @@ public class UIHUDPanel : UIGamePanel
         this.DebugShow = false;
         this.DebugHide = false;
 
-        if (_Mode == HUDMode.Explore) {
+        if (_Mode == HUDMode.Explorable) {
             this.CheckShowQuestUpdate();
         }
     }

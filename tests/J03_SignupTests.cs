@@ -1,0 +1,47 @@
+using Sfs2X.Entities.Data;
+using Xunit;
+
+public class J03_SignupTests : EngineTest
+{
+    [Fact]
+    public void J03_SignupRefusesAMismatchedConfirmationThenRegistersAndLogsIn()
+    {
+        ISFSObject sent = null;
+        GameServerStandIn.OnExtension("USER_REGISTRATION", (p, user) =>
+        {
+            sent = p;
+            var answer = new SFSObject();
+            answer.PutUtfString("RESULT_CODE", "OK");
+            return answer;
+        });
+        MainMenu menu = LoginScreen.Open();
+        LoginScreen.Click(menu, "Pages/Login/SignupLink");
+        LoginScreen.WaitForPage(menu, PageType.Customize);
+        LoginScreen.Type(menu, "Pages/Customize/FirstName", "Nova");
+        LoginScreen.Click(menu, "Pages/Customize/FinishButton");
+        LoginScreen.WaitForPage(menu, PageType.AgeCheck);
+        LoginScreen.Type(menu, "Pages/AgeCheck/Year", "2001");
+        LoginScreen.Type(menu, "Pages/AgeCheck/Month", "5");
+        LoginScreen.Type(menu, "Pages/AgeCheck/Day", "17");
+        LoginScreen.Click(menu, "Pages/AgeCheck/ConfirmButton");
+        LoginScreen.WaitForPage(menu, PageType.Signup);
+
+        LoginScreen.Type(menu, "Pages/Signup/Username", "Nova");
+        LoginScreen.Type(menu, "Pages/Signup/Password", "secret");
+        LoginScreen.Type(menu, "Pages/Signup/ConfirmPassword", "secrte");
+        LoginScreen.Type(menu, "Pages/Signup/Email", "nova@example.org");
+        LoginScreen.Click(menu, "Pages/Signup/SignupButton");
+        UnityEngine.EngineStandIn.Run(1f);
+        Assert.Equal("The passwords don't match.", LoginScreen.Message(menu).text);
+        Assert.Null(sent);
+
+        LoginScreen.Type(menu, "Pages/Signup/ConfirmPassword", "secret");
+        LoginScreen.Click(menu, "Pages/Signup/SignupButton");
+        LoginScreen.WaitForPage(menu, PageType.CharacterSelect);
+        Assert.Equal("nova", sent.GetUtfString("USERNAME"));
+        Assert.Equal("Nova " + MainMenu.lastName, sent.GetUtfString("NAME"));
+        Assert.Equal(PasswordUtil.MD5Password("secret"), sent.GetUtfString("PASSWORD"));
+        Assert.Equal(2001, sent.GetInt("BIRTH_YEAR"));
+        Assert.Equal("nova", GameCore.Instance.LocalUser.Name);
+    }
+}

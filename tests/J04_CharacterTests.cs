@@ -1,0 +1,57 @@
+using Sfs2X.Entities.Data;
+using Xunit;
+
+public class J04_CharacterTests : EngineTest
+{
+    [Fact]
+    public void J04_CharacterPageListsDeletesAndPlaysTheChosenCharacter()
+    {
+        var characters = new SFSArray();
+        characters.AddSFSObject(Character("ann", "Ann Reed", 3, StatsManager.Profession.Soldier));
+        characters.AddSFSObject(Character("ann_2", "Bo Reed", 7, StatsManager.Profession.Medic));
+        characters.AddSFSObject(Character("ann_3", "Cy Reed", 1, StatsManager.Profession.None));
+        GameServerStandIn.LoginData.PutSFSArray("CHARACTERS", characters);
+        ISFSObject deleted = null;
+        GameServerStandIn.OnExtension("CHARACTER_DLTN", (p, user) => { deleted = p; return Ok(); });
+
+        LoginScreen.HostRoomScenes();
+        MainMenu menu = LoginScreen.LogIn("Ann");
+        Assert.Equal("Ann Reed", LoginScreen.Text(menu, "Pages/CharacterSelect/Slot1/Name/Label"));
+        Assert.Equal("Bo Reed", LoginScreen.Text(menu, "Pages/CharacterSelect/Slot2/Name/Label"));
+        Assert.Equal("Level 3 Soldier", LoginScreen.Text(menu, "Pages/CharacterSelect/Level"));
+        Assert.False(menu.transform.Find("Pages/CharacterSelect/Slot4").gameObject.activeSelf);
+
+        GameBoot.RunUntil(() => GameCore.Instance.Status == GameStatus.Ready);
+        LoginScreen.Click(menu, "Pages/CharacterSelect/Slot2");
+        Assert.Equal("Level 7 Medic", LoginScreen.Text(menu, "Pages/CharacterSelect/Level"));
+        LoginScreen.Click(menu, "Pages/CharacterSelect/DeleteButton");
+        LoginScreen.Type(menu, "Pages/CharacterSelect/ConfirmDeletion/Password", "bo reed");
+        LoginScreen.Click(menu, "Pages/CharacterSelect/ConfirmDeletion/ConfirmButton");
+        GameBoot.RunUntil(() => !menu.transform.Find("Pages/CharacterSelect/Slot3").gameObject.activeSelf);
+        Assert.Equal("ann_2", deleted.GetUtfString("USERNAME"));
+        Assert.Equal("Cy Reed", LoginScreen.Text(menu, "Pages/CharacterSelect/Slot2/Name/Label"));
+
+        LoginScreen.Click(menu, "Pages/CharacterSelect/Slot2");
+        LoginScreen.Click(menu, "Pages/CharacterSelect/PlayButton");
+        GameBoot.RunUntil(() => GameCore.Instance.CurrentRoomObject != null && GameCore.Instance.CurrentRoomObject.IsReady, 60f);
+        Assert.Equal("ann_3", GameCore.Instance.LocalUser.Name);
+    }
+
+    static ISFSObject Character(string username, string name, int level, StatsManager.Profession profession)
+    {
+        var c = new SFSObject();
+        c.PutUtfString("USERNAME", username);
+        c.PutUtfString("AVATAR", AvatarConfig.CreateDefault(true).ToString());
+        c.PutUtfString("NAME", name);
+        c.PutInt("LEVEL", level);
+        c.PutInt("PROFESSION", (int)profession);
+        return c;
+    }
+
+    static ISFSObject Ok()
+    {
+        var answer = new SFSObject();
+        answer.PutUtfString("RESULT_CODE", "OK");
+        return answer;
+    }
+}

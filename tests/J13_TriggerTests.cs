@@ -1,0 +1,26 @@
+using InteractionSystem.Triggers;
+using Xunit;
+
+public class J13_TriggerTests : EngineTest
+{
+    [Fact]
+    public void J13_PressedTriggerRunsItsActionsOnlyAsOftenAsAllowed()
+    {
+        Prop lever = InteractionTest.EnterRoom();
+        var press = InteractionTest.AddTrigger<TriggerGUIPress>(lever);
+        press.IsDown = true;
+        press.AllowedCount = 1;
+        var give = press.gameObject.AddComponent<ActionGiveItem>();
+        give.ItemID = "ITM_Cog";
+        give.Amount = 2;
+        give.ShowPlayer = false;
+        int cogs = InteractionTest.Count("ITM_Cog");
+
+        UICamera.Notify(press.gameObject, "OnPress", true);
+        GameBoot.RunUntil(() => InteractionTest.Sent("UPDATE_USER_TRANSACTION", "ITM_Cog"));
+        UICamera.Notify(press.gameObject, "OnPress", true);
+        UnityEngine.EngineStandIn.Run(1f);
+
+        Assert.Equal(cogs + 2, InteractionTest.Count("ITM_Cog"));
+    }
+}
