@@ -1,4 +1,5 @@
 using System;
+using Transition;
 using UnityEngine;
 using Xunit;
 
@@ -11,6 +12,8 @@ public abstract class EngineTest : IDisposable
     {
         EngineStandIn.Reset();
         GameServerStandIn.Reset();
+        // the game's own static that a test ending mid-transition leaves set; the engine reset does not reach it
+        typeof(TransitionManager).GetProperty("IsTransitioning").SetValue(null, false);
     }
 
     public void Dispose()

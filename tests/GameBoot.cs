@@ -1,5 +1,7 @@
 using System;
+using Transition;
 using UnityEngine;
+using UnityEngine.SceneManagement;
 using Xunit;
 
 // Boots the game as its start does (GameCore connects to the server stand-in and logs in) for the tests.
@@ -34,12 +36,32 @@ public static class GameBoot
         return core;
     }
 
+    // The host's part for room scenes (not written): what one holds comes from the view Rooms/<scene>, as its root "Level".
+    public static void HostRoomScenes()
+    {
+        SceneManager.sceneLoaded += (scene, mode) =>
+        {
+            if (Resources.Load("Rooms/" + scene.name) is GameObject room)
+                UnityEngine.Object.Instantiate(room).name = "Level";
+        };
+    }
+}
+
+public static class RoomHost
+{
+    // What the server keeps in a user's "avatar" variable.
+    public const string Avatar = "<config gen=\"M\"><slot id=\"Body\"><uitem itemkey=\"BODY_StarterRags\" count=\"0\"><details /></uitem></slot>"
+        + "<slot id=\"Head\"><uitem itemkey=\"HEAD_Normal\" count=\"0\"><details /></uitem></slot></config>";
+
     // In the default room, as after Play.
     public static GameCore EnterDefaultRoom(string name = "tester")
     {
-        GameCore core = Login(name);
+        GameServerStandIn.LoginVariables["avatar"] = Avatar;
+        GameBoot.HostRoomScenes();
+        GameCore core = GameBoot.Login(name);
         core.StartGame();
-        RunUntil(() => core.CurrentRoomObject != null && core.CurrentRoomObject.IsReady, 60f);
+        GameBoot.RunUntil(() => core.CurrentRoomObject != null && core.CurrentRoomObject.IsReady, 60f);
+        GameBoot.RunUntil(() => !TransitionManager.IsTransitioning);
         return core;
     }
 }

@@ -19,6 +19,21 @@ public class J02_LoginTests : EngineTest
         Assert.Equal("ann", GameCore.Instance.Username);
         Assert.Equal("ann", LoginScreen.Text(menu, "Pages/CharacterSelect/Slot1/Name/Label"));
     }
+
+    [Fact]
+    public void J02_LoginRefusedByTheServerIsShownAndThePageTakesInputAgain()
+    {
+        GameServerStandIn.RefuseLogin("bob", "Wrong username or password.");
+        MainMenu menu = LoginScreen.Open();
+        LoginScreen.Type(menu, "Pages/Login/Username", "Bob");
+        LoginScreen.Type(menu, "Pages/Login/Password", "guess");
+        LoginScreen.Click(menu, "Pages/Login/LoginButton");
+        GameBoot.RunUntil(() => LoginScreen.Message(menu).text == "Wrong username or password.");
+
+        Assert.Equal(Color.red, LoginScreen.Message(menu).color);
+        Assert.True(menu.transform.Find("Pages/Login/LoginButton").GetComponent<UIButton>().isEnabled);
+        Assert.Equal((int)PageType.Login, menu.Pages.CurrentPage);
+    }
 }
 
 // The login scene as the host creates it (MainMenu and its widgets from their view), and a person's typing and clicks.
@@ -47,16 +62,6 @@ public static class LoginScreen
     {
         GameBoot.RunUntil(() => menu.Pages.CurrentPage == (int)page);
         EngineStandIn.Run(0.5f);
-    }
-
-    // The host's part for the room scenes (not written): what one holds comes from the view Rooms/<scene>.
-    public static void HostRoomScenes()
-    {
-        SceneManager.sceneLoaded += (scene, mode) =>
-        {
-            if (Resources.Load("Rooms/" + scene.name) is GameObject room)
-                Object.Instantiate(room).name = "Level";
-        };
     }
 
     public static void Type(MainMenu menu, string path, string text)

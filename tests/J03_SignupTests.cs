@@ -44,4 +44,28 @@ public class J03_SignupTests : EngineTest
         Assert.Equal(2001, sent.GetInt("BIRTH_YEAR"));
         Assert.Equal("nova", GameCore.Instance.LocalUser.Name);
     }
+
+    [Fact]
+    public void J03_AccountNotYetActivatedGoesToTheActivatePageAndItsCodeActivatesIt()
+    {
+        GameServerStandIn.RefuseLogin("nova", "ERROR_NOT_ACTIVATED");
+        string code = null;
+        GameServerStandIn.OnExtension("$SignUp.Activate", (p, user) =>
+        {
+            code = p.GetUtfString("activation_code");
+            var answer = new SFSObject();
+            answer.PutBool("success", true);
+            return answer;
+        });
+        MainMenu menu = LoginScreen.Open();
+        LoginScreen.Type(menu, "Pages/Login/Username", "Nova");
+        LoginScreen.Type(menu, "Pages/Login/Password", "secret");
+        LoginScreen.Click(menu, "Pages/Login/LoginButton");
+        LoginScreen.WaitForPage(menu, PageType.Activate);
+
+        LoginScreen.Type(menu, "Pages/Activate/Code", "A1B2C3");
+        LoginScreen.Click(menu, "Pages/Activate/ActivateButton");
+        LoginScreen.WaitForPage(menu, PageType.Login);
+        Assert.Equal("A1B2C3", code);
+    }
 }

@@ -14,14 +14,14 @@ public class J04_CharacterTests : EngineTest
         ISFSObject deleted = null;
         GameServerStandIn.OnExtension("CHARACTER_DLTN", (p, user) => { deleted = p; return Ok(); });
 
-        LoginScreen.HostRoomScenes();
+        GameBoot.HostRoomScenes();
         MainMenu menu = LoginScreen.LogIn("Ann");
         Assert.Equal("Ann Reed", LoginScreen.Text(menu, "Pages/CharacterSelect/Slot1/Name/Label"));
         Assert.Equal("Bo Reed", LoginScreen.Text(menu, "Pages/CharacterSelect/Slot2/Name/Label"));
         Assert.Equal("Level 3 Soldier", LoginScreen.Text(menu, "Pages/CharacterSelect/Level"));
         Assert.False(menu.transform.Find("Pages/CharacterSelect/Slot4").gameObject.activeSelf);
 
-        GameBoot.RunUntil(() => GameCore.Instance.Status == GameStatus.Ready);
+        GameBoot.RunUntil(() => Item.ItemManager.Instance.IsUserItemsReady); // their answers are in before the page sends its own
         LoginScreen.Click(menu, "Pages/CharacterSelect/Slot2");
         Assert.Equal("Level 7 Medic", LoginScreen.Text(menu, "Pages/CharacterSelect/Level"));
         LoginScreen.Click(menu, "Pages/CharacterSelect/DeleteButton");
@@ -35,6 +35,31 @@ public class J04_CharacterTests : EngineTest
         LoginScreen.Click(menu, "Pages/CharacterSelect/PlayButton");
         GameBoot.RunUntil(() => GameCore.Instance.CurrentRoomObject != null && GameCore.Instance.CurrentRoomObject.IsReady, 60f);
         Assert.Equal("ann_3", GameCore.Instance.LocalUser.Name);
+    }
+
+    [Fact]
+    public void J04_NewCharacterIsCreatedOnTheServerAndJoinsTheList()
+    {
+        ISFSObject created = null;
+        GameServerStandIn.OnExtension("CHARACTER_CRTN", (p, user) =>
+        {
+            created = p;
+            ISFSObject answer = Ok();
+            answer.PutInt("SLOT", 1);
+            return answer;
+        });
+        MainMenu menu = LoginScreen.LogIn("Ann");
+        GameBoot.RunUntil(() => Item.ItemManager.Instance.IsUserItemsReady); // their answers are in before the page sends its own
+        LoginScreen.Click(menu, "Pages/CharacterSelect/NewButton");
+        LoginScreen.WaitForPage(menu, PageType.Customize);
+        LoginScreen.Type(menu, "Pages/Customize/FirstName", "Nova");
+        LoginScreen.Click(menu, "Pages/Customize/FinishButton");
+        LoginScreen.WaitForPage(menu, PageType.CharacterSelect);
+
+        Assert.Equal("Ann", created.GetUtfString("USERNAME"));
+        Assert.Equal("Nova", created.GetUtfString("FIRSTNAME"));
+        Assert.Equal("Nova " + MainMenu.lastName, LoginScreen.Text(menu, "Pages/CharacterSelect/Slot2/Name/Label"));
+        Assert.Equal("ann_1", MainMenu.characters[1]);
     }
 
     static ISFSObject Character(string username, string name, int level, StatsManager.Profession profession)

@@ -4,31 +4,6 @@ using UnityEngine;
 using UnityEngine.SceneManagement;
 using Xunit;
 
-// The host's part for room scenes (scenes are not written): when a room scene loads, build what it holds
-// from the view Rooms/<scene> as its root "Level", as the example does.
-public static class RoomHost
-{
-    // What the server keeps in a user's "avatar" variable.
-    public const string Avatar = "<config gen=\"M\"><slot id=\"Body\"><uitem itemkey=\"BODY_StarterRags\" count=\"0\"><details /></uitem></slot>"
-        + "<slot id=\"Head\"><uitem itemkey=\"HEAD_Normal\" count=\"0\"><details /></uitem></slot></config>";
-
-    public static GameCore EnterDefaultRoom(string name = "tester")
-    {
-        GameServerStandIn.LoginVariables["avatar"] = Avatar;
-        // a test that ended mid-transition leaves this static set: the engine reset does not reach the game's statics
-        typeof(TransitionManager).GetProperty("IsTransitioning").SetValue(null, false);
-        SceneManager.sceneLoaded += (scene, mode) =>
-        {
-            var view = Resources.Load("Rooms/" + scene.name) as GameObject;
-            if (view != null)
-                ((GameObject)Object.Instantiate(view)).name = "Level";
-        };
-        GameCore core = GameBoot.EnterDefaultRoom(name);
-        GameBoot.RunUntil(() => !TransitionManager.IsTransitioning);
-        return core;
-    }
-}
-
 public class J06_RoomTransitionTests : EngineTest
 {
     [Fact]
@@ -39,5 +14,20 @@ public class J06_RoomTransitionTests : EngineTest
         Assert.Equal("NML_Workshop", core.SmartFox.LastJoinedRoom.Name);
         Assert.Equal("NML_Workshop", TransitionManager.CurrentExplorableData.RoomKey);
         Assert.Same(ExplorableRoomLogic.instance, core.CurrentRoomObject);
+    }
+
+    [Fact]
+    public void J06_AFailedRoomChangeShowsTheRetryMessageAndStaysInTheRoom()
+    {
+        GameCore core = RoomHost.EnterDefaultRoom();
+
+        TransitionManager.GoToExplorableRoom(new ExplorableRoomTransitionData("NML_Nowhere", "defaultSpawn", false, false));
+        GameBoot.RunUntil(() => Object.FindObjectOfType<GenericConfirmationPanel>() != null, 10f);
+        GenericConfirmationPanel message = Object.FindObjectOfType<GenericConfirmationPanel>();
+        Assert.Equal(AetherlightMessage.FailedTransition.ToFormattedMessage(), message.transform.Find("Description").GetComponent<UILabel>().text);
+
+        UICamera.Notify(message.transform.Find("Confirm").gameObject, "OnClick", null);
+        GameBoot.RunUntil(() => !TransitionManager.IsTransitioning);
+        Assert.Equal("NML_Workshop", core.SmartFox.LastJoinedRoom.Name);
     }
 }

@@ -4,7 +4,7 @@ using Xunit;
 public class J10_ChatTests : EngineTest
 {
     [Fact]
-    public void J10_TypedLinesAndEmotesAreSentAndRoomLinesShowWithTheSendersName()
+    public void J10_TypedLinesAndEmotesAreSentAndRoomLinesAndTypingShowWithTheSendersName()
     {
         GameServerStandIn.LoginVariables["permission"] = PermissionCode.Chat;
         // the chat server broadcasts a player's line to his room as a "TLK:" message
@@ -26,6 +26,8 @@ public class J10_ChatTests : EngineTest
         GameServerStandIn.AddUser("ann", "NML_Workshop");
         GameServerStandIn.SetUserVariables("ann", new Dictionary<string, object> { { "spawnPointSet", true }, { "charName", "Ann" }, { "avatar", RoomHost.Avatar } });
         GameBoot.RunUntil(() => UnityEngine.Object.FindObjectOfType<RemotePlayer>() != null, 5f);
+        GameServerStandIn.SetUserVariables("ann", new Dictionary<string, object> { { "chatting", true } });
+        GameBoot.RunUntil(() => UnityEngine.Object.FindObjectOfType<RemotePlayer>().transform.Find("Typing/Dots").gameObject.activeSelf, 5f);
         GameServerStandIn.Say("ann", "TLK:Anyone here?");
         GameBoot.RunUntil(() => UIChatBox.instance.textBox.text.Contains("Ann asks \"Anyone here?\""), 5f);
     }

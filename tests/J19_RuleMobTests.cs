@@ -40,6 +40,7 @@ public class J19_RuleMobTests : EngineTest
             { "mob1", "<mob key='MOB_Automaton_1' name='Automaton' typeKey='MOB_Automaton'><trans><p x='5' y='0' z='5'/></trans></mob>" } });
         Mob mob = null;
         GameBoot.RunUntil(() => (mob = Object.FindObjectOfType<Mob>()) != null && mob.IsLoaded);
+        // The touch is the physics message OnTriggerStay with the player's collider (the engine stand-in has no trigger physics).
         var player = ExplorableRoomLogic.instance.localPlayer.GetComponent<Collider>();
 
         CommandManager.Instance.ExecuteCommands("#ApplyRepel()");

@@ -18,6 +18,7 @@ public static class BattleHost
         foreach (var (key, value) in entries)
         {
             if (value is int i) o.PutInt(key, i);
+            else if (value is float f) o.PutFloat(key, f);
             else if (value is bool b) o.PutBool(key, b);
             else if (value is string s) o.PutUtfString(key, s);
             else if (value is ISFSArray a) o.PutSFSArray(key, a);
@@ -53,7 +54,7 @@ public static class BattleHost
         GameBoot.RunUntil(() => GameServerStandIn.GetRoom(Room) != null);
         GameServerStandIn.SetUserVariables("tester", new Dictionary<string, object> { { "combatantId", MyId }, { "level", 3 }, { "profession", 0 } });
         SetRoom(("roundState", Round(1, 0)), ("npcs", Arr(Npc(20))), ("tester_status", Obj(("id", MyId), ("curHp", 100), ("maxHp", 100))));
-        GameBoot.RunUntil(() => !TransitionManager.IsTransitioning && BattleRoomLogic.Instance.IsReady, 60f);
+        GameBoot.RunUntil(() => !TransitionManager.IsTransitioning && Object.FindObjectOfType<BattleRoomLogic>() != null && BattleRoomLogic.Instance.IsReady, 60f);
         EngineStandIn.Run(1.5f); // the round starts
         return core;
     }
@@ -93,7 +94,19 @@ public class J35_BattleRoomTests : EngineTest
         Assert.Equal("MV_Whack:N:WPN_Wrench:2", sent.GetUtfString("moveKey") + ":" + sent.GetUtfString("actionType") + ":" + sent.GetUtfString("weaponKey") + ":" + sent.GetInt("tarId"));
 
         GameBoot.RunUntil(() => !automaton.IsAlive);
-        BattleHost.SetRoom(("roundState", BattleHost.Round(1, 1)), ("npcs", BattleHost.Arr(BattleHost.Npc(0))), ("updateType", "end"));
+        BattleHost.SetRoom(("roundState", BattleHost.Round(1, 1)), ("npcs", BattleHost.Arr(BattleHost.Npc(0))), ("difficulty", 0),
+            ("stars", BattleHost.Arr(BattleHost.Obj(("id", BattleHost.MyId), ("rating", 150f)))), ("updateType", "end"));
         GameBoot.RunUntil(() => Object.FindObjectOfType<UIBattleWinPanel>() != null);
+    }
+
+    [Fact]
+    public void J35_RunningAwayLeavesForTheWorkshop()
+    {
+        GameCore core = BattleHost.StartBattle();
+        var run = Object.FindObjectOfType<UIBattlePanel>().transform.Find("Run").gameObject;
+        UICamera.Notify(run, "OnClick", null);
+        GameBoot.RunUntil(() => core.SmartFox.LastJoinedRoom.Name == "NML_Workshop" && !TransitionManager.IsTransitioning, 60f);
+        Assert.Null(Object.FindObjectOfType<BattleRoomLogic>());
+        Assert.NotNull(ExplorableRoomLogic.instance);
     }
 }

@@ -50,4 +50,15 @@ public class J39_BattlePanelsTests : EngineTest
         EngineStandIn.Run(2f);
         Assert.True(panel == null || !panel.gameObject.activeInHierarchy);
     }
+
+    [Fact]
+    public void J39_LosePanelShowsWhenTheRoundIsLostAndATapLeaves()
+    {
+        GameCore core = BattleHost.StartBattle();
+        BattleHost.SetRoom(("roundState", BattleHost.Round(1, 2)), ("tester_status", BattleHost.Obj(("id", BattleHost.MyId), ("curHp", 0), ("maxHp", 100))), ("updateType", "end"));
+        GameBoot.RunUntil(() => Object.FindObjectOfType<UIBattleLosePanel>() != null);
+
+        UICamera.Notify(Object.FindObjectOfType<UIBattleLosePanel>().transform.Find("Background").gameObject, "OnClick", null);
+        GameBoot.RunUntil(() => core.SmartFox.LastJoinedRoom.Name == "NML_Workshop" && !Transition.TransitionManager.IsTransitioning, 60f);
+    }
 }

@@ -32,4 +32,24 @@ public class J46_PanelsAndHudTests : EngineTest
         hud.Mode = HUDMode.Explorable;
         Assert.True(hud.UIMenuButton.isShowing);
     }
+
+    [Fact]
+    public void J46_Quit_asks_for_confirmation_and_declining_keeps_the_game()
+    {
+        RoomHost.EnterDefaultRoom();
+        UIGamePanelManager ui = UIGamePanelManager.Instance;
+        var options = ui.Show<OptionsPanel>(true);
+
+        UICamera.Notify(options.transform.Find("Quit").gameObject, "OnClick", null);
+        var confirm = ui.GetPanel<GenericConfirmationPanel>();
+        Assert.Equal("Are you sure you want to quit the game?", confirm.transform.Find("Description").GetComponent<UILabel>().text);
+        Assert.Equal("Cancel", confirm.transform.Find("Decline/Label").GetComponent<UILabel>().text);
+        Assert.True(options.transform.Find("ConfirmFade").gameObject.activeSelf);
+
+        UICamera.Notify(confirm.transform.Find("Decline").gameObject, "OnClick", null);
+        EngineStandIn.Tick(GameBoot.Frame);
+        Assert.False(ui.IsPanelShowing<GenericConfirmationPanel>());
+        Assert.False(options.transform.Find("ConfirmFade").gameObject.activeSelf);
+        Assert.Equal(GameStatus.Ready, GameCore.Instance.Status);
+    }
 }

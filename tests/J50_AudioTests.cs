@@ -8,7 +8,9 @@ public class J50_AudioTests : EngineTest
     {
         var area = new GameObject(trackId + "Area");
         area.SetActive(false);
-        area.AddComponent<MusicPlaylist>().tracks = new[]
+        var playlist = area.AddComponent<MusicPlaylist>();
+        playlist.waitForTransitionToComplete = false;
+        playlist.tracks = new[]
         {
             new MusicPlaylist.MusicTrack { id = trackId, volume = 0.8f, loop = true, fadeInTime = 1f, fadeOutPreviousTime = 1f }
         };
@@ -26,21 +28,21 @@ public class J50_AudioTests : EngineTest
     [Fact]
     public void J50_Battle_music_fades_in_over_the_room_music_and_hands_back_when_it_ends()
     {
-        MusicArea<MusicConditionAlwaysActive>("MUS_Workshop", 0);
-        GameBoot.RunUntil(() => Track("MUS_Workshop") != null && Track("MUS_Workshop").volume >= 0.8f, 3f);
-        Assert.True(Track("MUS_Workshop").isPlaying);
+        MusicArea<MusicConditionAlwaysActive>("MUS_Harbour", 0);
+        GameBoot.RunUntil(() => Track("MUS_Harbour") != null && Track("MUS_Harbour").volume >= 0.8f, 3f);
+        Assert.True(Track("MUS_Harbour").isPlaying);
 
         GameObject battle = MusicArea<MusicConditionOnEnable>("MUS_Battle", 5);
         GameBoot.RunUntil(() => Track("MUS_Battle") != null && Track("MUS_Battle").isPlaying, 1f);
         EngineStandIn.Run(0.5f);
         Assert.InRange(Track("MUS_Battle").volume, 0.1f, 0.7f);
-        Assert.InRange(Track("MUS_Workshop").volume, 0.1f, 0.7f);
-        GameBoot.RunUntil(() => Track("MUS_Workshop") == null, 3f);
+        Assert.InRange(Track("MUS_Harbour").volume, 0.1f, 0.7f);
+        GameBoot.RunUntil(() => Track("MUS_Harbour") == null, 3f);
         Assert.Equal(0.8f, Track("MUS_Battle").volume, 3);
         Assert.Same(battle.GetComponent<MusicPlaylist>(), AudioService.Instance.Music.currentPlaylist);
 
         battle.SetActive(false);
-        GameBoot.RunUntil(() => Track("MUS_Battle") == null && Track("MUS_Workshop") != null && Track("MUS_Workshop").volume >= 0.8f, 3f);
-        Assert.Equal("MUS_WorkshopArea", AudioService.Instance.Music.currentPlaylist.name);
+        GameBoot.RunUntil(() => Track("MUS_Battle") == null && Track("MUS_Harbour") != null && Track("MUS_Harbour").volume >= 0.8f, 3f);
+        Assert.Equal("MUS_HarbourArea", AudioService.Instance.Music.currentPlaylist.name);
     }
 }

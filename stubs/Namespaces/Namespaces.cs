@@ -1,4 +1,5 @@
-// Stand-in for namespaces that src/ files import but use nothing from (outside packages absent here):
+// Stand-in for namespaces that src/ files import but use nothing from (outside packages absent here, and
+// game namespaces of which nothing is left):
 // each holds one marker type, because a namespace with no type does not exist in a compiled assembly.
 
 namespace Logger { public static class NamespaceMarker { } }
@@ -34,6 +35,9 @@ namespace UI { public static class NamespaceMarker { } }
 namespace UI.Battle { public static class NamespaceMarker { } }
 namespace Vectrosity { public static class NamespaceMarker { } }
 namespace BeldaRel.Effects { public static class NamespaceMarker { } }
+namespace BeldaRel.FunGraph.Definitions { public static class NamespaceMarker { } }
+namespace BeldaRel.FunGraph { public static class NamespaceMarker { } }
+namespace com.bradatec.quest { public static class NamespaceMarker { } }
 
 // The target of an unused alias (using StringExt = Expansions.Serialization.StringExtensions;).
 namespace Expansions.Serialization { public static class StringExtensions { } }

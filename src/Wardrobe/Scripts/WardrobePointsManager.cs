@@ -3,7 +3,7 @@ using UnityEngine;
 
 // The wardrobe's dyeing: spraying a dye pack over a worn clothing slot shows the colour on the wardrobe
 // avatar and fills dye points (faster while the pointer moves); full points dye the item (its details
-// keep the colours) and the avatars. Stopping before that puts the old colours back.
+// keep the colours) and the avatars and use up one dye pack. Stopping before that puts the old colours back.
 public class WardrobePointsManager : MonoBehaviour
 {
 	public WardrobeManagerPanel Manager;
@@ -73,6 +73,7 @@ public class WardrobePointsManager : MonoBehaviour
 		if (dyePoints >= pointsToDye)
 		{
 			Manager.ItemDyed(mSlot, Manager.WardrobeAvatar.ReturnRenderer(mSlot), mPrimary, mSecondary);
+			if (mDyePack != null) ItemManager.Instance.AddItem(mDyePack.ItemKey, -1);
 			StopDyeing();
 		}
 	}

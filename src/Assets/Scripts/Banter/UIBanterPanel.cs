@@ -4,8 +4,11 @@ using BeldaRel;
 using Requests;
 using Sfs2X.Entities.Data;
 using Sfs2X.Logging;
+using BeldaRel.FunGraph;
 using Analytics;
 using Rooms;
+using BeldaRel.FunGraph.Definitions;
+using com.bradatec.quest;
 
 public class UIBanterPanel : UIGamePanel
 {

@@ -185,7 +185,7 @@ namespace Battle
                 UserVariable uv;
                 if (BattleLogicContext.TryGetUserVariable("avatar", u, out uv))
                 {
-                    AvatarXml = uv.ToString();
+                    AvatarXml = uv.GetStringValue();
                 }
 
                 if (BattleLogicContext.TryGetUserVariable("level", u, out uv))

@@ -11,8 +11,8 @@ public class GameVersion : ScriptableObject
 	
 	public static GameVersion LoadFromResources()
 	{
-		Resources.Load<GameVersion>(ResourcesPath);
-		return CreateNew();
+		GameVersion version = Resources.Load<GameVersion>(ResourcesPath);
+		return version != null ? version : CreateNew();
 	}
 	
 	public static GameVersion CreateNew()

@@ -1,0 +1,30 @@
+using System.Linq;
+using Item;
+using UnityEngine;
+using Xunit;
+
+public class J27_InventoryBarTests : EngineTest
+{
+    [Fact]
+    public void J27_the_cog_bar_shows_the_filtered_items_with_counts_describes_one_and_scrolls_to_the_next()
+    {
+        RoomHost.EnterDefaultRoom();
+        UIInventoryBarController bar = UIGamePanelManager.Instance.TheHUD.UIInventory;
+        Assert.Equal(new[] { "ITM_AetherMeter", "ITM_CraftingTable", "ITM_Map", "ITM_Wardrobe", "ITM_Cog", "ITM_Spring" },
+            bar.FilteredItems.Select(i => i.ItemKey).ToArray());
+        UIInventoryBarItem cog = Object.FindObjectsOfType<UIInventoryBarItem>().Single(b => b.UIUserItem.UserItem != null && b.UIUserItem.UserItem.ItemKey == "ITM_Cog");
+        Assert.Equal("7", cog.GetComponentInChildren<UILabel>().text);
+
+        string middle = ItemManager.Instance.middleInventoryItemKey;
+        UICamera.Notify(cog.gameObject, "OnScroll", 0.5f);
+        GameBoot.RunUntil(() => ItemManager.Instance.middleInventoryItemKey != middle, 2f);
+        Assert.Equal(bar.FilteredItems.FindIndex(i => i.ItemKey == middle) + 1,
+            bar.FilteredItems.FindIndex(i => i.ItemKey == ItemManager.Instance.middleInventoryItemKey));
+
+        UICamera.currentTouch = new UICamera.MouseOrTouch();
+        UICamera.currentTouchID = -2;   // a right click, as a long press on touch screens
+        UICamera.Notify(cog.gameObject, "OnPress", true);
+        UICamera.currentTouch = null;
+        Assert.Equal("Cog", Object.FindObjectOfType<UIItemDescriptionPanel>().ItemName.text);
+    }
+}

@@ -1,0 +1,58 @@
+using System.Linq;
+using Item;
+using Sfs2X.Entities.Data;
+using UnityEngine;
+using Xunit;
+
+public class J30_CraftingTests : EngineTest
+{
+    // Picks the item off the HUD's inventory bar (a click) and drops it on the crafting table through UICamera.
+    static void DropOnTable(CraftingArea table, string itemKey)
+    {
+        var barItem = Object.FindObjectsOfType<UIInventoryBarItem>().First(b => b.UIUserItem.UserItem != null && b.UIUserItem.UserItem.ItemKey == itemKey);
+        UICamera.Notify(barItem.gameObject, "OnPress", true);
+        UICamera.Notify(barItem.gameObject, "OnPress", false);
+        UICamera.Notify(table.gameObject, "OnDrop", barItem.gameObject);
+        EngineStandIn.Tick(GameBoot.Frame);
+    }
+
+    // The item changes of one transaction: "key=amount" for each package item.
+    static string[] PackageChanges(ISFSObject transaction)
+    {
+        return transaction.GetSFSArray("elements").Cast<ISFSObject>().Where(e => e.ContainsKey("ITEM_CHANGES"))
+            .SelectMany(e => e.GetSFSArray("ITEM_CHANGES").Cast<ISFSObject>())
+            .Select(c => c.GetUtfString("ITEM_KEY") + "=" + c.GetInt("COUNT")).ToArray();
+    }
+
+    [Fact]
+    public void J30_dropping_the_ingredients_and_aether_on_the_table_crafts_the_item_in_one_transaction()
+    {
+        RoomHost.EnterDefaultRoom();
+        UICraftingPanel panel = J29_CraftingBookTests.OpenCraftingTable();
+        UICamera.Notify(panel.GetComponentInChildren<CraftSelectedButton>().gameObject, "OnPress", false);
+        CraftingArea table = panel.CraftingArea;
+
+        DropOnTable(table, "ITM_Spring");
+        Assert.Empty(table.ItemsInPot);
+        DropOnTable(table, "ITM_Cog");
+        DropOnTable(table, "ITM_Spring");
+
+        UICamera.hoveredObject = table.gameObject;
+        UICamera.Notify(UIGamePanelManager.Instance.TheHUD.UIAetherMeter.gameObject, "OnPress", true);
+        GameBoot.RunUntil(() => table.isReady, 2f);
+
+        table.anim.Play("ANM__HammerTimeReady");
+        GameBoot.RunUntil(() => table.HammerTimePanel.activeSelf, 2f);
+        int sent = GameServerStandIn.ExtensionRequests.Count;
+        GameBoot.RunUntil(() =>
+        {
+            UICamera.Notify(table.gameObject, "OnClick", null);
+            return GameServerStandIn.ExtensionRequests.Skip(sent).Any(r => r.Cmd == "UPDATE_USER_TRANSACTION");
+        }, 5f);
+
+        var transaction = GameServerStandIn.ExtensionRequests.Skip(sent).First(r => r.Cmd == "UPDATE_USER_TRANSACTION");
+        Assert.Equal(new[] { "CUR_Aether=-5", "ITM_Cog=-3", "ITM_Lantern=1", "ITM_Spring=-1" }, PackageChanges(transaction.Params).OrderBy(c => c).ToArray());
+        Assert.Equal(4, ItemManager.Instance.GetUserItem("ITM_Cog").Count);
+        Assert.Equal(1, ItemManager.Instance.GetUserItem("ITM_Lantern").Count);
+    }
+}
