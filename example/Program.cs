@@ -17,6 +17,8 @@ static class Program
         string password = args.Length > 1 ? args[1] : "";
         float seconds = args.Length > 2 ? float.Parse(args[2]) : 60f;
 
+        RoomTour.Prepare();
+        ItemTour.Prepare();
         SceneManager.sceneLoaded += (scene, mode) => Host.CreateSceneObjects(scene.name);
         SceneManager.LoadScene(Host.LoginScene);
 
@@ -44,6 +46,8 @@ static class Program
             {
                 EngineStandIn.Run(2f);
                 Console.WriteLine("In room " + GameCore.Instance.CurrentRoomObject.RoomKey + " as " + GameCore.Instance.Username);
+                RoomTour.Run();
+                ItemTour.Run();
                 return 0;
             }
         }
