@@ -171,7 +171,6 @@ namespace Sfs2X.Entities.Managers
         internal readonly Dictionary<int, User> Users = new Dictionary<int, User>();
         public User GetUserById(int id) => Users.TryGetValue(id, out var u) ? u : null;
         public User GetUserByName(string name) => Users.Values.FirstOrDefault(u => u.Name == name);
-        public List<User> GetUserList() => Users.Values.ToList();
     }
 
     public class SFSRoomManager

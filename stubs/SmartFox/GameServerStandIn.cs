@@ -1,4 +1,4 @@
-// Stand-in for the game's server (not rebuilt): the in-process peer of the SmartFox client and the web handler WWW/UnityWebRequest call.
+// Stand-in for the game's server (not rebuilt): the in-process peer of the SmartFox client and the web handler WWW calls.
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -147,11 +147,6 @@ public static class GameServerStandIn
         PublicMessage(p, room == null ? p.Rooms.LastOrDefault() : (SFSRoom)GetRoom(room), message, null);
     }
 
-    public static void SendObjectMessage(string userName, ISFSObject obj)
-    {
-        var p = PeerOf(userName);
-        ObjectMessage(p, p.Rooms.LastOrDefault(), obj, null);
-    }
 
     // Pushes an extension response to one user, or to every logged-in user when userName is null.
     public static void SendExtension(string cmd, ISFSObject prms, string userName = null)

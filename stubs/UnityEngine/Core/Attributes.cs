@@ -1,4 +1,4 @@
-// Stand-in for Unity's script attributes (UnityEngine, UnityEngine.Serialization) and UnityEngine.Assertions.Assert.
+// Stand-in for Unity's script attributes (UnityEngine, UnityEngine.Serialization) and a marker for UnityEngine.Assertions.
 using System;
 
 namespace UnityEngine
@@ -31,10 +31,6 @@ namespace UnityEngine.Serialization
 
 namespace UnityEngine.Assertions
 {
-    public static class Assert
-    {
-        public static void IsTrue(bool condition, string message = null) { if (!condition) throw new AssertionException(message ?? "Assertion failed. Value was False"); }
-        public static void IsNotNull(object value, string message = null) { if (value == null || value is Object o && !o) throw new AssertionException(message ?? "Assertion failed. Value was Null"); }
-    }
-    public class AssertionException : Exception { public AssertionException(string message) : base(message) { } }
+    // src imports UnityEngine.Assertions (UIChatBox) but uses nothing from it.
+    public static class NamespaceMarker { }
 }

@@ -51,8 +51,6 @@ namespace UnityEngine
             else if (!pressed && held.Remove(key)) up.Add(key);
         }
         public static void SetMouseButton(int button, bool pressed) => SetKey(KeyCode.Mouse0 + button, pressed);
-        public static void SetAxis(string axisName, float value) => axes[axisName] = value;
-        public static void SetTouches(params Touch[] touches) { touchList.Clear(); touchList.AddRange(touches); }
 
         // ---- script side ----
         public static bool GetKey(KeyCode key) => held.Contains(key);
@@ -65,8 +63,6 @@ namespace UnityEngine
         public static bool GetMouseButtonDown(int button) => down.Contains(KeyCode.Mouse0 + button);
         public static bool GetMouseButtonUp(int button) => up.Contains(KeyCode.Mouse0 + button);
         public static float GetAxis(string axisName) => axes.TryGetValue(axisName, out var v) ? v : 0f;
-        public static bool anyKey => held.Count > 0;
-        public static bool anyKeyDown => down.Count > 0;
         public static Touch[] touches => touchList.ToArray();
         public static int touchCount => touchList.Count;
         public static Touch GetTouch(int index) => touchList[index];

@@ -13,7 +13,6 @@ namespace UnityEngine.SceneManagement
         internal readonly int handle;
         internal Scene(int handle) { this.handle = handle; }
         public string name => SceneManager.Get(handle)?.name;
-        public bool isLoaded => SceneManager.Get(handle) != null;
         public bool IsValid() => SceneManager.Get(handle) != null;
         public GameObject[] GetRootGameObjects() { int me = handle; return GameObject.all.Where(g => !g.destroyed && !g.asset && !g.building && g.transform.parent == null && g.sceneHandle == me).ToArray(); }
         public bool Equals(Scene other) => handle == other.handle;
@@ -70,7 +69,6 @@ namespace UnityEngine.SceneManagement
                     scenes.Clear();
                     scenes.Add(scene);
                     active = scene.handle;
-                    Time.levelLoadTime = Time.time;
                     foreach (var e in gone) sceneUnloaded?.Invoke(new Scene(e.handle));
                     activeSceneChanged?.Invoke(old, new Scene(scene.handle));
                 }

@@ -10,14 +10,12 @@ namespace UnityEngine
     {
         static float scaledDelta;
         internal static bool inFixedStep;
-        internal static float levelLoadTime;
         public static float time { get; private set; }
         public static float deltaTime => inFixedStep ? fixedDeltaTime : scaledDelta;
         public static float smoothDeltaTime => scaledDelta;
         public static float unscaledTime { get; private set; }
         public static float unscaledDeltaTime { get; private set; }
         public static float realtimeSinceStartup { get; private set; }
-        public static float timeSinceLevelLoad => time - levelLoadTime;
         public static float timeScale { get; set; } = 1f;
         public static float fixedDeltaTime { get; set; } = 0.02f;
         public static int frameCount { get; private set; }
@@ -30,7 +28,7 @@ namespace UnityEngine
         }
         internal static void Reset()
         {
-            time = unscaledTime = unscaledDeltaTime = realtimeSinceStartup = scaledDelta = levelLoadTime = 0f;
+            time = unscaledTime = unscaledDeltaTime = realtimeSinceStartup = scaledDelta = 0f;
             frameCount = 0; timeScale = 1f; fixedDeltaTime = 0.02f; inFixedStep = false;
         }
     }

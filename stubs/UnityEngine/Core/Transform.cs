@@ -69,7 +69,6 @@ namespace UnityEngine
         public int childCount => children.Count;
         public Transform GetChild(int index) => children[index];
         public IEnumerator GetEnumerator() => children.ToArray().GetEnumerator();
-        public bool IsChildOf(Transform parent) { for (var t = this; t != null; t = t.parentT) if (t == parent) return true; return false; }
 
         public void SetParent(Transform p) => SetParent(p, true);
         public void SetParent(Transform p, bool worldPositionStays) => Reparent(p, worldPositionStays, true);
@@ -92,7 +91,6 @@ namespace UnityEngine
                 foreach (var c in g.components.ToArray()) EngineCore.CallIfPresent(c, "OnTransformParentChanged");
             EngineCore.RefreshTree(go);
         }
-        public void DetachChildren() { foreach (var c in children.ToArray()) c.SetParent(null, true); }
 
         public Transform Find(string name)
         {
@@ -107,14 +105,11 @@ namespace UnityEngine
         }
 
         List<Transform> Siblings => parentT != null ? parentT.children : null;
-        public int GetSiblingIndex() => Siblings?.IndexOf(this) ?? 0;
         public void SetSiblingIndex(int index)
         {
             var s = Siblings; if (s == null) return;
             s.Remove(this);
             s.Insert(Mathf.Clamp(index, 0, s.Count), this);
         }
-        public void SetAsFirstSibling() => SetSiblingIndex(0);
-        public void SetAsLastSibling() => SetSiblingIndex(int.MaxValue);
     }
 }

@@ -45,7 +45,6 @@ namespace UnityEngine
         public static float Clamp01(float v) => v < 0f ? 0f : v > 1f ? 1f : v;
         public static float Lerp(float a, float b, float t) => a + (b - a) * Clamp01(t);
         public static float LerpUnclamped(float a, float b, float t) => a + (b - a) * t;
-        public static float InverseLerp(float a, float b, float v) => a != b ? Clamp01((v - a) / (b - a)) : 0f;
         public static float Repeat(float t, float length) => Clamp(t - Floor(t / length) * length, 0f, length);
         public static float PingPong(float t, float length) { t = Repeat(t, length * 2f); return length - Abs(t - length); }
         public static float DeltaAngle(float current, float target) { var d = Repeat(target - current, 360f); return d > 180f ? d - 360f : d; }
@@ -67,13 +66,6 @@ namespace UnityEngine
             float res = target + (change + temp) * e;
             if (orig - cur > 0f == res > orig) { res = orig; vel = (res - orig) / dt; }
             return res;
-        }
-        public static bool IsPowerOfTwo(int v) => v > 0 && (v & (v - 1)) == 0;
-        public static int ClosestPowerOfTwo(int v)
-        {
-            if (v <= 1) return 1;
-            int hi = 1; while (hi < v) hi <<= 1;
-            return hi - v <= v - (hi >> 1) ? hi : hi >> 1;
         }
 
         // Classic gradient noise on the integer lattice; values stay within about [0, 1].
@@ -114,10 +106,6 @@ namespace UnityEngine
         public static Vector2 insideUnitCircle
         {
             get { Vector2 v; do v = new Vector2(Range(-1f, 1f), Range(-1f, 1f)); while (v.sqrMagnitude > 1f); return v; }
-        }
-        public static Vector3 onUnitSphere
-        {
-            get { Vector3 v; do v = insideUnitSphere; while (v.sqrMagnitude < 1e-6f); return v.normalized; }
         }
         public static Quaternion rotation
         {

@@ -249,5 +249,6 @@ namespace UnityEngine
 
 namespace UnityEngine.Animations
 {
-    [Flags] public enum Axis { None = 0, X = 1, Y = 2, Z = 4 }
+    // src imports UnityEngine.Animations but uses nothing from it.
+    public static class NamespaceMarker { }
 }

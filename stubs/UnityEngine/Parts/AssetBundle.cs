@@ -27,17 +27,10 @@ namespace UnityEngine
             loaded.Add(b);
             return b;
         }
-        public static AssetBundleCreateRequest LoadFromFileAsync(string path)
-        {
-            var r = new AssetBundleCreateRequest { assetBundle = LoadFromFile(path) };
-            r.SetDone();
-            return r;
-        }
 
         static string AssetName(string file) { var n = Path.GetFileName(file); return n.EndsWith(".view.xml", StringComparison.OrdinalIgnoreCase) ? n.Substring(0, n.Length - 9) : Path.GetFileNameWithoutExtension(n); }
         string Relative(string file) => (Directory.Exists(root) ? Path.GetRelativePath(root, file) : Path.GetFileName(file)).Replace('\\', '/').ToLowerInvariant();
 
-        public string[] GetAllAssetNames() => files.Select(Relative).ToArray();
         public bool Contains(string name) => FindFile(name) != null;
         // By asset name (file name without extension) or by path inside the bundle, case-insensitive.
         string FindFile(string name)
@@ -65,7 +58,6 @@ namespace UnityEngine
             return p;
         }
 
-        public Object mainAsset => files.Length == 1 ? Load(files[0], typeof(Object)) : null;
         public Object LoadAsset(string name) => LoadAsset(name, typeof(Object));
         public T LoadAsset<T>(string name) where T : Object => LoadAsset(name, typeof(T)) as T;
         public Object LoadAsset(string name, Type type) { var f = FindFile(name); return f == null ? null : Load(f, type ?? typeof(Object)); }
@@ -82,11 +74,6 @@ namespace UnityEngine
             loaded.Remove(this);
             Destroy(this);
         }
-    }
-
-    public class AssetBundleCreateRequest : AsyncOperation
-    {
-        public AssetBundle assetBundle { get; internal set; }
     }
 
     public class AssetBundleRequest : AsyncOperation

@@ -67,10 +67,6 @@ namespace UnityEngine
 
 namespace UnityEngine.Audio
 {
-    public class AudioMixer : Object
-    {
-        readonly Dictionary<string, float> exposed = new Dictionary<string, float>();
-        public bool SetFloat(string name, float value) { exposed[name] = value; return true; }
-        public bool GetFloat(string name, out float value) => exposed.TryGetValue(name, out value);
-    }
+    // src imports UnityEngine.Audio but uses nothing from it.
+    public static class NamespaceMarker { }
 }

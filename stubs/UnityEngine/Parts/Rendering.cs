@@ -273,5 +273,6 @@ namespace UnityEngine
 
 namespace UnityEngine.Rendering
 {
-    public enum ShadowCastingMode { Off = 0, On = 1, TwoSided = 2, ShadowsOnly = 3 }
+    // src imports UnityEngine.Rendering but uses nothing from it.
+    public static class NamespaceMarker { }
 }

@@ -1,4 +1,4 @@
-// Stand-in for Unity's WWW, WWWForm and UnityWebRequest (UnityEngine, UnityEngine.Networking): file: URLs read the file,
+// Stand-in for Unity's WWW and WWWForm (UnityEngine): file: URLs read the file,
 // every other URL goes to the game server stand-in (GameServerStandIn.HandleWeb); a request is done one frame after it starts.
 using System;
 using System.Collections.Generic;
@@ -102,80 +102,5 @@ namespace UnityEngine
     }
 }
 
-namespace UnityEngine.Networking
-{
-    public class DownloadHandler : IDisposable
-    {
-        internal byte[] bytes = new byte[0];
-        public byte[] data => bytes;
-        public string text => WebStandIn.Text(bytes);
-        public void Dispose() { }
-    }
-    public class DownloadHandlerBuffer : DownloadHandler { }
-
-    public class UploadHandler : IDisposable
-    {
-        internal byte[] bytes;
-        public byte[] data => bytes;
-        public string contentType { get; set; }
-        public void Dispose() { }
-    }
-    public class UploadHandlerRaw : UploadHandler { public UploadHandlerRaw(byte[] data) { bytes = data; } }
-
-    public class UnityWebRequestAsyncOperation : AsyncOperation
-    {
-        internal int frame;
-        public UnityWebRequest webRequest { get; internal set; }
-        public override bool isDone { get { if (Time.frameCount != frame) SetDone(); return base.isDone; } }
-    }
-
-    public class UnityWebRequest : IDisposable
-    {
-        public enum Result { InProgress, Success, ConnectionError, ProtocolError, DataProcessingError }
-        public const string kHttpVerbGET = "GET", kHttpVerbPOST = "POST";
-
-        readonly Dictionary<string, string> requestHeaders = new Dictionary<string, string>();
-        UnityWebRequestAsyncOperation operation;
-        int status = -1;
-
-        public string url { get; set; }
-        public string method { get; set; } = kHttpVerbGET;
-        public DownloadHandler downloadHandler { get; set; }
-        public UploadHandler uploadHandler { get; set; }
-        public UnityWebRequest() { }
-        public UnityWebRequest(string url, string method = kHttpVerbGET) { this.url = url; this.method = method; }
-        public UnityWebRequest(string url, string method, DownloadHandler downloadHandler, UploadHandler uploadHandler) : this(url, method)
-        {
-            this.downloadHandler = downloadHandler; this.uploadHandler = uploadHandler;
-        }
-
-        public static UnityWebRequest Get(string uri) => new UnityWebRequest(uri, kHttpVerbGET, new DownloadHandlerBuffer(), null);
-        public static UnityWebRequest Post(string uri, string postData) => Post(uri, Encoding.UTF8.GetBytes(postData ?? ""), "application/x-www-form-urlencoded");
-        public static UnityWebRequest Post(string uri, WWWForm formData)
-        {
-            var r = Post(uri, formData.data, null);
-            foreach (var h in formData.headers) r.SetRequestHeader(h.Key, h.Value);
-            return r;
-        }
-        static UnityWebRequest Post(string uri, byte[] body, string contentType) =>
-            new UnityWebRequest(uri, kHttpVerbPOST, new DownloadHandlerBuffer(), new UploadHandlerRaw(body) { contentType = contentType });
-
-        public void SetRequestHeader(string name, string value) => requestHeaders[name] = value;
-
-        public UnityWebRequestAsyncOperation SendWebRequest()
-        {
-            if (operation != null) throw new InvalidOperationException("UnityWebRequest has already been sent.");
-            status = WebStandIn.Send(method, url, uploadHandler?.data, out var response);
-            if (downloadHandler != null) downloadHandler.bytes = response;
-            return operation = new UnityWebRequestAsyncOperation { webRequest = this, frame = Time.frameCount };
-        }
-
-        public bool isDone => operation != null && operation.isDone;
-        public long responseCode => isDone && status > 0 ? status : 0;
-        public Result result => !isDone ? Result.InProgress : status == 0 ? Result.ConnectionError : status >= 400 ? Result.ProtocolError : Result.Success;
-        public bool isNetworkError => result == Result.ConnectionError;
-        public bool isHttpError => result == Result.ProtocolError;
-        public string error => isDone ? WebStandIn.Error(status) : null;
-        public void Dispose() { }
-    }
-}
+// src imports UnityEngine.Networking (UIChatBox) but uses nothing from it.
+namespace UnityEngine.Networking { public static class NamespaceMarker { } }

@@ -17,7 +17,7 @@ namespace InteractionSystem.Triggers
                 {
                     Item.ItemManager.Instance.UpdateItem("CUR_Aether", userItem.Count - AmountNeeded);
                  
-                    QuestSystem.QuestEvent questEvent = new QuestSystem.QuestEvent("AetherUsed", null);
+                    QuestSystem.QuestEvent questEvent = new QuestSystem.QuestEvent("AetherUsed");
                     questEvent.parameters["amount"] = AmountNeeded;
                     QuestSystem.QuestManager.Instance.ProcessEvent(questEvent);
                 }

@@ -117,7 +117,7 @@ public class Prop : MonoBehaviour {
         if (isUserSaved)
             PropManager.Instance.UpdateCachedProp(this);
 
-        var propActiveChangeEvent = new QuestEvent("PropChangeActive", null);
+        var propActiveChangeEvent = new QuestEvent("PropChangeActive");
         propActiveChangeEvent.Path = Path;
         propActiveChangeEvent.parameters["isActive"] = isActive;
         QuestManager.Instance.ProcessEvent(propActiveChangeEvent);
@@ -134,7 +134,7 @@ public class Prop : MonoBehaviour {
         if (isUserSaved)
             PropManager.Instance.UpdateCachedProp(this);
 
-        var propActiveChangeEvent = new QuestEvent("PropChangeState", null);
+        var propActiveChangeEvent = new QuestEvent("PropChangeState");
         propActiveChangeEvent.Path = Path;
         propActiveChangeEvent.parameters["state"] = stateName;
         QuestManager.Instance.ProcessEvent(propActiveChangeEvent);
