@@ -34,6 +34,23 @@ public class J02_LoginTests : EngineTest
         Assert.True(menu.transform.Find("Pages/Login/LoginButton").GetComponent<UIButton>().isEnabled);
         Assert.Equal((int)PageType.Login, menu.Pages.CurrentPage);
     }
+
+    [Fact]
+    public void J02_AnOutOfDateClientRefusedByTheServerShowsTheUpdateNotice()
+    {
+        GameServerStandIn.RefuseLogin("ann", "ERROR_CLIENT_VERSION");
+        MainMenu menu = LoginScreen.Open();
+        LoginScreen.Type(menu, "Pages/Login/Username", "Ann");
+        LoginScreen.Type(menu, "Pages/Login/Password", "secret");
+        LoginScreen.Click(menu, "Pages/Login/LoginButton");
+        GameBoot.RunUntil(() => menu.GetComponentInChildren<GenericNotificationPanel>() != null);
+
+        GenericNotificationPanel notice = menu.GetComponentInChildren<GenericNotificationPanel>();
+        Assert.Equal(GameStatus.NeedsUpdate, GameCore.Instance.Status);
+        Assert.Equal("UPDATE NEEDED", notice.transform.Find("Title").GetComponent<UILabel>().text);
+        UICamera.Notify(notice.transform.Find("Button").gameObject, "OnClick", null);
+        Assert.Contains(GameCore.Instance.gameVersion.aetherlightWebUrl, EngineStandIn.OpenedUrls);
+    }
 }
 
 // The login scene as the host creates it (MainMenu and its widgets from their view), and a person's typing and clicks.

@@ -1,4 +1,5 @@
 using Sfs2X.Entities.Data;
+using UnityEngine;
 using Xunit;
 
 public class J03_SignupTests : EngineTest
@@ -67,5 +68,31 @@ public class J03_SignupTests : EngineTest
         LoginScreen.Click(menu, "Pages/Activate/ActivateButton");
         LoginScreen.WaitForPage(menu, PageType.Login);
         Assert.Equal("A1B2C3", code);
+    }
+
+    [Fact]
+    public void J03_ForgotPasswordSendsTheNameAndShowsTheFailureThenTheSuccess()
+    {
+        MainMenu menu = LoginScreen.Open();
+        LoginScreen.Click(menu, "Pages/Login/ForgotPasswordLink");
+        LoginScreen.WaitForPage(menu, PageType.ForgotPassword);
+        LoginScreen.Type(menu, "Pages/ForgotPassword/Username", "Nova");
+        LoginScreen.Click(menu, "Pages/ForgotPassword/SendButton");
+        GameBoot.RunUntil(() => LoginScreen.Message(menu).text == "Password reset failed");
+        Assert.Equal(Color.red, LoginScreen.Message(menu).color);
+
+        string sent = null;
+        GameServerStandIn.OnWeb("/user/reset-request", (method, url, body) =>
+        {
+            sent = method + " " + System.Text.Encoding.UTF8.GetString(body);
+            return (200, "{}");
+        });
+        LoginScreen.Click(menu, "Pages/ForgotPassword/SendButton");
+        GameBoot.RunUntil(() => menu.GetComponentInChildren<GenericNotificationPanel>() != null);
+        Assert.Equal("POST {\"username\":\"nova\"}", sent);
+        GenericNotificationPanel notice = menu.GetComponentInChildren<GenericNotificationPanel>();
+        Assert.Equal("SUCCESS", notice.transform.Find("Title").GetComponent<UILabel>().text);
+        UICamera.Notify(notice.transform.Find("Button").gameObject, "OnClick", null);
+        LoginScreen.WaitForPage(menu, PageType.Login);
     }
 }

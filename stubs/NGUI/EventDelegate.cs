@@ -65,8 +65,11 @@ public class EventDelegate
             if (v == null && ps[i].ParameterType.IsValueType) v = Activator.CreateInstance(ps[i].ParameterType);
             args[i] = v;
         }
-        try { method.Invoke(target, args); }
+        object result = null;
+        try { result = method.Invoke(target, args); }
         catch (TargetInvocationException e) { System.Runtime.ExceptionServices.ExceptionDispatchInfo.Capture(e.InnerException).Throw(); }
+        // A method that is a coroutine runs as one on its target.
+        if (result is System.Collections.IEnumerator routine) target.StartCoroutine(routine);
         return true;
     }
 
