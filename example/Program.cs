@@ -3,6 +3,7 @@
 // pumps frames, types the name and password given into the login page and clicks through to the
 // game; the game's own Debug.Log lines show what happens.
 //   dotnet run --project example -- <name> <password> [seconds]
+// (or the stress bots' start, example/StressBots.cs: dotnet run --project example -- --bots <name> ...)
 using System;
 using UnityEngine;
 using UnityEngine.SceneManagement;
@@ -13,6 +14,10 @@ static class Program
 
     static int Main(string[] args)
     {
+        if (args.Length > 0 && args[0] == "--bots")
+        {
+            return StressBots.Run(args);
+        }
         string name = args.Length > 0 ? args[0] : "";
         string password = args.Length > 1 ? args[1] : "";
         float seconds = args.Length > 2 ? float.Parse(args[2]) : 60f;

@@ -1,42 +1,14 @@
-using System.Collections.Generic;
 using System.Linq;
-using Sfs2X.Entities.Data;
 using UnityEngine;
 using Xunit;
 
+// Through the stress bots' start (example/StressBots.cs): the host's objects, the game's settings and data.
 public class J56_StressBotTests : EngineTest
 {
-    // The bots' host: counts what its bots report through actionCount.
-    class BotCounter : MonoBehaviour
-    {
-        public readonly List<string> actions = new List<string>();
-        void actionCount(string action) { actions.Add(action); }
-    }
-
     [Fact]
     public void J56_Bot_logs_in_enters_a_room_moves_dresses_and_chats()
     {
-        GameServerStandIn.OnExtension("GET_ITEM_DEFINITIONS", (p, u) =>
-        {
-            var items = SFSArray.NewInstance();
-            foreach (string key in new[] { "HAIR_Urchin", "HEAD_Normal", "HAT_Tricorn", "MASK_Goggles", "BODY_StarterRags" })
-                items.AddUtfString("<item key=\"" + key + "\" cat=\"Clothes\" max=\"1\"><name>" + key + "</name></item>");
-            var answer = new SFSObject();
-            answer.PutUtfString("RESULT_CODE", "OK");
-            answer.PutSFSArray("ITEMS", items);
-            return answer;
-        });
-        var host = new GameObject("StressBots").AddComponent<BotCounter>();
-        var bot = new GameObject("Bot").AddComponent<StressBot>();
-        bot.transform.SetParent(host.transform);
-
-        bot.Initialize("bot1", "secret", new StressBotData
-        {
-            chatPercent = 1f,
-            roomPercent = 0f,
-            gameVersion = GameVersion.LoadFromResources(),
-            servers = new List<GameServer> { new GameServer("Local", "game-server-stand-in", 9933, 0) }
-        });
+        StressBots host = StressBots.StartBots(new[] { "bot1" }, 1f, 0f)[0];
         GameBoot.RunUntil(() => host.actions.Contains("shrug"), 20f);
 
         Assert.Equal(new[] { "initialiseSmartFox", "connect_attempt", "connect", "login_attempt", "login", "room_attempt", "room" },
@@ -44,7 +16,21 @@ public class J56_StressBotTests : EngineTest
         var user = GameServerStandIn.GetUser("bot1");
         Assert.Contains(new[] { "NML_Workshop", "NML_BeachEngine" }, room => GameServerStandIn.GetRoom(room).ContainsUser(user));
         Assert.True(user.ContainsVariable("x") && user.ContainsVariable("avatar"));
+        Assert.Contains("MASK_Goggles", user.GetVariable("avatar").GetStringValue());
         Assert.Contains(GameServerStandIn.ExtensionRequests, r => r.Cmd == "CHAT_MESSAGE" && r.User == "bot1"
             && r.Params.GetUtfString("MESSAGE") == "Chuck Norris Rocks!");
+    }
+
+    [Fact]
+    public void J56_Unrecognised_bot_logs_in_to_the_login_zone_and_registers()
+    {
+        GameServerStandIn.RefuseLogin("bot2", StressBotData.ERROR_NOT_RECOGNISED);
+        StressBots host = StressBots.StartBots(new[] { "bot2" }, 1f, 0f)[0];
+        GameBoot.RunUntil(() => host.actions.Contains("register_attempt"), 5f);
+        EngineStandIn.Run(1f);
+
+        Assert.Equal(new[] { "login_attempt", "login_attempt", "register_attempt" }, host.actions.Skip(3));
+        Assert.Contains(GameServerStandIn.ExtensionRequests, r => r.Cmd == "USER_REGISTRATION" && r.User == "bot2"
+            && r.Params.GetUtfString("USERNAME") == "bot2");
     }
 }

@@ -214,7 +214,7 @@ public static class GameServerStandIn
         string zone = r.ZoneName ?? c.Config?.Zone ?? Lobby;
         string name = string.IsNullOrEmpty(r.UserName) ? "Guest#" + (nextUserId + 1) : r.UserName;
         string error = existing != null ? "You are already logged in" :
-            refusedLogins.TryGetValue(name, out var refused) ? refused :
+            zone == Lobby && refusedLogins.TryGetValue(name, out var refused) ? refused :
             peers.Any(x => x.User.Name == name && x.Zone == zone) ? "User " + name + " is already logged in" : null;
         if (error != null) { c.Post(() => c.Dispatch(SFSEvent.LOGIN_ERROR, "errorMessage", error, "errorCode", (short)(existing != null ? 1 : 2))); return; }
 
