@@ -67,5 +67,7 @@ public class J03_SignupTests : EngineTest
         LoginScreen.Click(menu, "Pages/Activate/ActivateButton");
         LoginScreen.WaitForPage(menu, PageType.Login);
         Assert.Equal("A1B2C3", code);
+        UnityEngine.EngineStandIn.Run(2f);
+        Assert.True(menu.transform.Find("Pages/Login").gameObject.activeSelf, "the login page stays");
     }
 }

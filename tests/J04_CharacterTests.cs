@@ -48,6 +48,7 @@ public class J04_CharacterTests : EngineTest
             answer.PutInt("SLOT", 1);
             return answer;
         });
+        GameBoot.HostRoomScenes();
         MainMenu menu = LoginScreen.LogIn("Ann");
         GameBoot.RunUntil(() => Item.ItemManager.Instance.IsUserItemsReady); // their answers are in before the page sends its own
         LoginScreen.Click(menu, "Pages/CharacterSelect/NewButton");
@@ -60,6 +61,11 @@ public class J04_CharacterTests : EngineTest
         Assert.Equal("Nova", created.GetUtfString("FIRSTNAME"));
         Assert.Equal("Nova " + MainMenu.lastName, LoginScreen.Text(menu, "Pages/CharacterSelect/Slot2/Name/Label"));
         Assert.Equal("ann_1", MainMenu.characters[1]);
+
+        LoginScreen.Click(menu, "Pages/CharacterSelect/Slot2");
+        LoginScreen.Click(menu, "Pages/CharacterSelect/PlayButton");
+        GameBoot.RunUntil(() => GameCore.Instance.CurrentRoomObject != null && GameCore.Instance.CurrentRoomObject.IsReady, 60f);
+        Assert.Equal("ann_1", GameCore.Instance.LocalUser.Name);
     }
 
     static ISFSObject Character(string username, string name, int level, StatsManager.Profession profession)

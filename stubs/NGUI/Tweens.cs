@@ -166,7 +166,7 @@ public abstract class UITweener : MonoBehaviour
     public virtual void SetStartToCurrentValue() { }
     public virtual void SetEndToCurrentValue() { }
 
-    // Gets (or adds) the tween of type T on go and starts it over the duration.
+    // Gets (or adds) the tween of type T on go and starts it afresh over the duration (earlier onFinished callbacks dropped).
     public static T Begin<T>(GameObject go, float duration) where T : UITweener
     {
         T comp = null;
@@ -179,6 +179,7 @@ public abstract class UITweener : MonoBehaviour
         comp.mAmountPerDelta = Mathf.Abs(AmountFor(duration));
         comp.style = Style.Once;
         comp.animationCurve = new AnimationCurve(new Keyframe(0f, 0f, 0f, 1f), new Keyframe(1f, 1f, 1f, 0f));
+        comp.onFinished.Clear();
         comp.enabled = true;
         return comp;
     }
