@@ -49,7 +49,9 @@ static class RoomTour
         Until(() => UnityEngine.Object.FindObjectOfType<UIChatPanel>() != null, 1f);
         UIChatPanel chat = UnityEngine.Object.FindObjectOfType<UIChatPanel>();
         chat.chatInput.value = "Hello there";
-        chat.chatInput.Submit();
+        Input.SetKey(KeyCode.Return, true);
+        EngineStandIn.Tick(1f / 30f);
+        Input.SetKey(KeyCode.Return, false);
         GameServerStandIn.Say("ann", "TLK:Anyone here?");
         Until(() => UIChatBox.instance.textBox.text.Contains("Anyone here?"), 5f);
         Console.WriteLine("  chat box: " + UIChatBox.instance.textBox.text.Trim().Replace("\n", " | "));

@@ -11,16 +11,17 @@ public class J10_ChatTests : EngineTest
         GameServerStandIn.OnExtension("CHAT_MESSAGE", (p, u) => { GameServerStandIn.Say(u.Name, "TLK:" + p.GetUtfString("MESSAGE")); return null; });
         RoomHost.EnterDefaultRoom();
 
-        UIChatPanel chat = UIChatPanel.TryOpenChat(true);
+        PressReturn(); // opens the chat
+        UIChatPanel chat = UnityEngine.Object.FindObjectOfType<UIChatPanel>();
         chat.chatInput.value = "Hello there";
         Assert.Equal("11/100", chat.characterCounter.text);
-        chat.chatInput.Submit();
+        PressReturn();
         GameBoot.RunUntil(() => UIChatBox.instance.textBox.text.Contains("You say \"Hello there\""), 5f);
 
         // emote definitions (no loader fills them in this code) and the emote typed as a command
         UIChatBox.emotes["/wave"] = new UIChatBox.EmoteCommand { command = "/wave", FS1PNoTarget = "you wave.", TPNoTarget = "{0} waves." };
         UIChatPanel.TryOpenChat(true).chatInput.value = "/wave";
-        chat.chatInput.Submit();
+        PressReturn();
         GameBoot.RunUntil(() => UIChatBox.instance.textBox.text.Contains("You wave."), 5f);
 
         GameServerStandIn.AddUser("ann", "NML_Workshop");
@@ -30,5 +31,13 @@ public class J10_ChatTests : EngineTest
         GameBoot.RunUntil(() => UnityEngine.Object.FindObjectOfType<RemotePlayer>().transform.Find("Typing/Dots").gameObject.activeSelf, 5f);
         GameServerStandIn.Say("ann", "TLK:Anyone here?");
         GameBoot.RunUntil(() => UIChatBox.instance.textBox.text.Contains("Ann asks \"Anyone here?\""), 5f);
+    }
+
+    static void PressReturn()
+    {
+        UnityEngine.Input.SetKey(UnityEngine.KeyCode.Return, true);
+        UnityEngine.EngineStandIn.Tick(GameBoot.Frame);
+        UnityEngine.Input.SetKey(UnityEngine.KeyCode.Return, false);
+        UnityEngine.EngineStandIn.Tick(GameBoot.Frame);
     }
 }

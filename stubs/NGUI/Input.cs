@@ -215,6 +215,12 @@ public class UIInput : MonoBehaviour
 
     void Start() { UpdateLabel(); }
 
+    // Return (or keypad Enter) submits the selected input.
+    void Update()
+    {
+        if (isSelected && (Input.GetKeyDown(KeyCode.Return) || Input.GetKeyDown(KeyCode.KeypadEnter))) Submit();
+    }
+
     // Setting it trims to characterLimit, shows it on the label and fires onChange.
     public string value
     {
