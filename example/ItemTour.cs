@@ -80,8 +80,11 @@ static class ItemTour
             { "mob1", "<mob key='MOB_Automaton_1' name='Automaton' typeKey='MOB_Automaton'><trans><p x='5' y='0' z='5'/></trans></mob>" } });
         Mob mob = null;
         Until(() => (mob = UnityEngine.Object.FindObjectOfType<Mob>()) != null && mob.IsLoaded, 10f);
-        Console.WriteLine("Host: the player touches the automaton");
-        mob.SendMessage("OnTriggerStay", ExplorableRoomLogic.instance.localPlayer.GetComponent<Collider>()); // trigger physics is the host's part
+        Console.WriteLine("Host: alice clicks the ground at the automaton and walks into it");
+        Input.mousePosition = Camera.main.WorldToScreenPoint(mob.transform.position);
+        UICamera.Notify(UICamera.fallThrough, "OnPress", true);
+        EngineStandIn.Run(0.2f);
+        UICamera.Notify(UICamera.fallThrough, "OnPress", false);
         Until(() => (battleRoom = GameCore.Instance.SmartFox.LastJoinedRoom.Name) != "NML_Workshop", 30f);
         Console.WriteLine("Server: battle room " + battleRoom + ", round 1");
         GameServerStandIn.SetUserVariables(me, new Dictionary<string, object> { { "combatantId", MyId } });

@@ -40,17 +40,20 @@ public class J19_RuleMobTests : EngineTest
             { "mob1", "<mob key='MOB_Automaton_1' name='Automaton' typeKey='MOB_Automaton'><trans><p x='5' y='0' z='5'/></trans></mob>" } });
         Mob mob = null;
         GameBoot.RunUntil(() => (mob = Object.FindObjectOfType<Mob>()) != null && mob.IsLoaded);
-        // The touch is the physics message OnTriggerStay with the player's collider (the engine stand-in has no trigger physics).
-        var player = ExplorableRoomLogic.instance.localPlayer.GetComponent<Collider>();
+        LocalPlayer player = ExplorableRoomLogic.instance.localPlayer;
 
         CommandManager.Instance.ExecuteCommands("#ApplyRepel()");
         GameBoot.RunUntil(() => Mob.IsGlobalRepelApplied && !Requests.RequestManager.Instance.UserTransactionStack.HasTransactionInProgress);
-        mob.SendMessage("OnTriggerStay", player);
+        // a press on the ground at the mob, which NGUI delivers to its fall-through object, the player: he walks into it
+        Input.mousePosition = Camera.main.WorldToScreenPoint(mob.transform.position);
+        UICamera.Notify(UICamera.fallThrough, "OnPress", true);
+        EngineStandIn.Run(0.2f);
+        UICamera.Notify(UICamera.fallThrough, "OnPress", false);
+        GameBoot.RunUntil(() => Vector3.Distance(player.position, mob.transform.position) < 0.8f && !player.IsPathFinding, 10f);
+        EngineStandIn.Run(1f);
         Assert.False(mob.InBattle);
 
         CommandManager.Instance.ExecuteCommands("#RemoveRepel()");
-        GameBoot.RunUntil(() => !Mob.IsGlobalRepelApplied && !Requests.RequestManager.Instance.UserTransactionStack.HasTransactionInProgress);
-        mob.SendMessage("OnTriggerStay", player);
-        Assert.True(mob.InBattle);
+        GameBoot.RunUntil(() => mob.InBattle, 10f);
     }
 }

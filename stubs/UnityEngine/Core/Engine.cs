@@ -152,7 +152,9 @@ namespace UnityEngine
             Time.inFixedStep = true;
             RunUpdaters("FixedUpdate");
             RunCoroutines(Coroutine.Fixed);
+            Physics.Step();
             Time.inFixedStep = false;
+            Input.SendMouseEvents();
             RunUpdaters("Update");
             RunInvokes();
             RunCoroutines(Coroutine.NextFrame);

@@ -1,4 +1,5 @@
-// Stand-in for Unity's Input (UnityEngine): keys, mouse, axes and touches as the host sets them (Set* methods), with per-frame Down/Up edges.
+// Stand-in for Unity's Input (UnityEngine): keys, mouse, axes and touches as the host sets them (Set* methods), with per-frame Down/Up edges;
+// the engine's OnMouseDown/OnMouseUp messages from the mouse button.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -84,6 +85,32 @@ namespace UnityEngine
             return Enum.TryParse(name.Replace(" ", ""), true, out KeyCode k) ? k : KeyCode.None;
         }
 
+        // The engine's mouse messages: a left press over a collider that no NGUI widget has under the pointer sends OnMouseDown to it
+        // (to its body's object when it moves with one), seen from Camera.main; the release sends OnMouseUp to the same object.
+        static GameObject mouseTarget;
+        internal static void SendMouseEvents()
+        {
+            if (GetMouseButtonDown(0))
+            {
+                var cam = Camera.main;
+                var hover = UICamera.hoveredObject;
+                mouseTarget = null;
+                if (cam != null && (hover == null || hover == UICamera.fallThrough)
+                    && Physics.Raycast(cam.ScreenPointToRay(mousePosition), out var hit, cam.farClipPlane, cam.cullingMask & Physics.DefaultRaycastLayers))
+                {
+                    var body = hit.collider.Body;
+                    mouseTarget = body ? body.gameObject : hit.collider.gameObject;
+                    mouseTarget.SendMessage("OnMouseDown", SendMessageOptions.DontRequireReceiver);
+                }
+            }
+            if (GetMouseButtonUp(0) && mouseTarget)
+            {
+                var target = mouseTarget;
+                mouseTarget = null;
+                target.SendMessage("OnMouseUp", SendMessageOptions.DontRequireReceiver);
+            }
+        }
+
         internal static void EndFrame()
         {
             down.Clear(); up.Clear();
@@ -98,7 +125,7 @@ namespace UnityEngine
         internal static void Reset()
         {
             held.Clear(); down.Clear(); up.Clear(); axes.Clear(); touchList.Clear();
-            mousePosition = Vector3.zero;
+            mousePosition = Vector3.zero; mouseTarget = null;
         }
     }
 }

@@ -1,5 +1,7 @@
-// Stand-in for Unity's physics (UnityEngine): colliders and bodies hold their values (no simulation); raycasts test the enabled colliders' shapes.
+// Stand-in for Unity's physics (UnityEngine): colliders and bodies hold their values (no simulation); raycasts test the enabled colliders' shapes,
+// and each frame's physics step sends the trigger messages of the shapes that touch.
 using System.Collections.Generic;
+using System.Linq;
 
 namespace UnityEngine
 {
@@ -20,6 +22,16 @@ namespace UnityEngine
     {
         public bool enabled = true;
         public bool isTrigger;
+
+        // The shape's box in local space (none for a bare Collider), and the point of the shape nearest to a world point.
+        internal virtual Bounds? LocalBounds => null;
+        internal virtual Vector3 Nearest(Vector3 p)
+        {
+            var b = LocalBounds.Value;
+            return transform.localToWorldMatrix.MultiplyPoint3x4(Vector3.Max(b.min, Vector3.Min(b.max, transform.worldToLocalMatrix.MultiplyPoint3x4(p))));
+        }
+        // The body it moves with: a Rigidbody on its object or a parent.
+        internal Rigidbody Body => GetComponentInParent<Rigidbody>();
 
         // Local-space ray test against this collider's shape; t is the distance along the world ray.
         internal virtual bool LocalHit(Vector3 o, Vector3 d, out float t, out Vector3 localNormal) { t = 0f; localNormal = Vector3.zero; return false; }
@@ -59,6 +71,7 @@ namespace UnityEngine
     public class BoxCollider : Collider
     {
         public Vector3 center, size = Vector3.one;
+        internal override Bounds? LocalBounds => new Bounds(center, size);
         internal override bool LocalHit(Vector3 o, Vector3 d, out float t, out Vector3 n) => Slab(o, d, center - size * 0.5f, center + size * 0.5f, out t, out n);
     }
 
@@ -66,6 +79,10 @@ namespace UnityEngine
     {
         public Vector3 center;
         public float radius = 0.5f;
+        internal override Bounds? LocalBounds => new Bounds(center, Vector3.one * radius * 2f);
+        internal Vector3 WorldCenter => transform.TransformPoint(center);
+        internal float WorldRadius { get { var s = transform.lossyScale; return radius * Mathf.Max(Mathf.Abs(s.x), Mathf.Max(Mathf.Abs(s.y), Mathf.Abs(s.z))); } }
+        internal override Vector3 Nearest(Vector3 p) => WorldCenter + Vector3.ClampMagnitude(p - WorldCenter, WorldRadius);
         internal override bool LocalHit(Vector3 o, Vector3 d, out float t, out Vector3 n)
         {
             var oc = o - center;
@@ -82,6 +99,16 @@ namespace UnityEngine
     public class MeshCollider : Collider
     {
         public Mesh sharedMesh;
+        internal override Bounds? LocalBounds
+        {
+            get
+            {
+                if (sharedMesh == null || sharedMesh.vertices.Length == 0) return null;
+                var b = new Bounds(sharedMesh.vertices[0], Vector3.zero);
+                foreach (var v in sharedMesh.vertices) b.Encapsulate(v);
+                return b;
+            }
+        }
         internal override bool LocalHit(Vector3 o, Vector3 d, out float t, out Vector3 n)
         {
             t = float.PositiveInfinity; n = Vector3.zero;
@@ -132,6 +159,62 @@ namespace UnityEngine
                 if (c.Raycast(ray, out var h, maxDistance) && (!found || h.distance < hitInfo.distance)) { hitInfo = h; found = true; }
             }
             return found;
+        }
+
+        // The physics step's contacts, as Unity sends them: a pair of enabled shapes that touch, one a trigger and one moving with a
+        // Rigidbody (not both with the same one), gets OnTriggerEnter once, OnTriggerStay each step and OnTriggerExit when apart, on both
+        // sides (each collider's object and its body's object), with the other collider as the argument.
+        static readonly HashSet<(Collider, Collider)> touching = new HashSet<(Collider, Collider)>();
+        static Physics() { EngineStandIn.Resetting += touching.Clear; }
+        internal static void Step()
+        {
+            var colliders = Object.FindObjectsOfType<Collider>().Where(c => c.enabled && c.LocalBounds != null).Select(c => (c, body: c.Body)).ToArray();
+            var now = new HashSet<(Collider, Collider)>();
+            for (int i = 0; i < colliders.Length; i++)
+                for (int j = i + 1; j < colliders.Length; j++)
+                {
+                    var (a, ab) = colliders[i];
+                    var (b, bb) = colliders[j];
+                    if (!a || !b || !(a.isTrigger || b.isTrigger) || (ab == null && bb == null) || ab == bb || !Touch(a, b)) continue;
+                    var pair = a.GetInstanceID() < b.GetInstanceID() ? (a, b) : (b, a);
+                    now.Add(pair);
+                    Send(pair, touching.Contains(pair) ? "OnTriggerStay" : "OnTriggerEnter");
+                }
+            foreach (var pair in touching.Where(p => !now.Contains(p)).ToList())
+                if (pair.Item1 && pair.Item2 && pair.Item1.enabled && pair.Item2.enabled && pair.Item1.gameObject.activeInHierarchy && pair.Item2.gameObject.activeInHierarchy)
+                    Send(pair, "OnTriggerExit");
+            touching.Clear();
+            touching.UnionWith(now);
+        }
+
+        static void Send((Collider, Collider) pair, string message)
+        {
+            foreach (var (self, other) in new[] { pair, (pair.Item2, pair.Item1) })
+            {
+                if (!self || !other) return;
+                var body = self.Body;
+                self.gameObject.SendMessage(message, other, SendMessageOptions.DontRequireReceiver);
+                if (body && body.gameObject != self.gameObject) body.gameObject.SendMessage(message, other, SendMessageOptions.DontRequireReceiver);
+            }
+        }
+
+        // Spheres by their nearest points, other shapes by their world boxes.
+        static bool Touch(Collider a, Collider b)
+        {
+            if (b is SphereCollider) { var t = a; a = b; b = t; }
+            if (a is SphereCollider s) { var c = s.WorldCenter; return (b.Nearest(c) - c).sqrMagnitude <= s.WorldRadius * s.WorldRadius; }
+            Bounds wa = WorldBounds(a), wb = WorldBounds(b);
+            return wa.min.x <= wb.max.x && wb.min.x <= wa.max.x && wa.min.y <= wb.max.y && wb.min.y <= wa.max.y && wa.min.z <= wb.max.z && wb.min.z <= wa.max.z;
+        }
+
+        static Bounds WorldBounds(Collider c)
+        {
+            var b = c.LocalBounds.Value;
+            var m = c.transform.localToWorldMatrix;
+            var w = new Bounds(m.MultiplyPoint3x4(b.min), Vector3.zero);
+            for (int k = 1; k < 8; k++)
+                w.Encapsulate(m.MultiplyPoint3x4(new Vector3((k & 1) != 0 ? b.max.x : b.min.x, (k & 2) != 0 ? b.max.y : b.min.y, (k & 4) != 0 ? b.max.z : b.min.z)));
+            return w;
         }
     }
 
