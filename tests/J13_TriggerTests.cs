@@ -1,4 +1,5 @@
 using InteractionSystem.Triggers;
+using UnityEngine;
 using Xunit;
 
 public class J13_TriggerTests : EngineTest
@@ -22,5 +23,41 @@ public class J13_TriggerTests : EngineTest
         UnityEngine.EngineStandIn.Run(1f);
 
         Assert.Equal(cogs + 2, InteractionTest.Count("ITM_Cog"));
+    }
+
+    [Fact]
+    public void J13_ProximityTriggerRunsWhenThePlayerWalksInAndClickTriggerWhenTheMouseIsPressedOnIt()
+    {
+        Prop lever = InteractionTest.EnterRoom();
+        int cogs = InteractionTest.Count("ITM_Cog");
+        Volume<TriggerProximity>(lever, new Vector3(6, 0, 1), 2); // on the floor, where clicks go through it (Ignore Raycast)
+        var clickable = Volume<TriggerClick>(lever, new Vector3(0, 1, 1), 0);
+
+        // a press on the floor inside the volume, which NGUI delivers to its fall-through object, the player: he walks in
+        Input.mousePosition = Camera.main.WorldToScreenPoint(new Vector3(6, 0, 1));
+        UICamera.Notify(UICamera.fallThrough, "OnPress", true);
+        EngineStandIn.Run(0.2f);
+        UICamera.Notify(UICamera.fallThrough, "OnPress", false);
+        GameBoot.RunUntil(() => InteractionTest.Count("ITM_Cog") == cogs + 1, 10f);
+
+        Input.mousePosition = Camera.main.WorldToScreenPoint(clickable.transform.position);
+        Input.SetMouseButton(0, true);
+        EngineStandIn.Tick(GameBoot.Frame);
+        Input.SetMouseButton(0, false);
+        GameBoot.RunUntil(() => InteractionTest.Count("ITM_Cog") == cogs + 2, 5f);
+    }
+
+    // A level designer's trigger object under the prop's state: a box at a place that gives a cog.
+    static T Volume<T>(Prop prop, Vector3 position, int layer) where T : Trigger
+    {
+        var go = new GameObject(typeof(T).Name) { layer = layer };
+        go.transform.parent = prop.stateMachine.CurrentState.transform;
+        go.transform.position = position;
+        go.AddComponent<BoxCollider>();
+        var give = go.AddComponent<ActionGiveItem>();
+        give.ItemID = "ITM_Cog";
+        give.Amount = 1;
+        give.ShowPlayer = false;
+        return go.AddComponent<T>();
     }
 }
