@@ -8,14 +8,20 @@ using Xunit;
 // Chapter one of the Resistance Academy in the learning machine, as a player reaches it (shared by J41-J45).
 public static class Academy
 {
-    // Opens the learning machine as its button does and drops chapter one's key from the inventory bar into it.
+    // Uses the Zeppelin radio from the inventory bar (a right click, then Use), clicks the learning machine on the
+    // bridge it goes to and drops chapter one's key from the inventory bar into it.
     public static LearningMachineController OpenChapter()
     {
-        RoomHost.EnterDefaultRoom();
-        var button = new GameObject("LearningMachineButton").AddComponent<ShowGamePanel>();
-        button.panelType = PanelType.RALearningMachinePanel;
-        button.modal = false;
-        UICamera.Notify(button.gameObject, "OnClick", null);
+        var core = RoomHost.EnterDefaultRoom();
+        var radio = Object.FindObjectsOfType<UIInventoryBarItem>().First(i => i.UIUserItem.UserItem != null && i.UIUserItem.UserItem.ItemKey == "ITM_ZepplinRadio");
+        UICamera.currentTouch = new UICamera.MouseOrTouch();
+        UICamera.currentTouchID = -2;
+        UICamera.Notify(radio.gameObject, "OnPress", true);
+        UICamera.currentTouch = null;
+        UICamera.currentTouchID = -1;
+        UICamera.Notify(Object.FindObjectOfType<UIItemDescriptionPanel>().UseButton, "OnClick", null);
+        GameBoot.RunUntil(() => core.CurrentRoomObject != null && core.CurrentRoomObject.RoomKey == "RA_Bridge" && core.CurrentRoomObject.IsReady && !Transition.TransitionManager.IsTransitioning, 60f);
+        UICamera.Notify(GameObject.Find("Level/LearningMachine"), "OnClick", null);
         var machine = UIGamePanelManager.Instance.GetPanel<LearningMachineController>();
         EngineStandIn.Tick(GameBoot.Frame);
         var key = Object.FindObjectsOfType<UIInventoryBarItem>().First(i => i.UIUserItem.UserItem != null && i.UIUserItem.UserItem.ItemKey == "KEY_RA_NML_CH01");
