@@ -29,7 +29,7 @@ public static class Academy
         Input.mousePosition = new Vector3(Screen.width / 2f, Screen.height * 4f); // dragged up, off the bar
         UICamera.Notify(key.gameObject, "OnDrag", new Vector2(0f, 300f));
         UICamera.Notify(machine.keyController.gameObject, "OnDrop", key.gameObject);
-        GameBoot.RunUntil(() => Tiles(machine).Length == 3);
+        GameBoot.RunUntil(() => Tiles(machine).Length == 4);
         return machine;
     }
 
@@ -91,7 +91,7 @@ public class J41_LearningMachineTests : EngineTest
         var complete = UIGamePanelManager.Instance.GetPanel<ActivityCompletePanel>();
         EngineStandIn.Run(2.5f); // its close button takes clicks after a moment
         UICamera.Notify(complete.transform.Find("CloseButton").gameObject, "OnClick", null);
-        GameBoot.RunUntil(() => Academy.Tiles(machine).Length == 4);
+        GameBoot.RunUntil(() => Academy.Tiles(machine).Length == 5);
         Assert.Equal("RA_NML_CH01_WB", Academy.Tiles(machine).Last().Activity.ActivityDefinition.Key);
     }
 }

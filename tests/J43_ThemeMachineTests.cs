@@ -17,7 +17,7 @@ public class J43_ThemeMachineTests : EngineTest
         var choice = tm.GetComponentsInChildren<ThemeMachineChoiceController>().First(c => c.GetChoicetext() == "The one who spreads the word");
         UICamera.Notify(choice.gameObject, "OnPress", true);
         UICamera.Notify(tm.GetComponentsInChildren<ThemeMachineQuestionController>().Single().gameObject, "OnDrop", null);
-        GameBoot.RunUntil(() => Academy.Tiles(machine).Length == 4); // the machine's end unlocks the next activity
+        GameBoot.RunUntil(() => Academy.Tiles(machine).Length == 5); // the machine's end unlocks the next activity
 
         var end = tm.GetComponentsInChildren<ThemeMachineQuestionController>().Last();
         Assert.Equal("The seed is the word of God.", end.transform.Find("Text").GetComponent<UILabel>().text);
@@ -27,5 +27,15 @@ public class J43_ThemeMachineTests : EngineTest
         Assert.True(Academy.Saved().GetBool("isComplete"));
         Assert.Contains("<RewardClaimed Id=\"1\" />", Academy.Saved().GetUtfString("details"));
         Assert.NotNull(UIGamePanelManager.Instance.GetPanel<ActivityCompletePanel>());
+
+        // Closed, the machine lets the next tile open: the action learning centre, which its own button closes.
+        UICamera.Notify(tm.transform.Find("CloseButton").gameObject, "OnClick", null);
+        EngineStandIn.Tick(GameBoot.Frame);
+        Academy.Open(machine, ActivityType.ActionLearning);
+        var actionLearning = UIGamePanelManager.Instance.GetPanel<ActionLearningPanel>();
+        UICamera.Notify(actionLearning.transform.Find("CloseButton").gameObject, "OnClick", null);
+        EngineStandIn.Tick(GameBoot.Frame);
+        Assert.Null(UIGamePanelManager.Instance.GetPanel<ActionLearningPanel>());
+        Assert.True(machine.toolsContainer.gameObject.activeSelf); // the machine shows its tools again
     }
 }
