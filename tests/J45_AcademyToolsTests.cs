@@ -33,6 +33,7 @@ public class J45_AcademyToolsTests : EngineTest
         Assert.All(epochs, e => Assert.Equal(1f, e.percentPicketsCorrect));
         Assert.All(epochs, e => Assert.Equal(1f, e.GetComponentInChildren<RippleShader>().level));
         Assert.True(Academy.Saved().GetBool("isComplete"));
+        Assert.Contains("<item Reference=\"3\" Position=\"3\" />", Academy.Saved().GetUtfString("details")); // the last answer is in the completion save
         var complete = UIGamePanelManager.Instance.GetPanel<ActivityCompletePanel>();
         Assert.Equal("40 ", complete.transform.Find("RP").GetComponent<UILabel>().text);
     }

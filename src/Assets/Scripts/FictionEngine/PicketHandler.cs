@@ -100,8 +100,8 @@ public class PicketHandler : DragDropItem
             }
 
             mGrid.repositionNow = true;
-            CheckAssignments();
             UpdateNodePosition(PicketIdentifier);
+            CheckAssignments();
             return true;
         }
         return false;

@@ -122,10 +122,10 @@ public class FictionEngineConstructor : MonoBehaviour
                 h.SetValue(s, true, depthOfSpawnedSprite, frustrum);
                 h.ProvideCameraShakeClass(CameraShake);
 
-                fictions[i].LinkObject(h);
-                fictions[i].SetColorOfLight(AssignmentState.CorrectlyAssigned);
+                facts[i].LinkObject(h);
+                facts[i].SetColorOfLight(AssignmentState.CorrectlyAssigned);
 
-                k.GetComponent<FictionEnginePiece>().SetSpringJoint(fictions[i].GetComponent<Rigidbody2D>());
+                k.GetComponent<FictionEnginePiece>().SetSpringJoint(facts[i].GetComponent<Rigidbody2D>());
 
                 k.GetComponent<Rigidbody2D>().AddTorque(15, ForceMode2D.Force);
                 k.GetComponent<Rigidbody2D>().AddRelativeForce(new Vector2(20, 100), ForceMode2D.Force);
@@ -143,10 +143,10 @@ public class FictionEngineConstructor : MonoBehaviour
                 h.SetValue(s, false, depthOfSpawnedSprite, frustrum);
                 h.ProvideCameraShakeClass(CameraShake);
 
-                facts[i].LinkObject(h);
-                facts[i].SetColorOfLight(AssignmentState.CorrectlyAssigned);
+                fictions[i].LinkObject(h);
+                fictions[i].SetColorOfLight(AssignmentState.CorrectlyAssigned);
 
-                k.GetComponent<FictionEnginePiece>().SetSpringJoint(facts[i].GetComponent<Rigidbody2D>());
+                k.GetComponent<FictionEnginePiece>().SetSpringJoint(fictions[i].GetComponent<Rigidbody2D>());
 
                 k.GetComponent<Rigidbody2D>().AddTorque(-15, ForceMode2D.Force);
                 k.GetComponent<Rigidbody2D>().AddRelativeForce(new Vector2(20, 100), ForceMode2D.Force);
