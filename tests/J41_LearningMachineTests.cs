@@ -93,5 +93,7 @@ public class J41_LearningMachineTests : EngineTest
         UICamera.Notify(complete.transform.Find("CloseButton").gameObject, "OnClick", null);
         GameBoot.RunUntil(() => Academy.Tiles(machine).Length == 5);
         Assert.Equal("RA_NML_CH01_WB", Academy.Tiles(machine).Last().Activity.ActivityDefinition.Key);
+        Academy.Open(machine, ActivityType.Workbook);
+        Assert.Contains("http://localhost/workbook/RA_NML_CH01", EngineStandIn.OpenedUrls);
     }
 }
