@@ -8,14 +8,20 @@ using Xunit;
 // Chapter one of the Resistance Academy in the learning machine, as a player reaches it (shared by J41-J45).
 public static class Academy
 {
-    // Opens the learning machine as its button does and drops chapter one's key from the inventory bar into it.
+    // Uses the Zeppelin radio from the inventory bar (a right click, then Use), clicks the learning machine on the
+    // bridge it goes to and drops chapter one's key from the inventory bar into it.
     public static LearningMachineController OpenChapter()
     {
-        RoomHost.EnterDefaultRoom();
-        var button = new GameObject("LearningMachineButton").AddComponent<ShowGamePanel>();
-        button.panelType = PanelType.RALearningMachinePanel;
-        button.modal = false;
-        UICamera.Notify(button.gameObject, "OnClick", null);
+        var core = RoomHost.EnterDefaultRoom();
+        var radio = Object.FindObjectsOfType<UIInventoryBarItem>().First(i => i.UIUserItem.UserItem != null && i.UIUserItem.UserItem.ItemKey == "ITM_ZepplinRadio");
+        UICamera.currentTouch = new UICamera.MouseOrTouch();
+        UICamera.currentTouchID = -2;
+        UICamera.Notify(radio.gameObject, "OnPress", true);
+        UICamera.currentTouch = null;
+        UICamera.currentTouchID = -1;
+        UICamera.Notify(Object.FindObjectOfType<UIItemDescriptionPanel>().UseButton, "OnClick", null);
+        GameBoot.RunUntil(() => core.CurrentRoomObject != null && core.CurrentRoomObject.RoomKey == "RA_Bridge" && core.CurrentRoomObject.IsReady && !Transition.TransitionManager.IsTransitioning, 60f);
+        UICamera.Notify(GameObject.Find("Level/LearningMachine"), "OnClick", null);
         var machine = UIGamePanelManager.Instance.GetPanel<LearningMachineController>();
         EngineStandIn.Tick(GameBoot.Frame);
         var key = Object.FindObjectsOfType<UIInventoryBarItem>().First(i => i.UIUserItem.UserItem != null && i.UIUserItem.UserItem.ItemKey == "KEY_RA_NML_CH01");
@@ -23,7 +29,7 @@ public static class Academy
         Input.mousePosition = new Vector3(Screen.width / 2f, Screen.height * 4f); // dragged up, off the bar
         UICamera.Notify(key.gameObject, "OnDrag", new Vector2(0f, 300f));
         UICamera.Notify(machine.keyController.gameObject, "OnDrop", key.gameObject);
-        GameBoot.RunUntil(() => Tiles(machine).Length == 3);
+        GameBoot.RunUntil(() => Tiles(machine).Length == 4);
         return machine;
     }
 
@@ -85,7 +91,9 @@ public class J41_LearningMachineTests : EngineTest
         var complete = UIGamePanelManager.Instance.GetPanel<ActivityCompletePanel>();
         EngineStandIn.Run(2.5f); // its close button takes clicks after a moment
         UICamera.Notify(complete.transform.Find("CloseButton").gameObject, "OnClick", null);
-        GameBoot.RunUntil(() => Academy.Tiles(machine).Length == 4);
+        GameBoot.RunUntil(() => Academy.Tiles(machine).Length == 5);
         Assert.Equal("RA_NML_CH01_WB", Academy.Tiles(machine).Last().Activity.ActivityDefinition.Key);
+        Academy.Open(machine, ActivityType.Workbook);
+        Assert.Contains("http://localhost/workbook/RA_NML_CH01", EngineStandIn.OpenedUrls);
     }
 }
