@@ -23,4 +23,19 @@ public class J13_TriggerTests : EngineTest
 
         Assert.Equal(cogs + 2, InteractionTest.Count("ITM_Cog"));
     }
+
+    [Fact]
+    public void J13_FogTriggerFiresWhenTheRoomsFogIsOutsideItsRange()
+    {
+        InteractionTest.EnterRoom();
+        var fog = InteractionTest.AddTrigger<TriggerCheckFogLevels>();
+        fog.checkWithinRange = false;
+        fog.fogRange = new UnityEngine.Vector2(0.5f, 1f);
+        var give = fog.gameObject.AddComponent<ActionGiveItem>();
+        give.ItemID = "ITM_Spring";
+        give.ShowPlayer = false;
+        int springs = InteractionTest.Count("ITM_Spring");
+
+        GameBoot.RunUntil(() => InteractionTest.Count("ITM_Spring") == springs + 1);
+    }
 }

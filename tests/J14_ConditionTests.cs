@@ -26,5 +26,9 @@ public class J14_ConditionTests : EngineTest
         lever.ChangeState("Off");
         UICamera.Notify(press.gameObject, "OnPress", true);
         GameBoot.RunUntil(() => InteractionTest.Count("ITM_Spring") == springs + 1);
+
+        // Quoted arguments arrive exact: the amounts line up with their items (7 cogs, 3 springs held now).
+        Assert.True(ConditionManager.Instance.CheckConditions("#HasItemArray(\"ITM_Cog ITM_Spring\", \"7 3\")"));
+        Assert.False(ConditionManager.Instance.CheckConditions("#HasItemArray(\"ITM_Cog ITM_Spring\", \"7 4\")"));
     }
 }

@@ -30,4 +30,19 @@ public class J17_ItemQuestActionTests : EngineTest
         Assert.True(InteractionTest.Sent("UPDATE_USER_TRANSACTION", "ITM_Cog"));
         Assert.Contains("workshopLever", GameServerStandIn.GetUser("tester").GetVariable("globals").GetStringValue());
     }
+
+    [Fact]
+    public void J17_AetherGivenByTheLeverFliesToTheMeter()
+    {
+        Prop lever = InteractionTest.EnterRoom();
+        lever.transform.Find("States/On/Push").gameObject.AddComponent<ActionGiveAether>().Amount = 5;
+        int aether = InteractionTest.Count("CUR_Aether");
+
+        UnityEngine.Input.mousePosition = UnityEngine.Camera.main.WorldToScreenPoint(lever.transform.position);
+        UICamera.Notify(UICamera.fallThrough, "OnPress", true);
+        UnityEngine.EngineStandIn.Run(0.2f);
+        UICamera.Notify(UICamera.fallThrough, "OnPress", false);
+        GameBoot.RunUntil(() => UnityEngine.Object.FindObjectOfType<ParticleController>() != null);
+        GameBoot.RunUntil(() => InteractionTest.Count("CUR_Aether") == aether + 5);
+    }
 }

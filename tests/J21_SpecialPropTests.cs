@@ -9,6 +9,7 @@ public class J21_SpecialPropTests : EngineTest
     {
         Prop lever = InteractionTest.EnterRoom();
         var claw = new GameObject("Claw").AddComponent<CraneClawDriver>();
+        claw.transform.position = new Vector3(1, 2, 1); // placed after Awake, as a prop is
         var press = InteractionTest.AddTrigger<TriggerGUIPress>(lever);
         press.IsDown = true;
         var move = press.gameObject.AddComponent<ActionCraneClawMoveHorizontal>();
@@ -22,6 +23,6 @@ public class J21_SpecialPropTests : EngineTest
         Assert.Equal("On", lever.stateMachine.CurrentState.StateName);
 
         GameBoot.RunUntil(() => lever.stateMachine.CurrentState.StateName == "Off");
-        Assert.True(Vector3.Distance(new Vector3(3, 0, 4), claw.transform.position) < 0.01f);
+        Assert.True(Vector3.Distance(new Vector3(3, 2, 4), claw.transform.position) < 0.01f);
     }
 }

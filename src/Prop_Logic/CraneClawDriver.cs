@@ -10,15 +10,20 @@ public class CraneClawDriver : MonoBehaviour
     public bool IsOpen { get; private set; }
 
     private Vector3 target;
+    private bool hasTarget;
 
-    void Awake()
+    // The claw's own place is taken once it is placed (its first target or frame), not in Awake.
+    void TakePlace()
     {
-        target = transform.position;
+        if (!hasTarget)
+            target = transform.position;
+        hasTarget = true;
     }
 
     // A speed of 0 keeps the previous speed.
     public void SetTargetHorPosition(Vector2 position, float speed)
     {
+        TakePlace();
         target.x = position.x;
         target.z = position.y;
         if (speed > 0)
@@ -27,6 +32,7 @@ public class CraneClawDriver : MonoBehaviour
 
     public void SetTargetVertPosition(float position, float speed)
     {
+        TakePlace();
         target.y = position;
         if (speed > 0)
             verticalSpeed = speed;
@@ -41,6 +47,7 @@ public class CraneClawDriver : MonoBehaviour
 
     void Update()
     {
+        TakePlace();
         var position = transform.position;
         var horizontal = Vector2.MoveTowards(new Vector2(position.x, position.z), new Vector2(target.x, target.z), horizontalSpeed * Time.deltaTime);
         var y = Mathf.MoveTowards(position.y, target.y, verticalSpeed * Time.deltaTime);

@@ -229,10 +229,9 @@ public class RecursiveLightning : MonoBehaviour
             lineRenderer.SetPosition(vertexCount - 1, lastVertexPosition);
 
             //Re-set branch lightning values if any (split off main lightning)
+            int branchIndex = 0;
             for (int i = 1; i < vertexCount; i++)
             {
-                int branchIndex = 0;
-
                 //determine if split should be made on this vertex based on last variation
                 if (randomBranchResult[i] < branchProbability)
                 {
@@ -303,10 +302,10 @@ public class RecursiveLightning : MonoBehaviour
         }
         else
         {
-            lineRenderer.SetPosition(0, firstVertexPosition + startPositionOffset);
+            branchRenderer[branchIndex].SetPosition(0, newStartPoint);
             if (reachEnd)
             {
-                lineRenderer.SetPosition(branchDataList[branchIndex].branchVertices.Length - 1, lastVertexPosition);
+                branchRenderer[branchIndex].SetPosition(branchDataList[branchIndex].branchVertices.Length - 1, lastVertexPosition);
             }
         }
     }

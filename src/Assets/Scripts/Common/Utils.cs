@@ -188,7 +188,7 @@ public static class Utils
 				current.Length = 0;
 				wasQuoted = false;
 			}
-			else if (!wasQuoted || !char.IsWhiteSpace(c))
+			else if (!char.IsWhiteSpace(c) || (!wasQuoted && current.Length > 0))
 				current.Append(c);
 		}
 		if (quote != '\0')

@@ -50,7 +50,7 @@ namespace InteractionSystem.Triggers
             }
             else
             {
-                if (currentFog <= fogRange.x && currentFog >= fogRange.y)
+                if (currentFog < fogRange.x || currentFog > fogRange.y)
                 {
                     if (!hasEnteredIntoRange)
                     {
