@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using Bundles;
 using Requests;
 using UnityEngine;
 using Xunit;
@@ -23,5 +24,21 @@ public class J53_RequestQueueTests : EngineTest
         Assert.All(finished, r => Assert.True(r.IsOk));
         Assert.Equal("bundle", finished[0].WWW.text);
         Assert.False(queue.IsBusy);
+    }
+
+    [Fact]
+    public void J53_The_games_bundle_loads_go_through_the_queue_by_their_request_type()
+    {
+        var preload = new BundleKey(BundleType.ExplorableScene, "NML_BeachEngine");
+        var room = new BundleKey(BundleType.ExplorableScene, "NML_Workshop");
+        BundleManager.Instance.StartDownload(preload, RequestType.RoomBundlePreload);
+        BundleManager.Instance.StartDownload(room, RequestType.RoomBundle, true);
+        Assert.True(RequestManager.Instance.Queue.TryFind(preload.ToString(), out Request request));
+        Assert.Equal(RequestPriority.Background, request.Priority);
+
+        GameBoot.RunUntil(() => BundleManager.Instance.IsAssetDownloaded(room), 5f);
+        Assert.False(BundleManager.Instance.IsAssetDownloaded(preload));
+        GameBoot.RunUntil(() => BundleManager.Instance.IsAssetDownloaded(preload), 5f);
+        Assert.Equal("NML_Workshop", BundleManager.Instance.GetSingleAsset<SceneReference>(room).sceneName);
     }
 }

@@ -1,9 +1,11 @@
 // The game's bundle manager. Where bundles come from is BundleSettings.Source: Local reads them from this machine, each bundle
 // being the asset at Resources path "Bundles/<Type>/[<Subtype>/]<InnerKey>" (a view, a data file or art, missing art a blank
-// placeholder); S3, the remote store, is not part of this build, so its downloads fail. Prefabs come back instantiated.
+// placeholder), fetched through RequestManager's queue by the priority of the caller's request type; S3, the remote store,
+// is not part of this build, so its downloads fail. Prefabs come back instantiated.
 using System;
 using System.Collections;
 using System.Collections.Generic;
+using System.Linq;
 using Requests;
 using UnityEngine;
 
@@ -19,6 +21,7 @@ namespace Bundles
 
 		private enum BundleState
 		{
+			Downloading,
 			Downloaded,
 			Failed
 		}
@@ -62,12 +65,21 @@ namespace Bundles
 
 			if (clearAfterUse)
 				this.clearAfterUse.Add(key);
-			if (IsAssetDownloaded(key))
+			if (IsAssetDownloadedOrDownloading(key))
 				return true;
 
 			if (Source == BundleSourceType.Local)
 			{
-				bundles[key] = BundleState.Downloaded;
+				bundles[key] = BundleState.Downloading;
+				string file = BundleUtility.LocalFiles(key).FirstOrDefault();
+				Request request;
+				if (!RequestManager.Instance.Queue.TryFind(key.ToString(), out request))
+				{
+					string url = new Uri(file ?? System.IO.Path.Combine(Application.dataPath, "Resources", ResourcePath(key))).AbsoluteUri;
+					request = new Request(key.ToString(), () => new WWW(url), type, false);
+					RequestManager.Instance.Queue.Add(request);
+				}
+				request.OnFinish += r => bundles[key] = r.IsOk || file == null ? BundleState.Downloaded : BundleState.Failed;
 				return true;
 			}
 
@@ -103,7 +115,7 @@ namespace Bundles
 
 		public float GetDownloadProgress(BundleKey key)
 		{
-			return key != null && bundles.ContainsKey(key) ? 1f : 0f;
+			return IsAssetDownloaded(key) ? 1f : 0f;
 		}
 
 		// Local bundles are always on this machine.

@@ -1,4 +1,5 @@
 // Bundle size on this machine: the size of the files that hold the bundle under the Resources folders.
+using System.Collections.Generic;
 using System.IO;
 using UnityEngine;
 
@@ -8,20 +9,27 @@ namespace Bundles
 	{
 		public static float GetApproxBundleSizeInMBs(BundleKey key)
 		{
+			long bytes = 0;
+			foreach (string file in LocalFiles(key))
+				bytes += new FileInfo(file).Length;
+			return bytes / (1024f * 1024f);
+		}
+
+		// The files that hold a local bundle; none for missing art, which loads as a blank placeholder.
+		public static IEnumerable<string> LocalFiles(BundleKey key)
+		{
 			if (key == null || !Directory.Exists(Application.dataPath))
-				return 0f;
+				yield break;
 
 			string relative = BundleManager.ResourcePath(key).Replace('/', Path.DirectorySeparatorChar);
-			long bytes = 0;
 			foreach (string folder in Directory.GetDirectories(Application.dataPath, "Resources", SearchOption.AllDirectories))
 			{
 				string dir = Path.GetDirectoryName(Path.Combine(folder, relative));
 				if (!Directory.Exists(dir))
 					continue;
 				foreach (string file in Directory.GetFiles(dir, Path.GetFileName(relative) + ".*"))
-					bytes += new FileInfo(file).Length;
+					yield return file;
 			}
-			return bytes / (1024f * 1024f);
 		}
 	}
 }
