@@ -11,6 +11,7 @@ static class Host
         if (scene == LoginScene)
         {
             Object.Instantiate(Resources.Load("Prefabs/Login/MainMenu")).name = "MainMenu";
+            Object.Instantiate(Resources.Load("Prefabs/Login/MasterAudio")).name = "MasterAudio";
         }
         else if (Resources.Load("Rooms/" + scene) is GameObject room)
         {

@@ -1,3 +1,4 @@
+using DarkTonic.MasterAudio;
 using UnityEngine;
 using Xunit;
 
@@ -44,5 +45,21 @@ public class J50_AudioTests : EngineTest
         battle.SetActive(false);
         GameBoot.RunUntil(() => Track("MUS_Battle") == null && Track("MUS_Harbour") != null && Track("MUS_Harbour").volume >= 0.8f, 3f);
         Assert.Equal("MUS_HarbourArea", AudioService.Instance.Music.currentPlaylist.name);
+    }
+
+    [Fact]
+    public void J50_Sound_effects_and_the_rooms_footsteps_play_through_MasterAudio()
+    {
+        Object.Instantiate(Resources.Load("Prefabs/Login/MasterAudio")); // the login scene's object, as the host creates it
+        RoomHost.EnterDefaultRoom();
+        var groups = MasterAudio.Instance.Groups;
+        const string footstep = "SND_General_Player_Footsteps_Gravel_Left", cloud = "SND_General_BattleCloud";
+        GameBoot.RunUntil(() => groups.ContainsKey(footstep), 5f);
+
+        LocalPlayer player = ExplorableRoomLogic.instance.localPlayer;
+        player.avatar.footStepHandler.PlayFootStepSound(1); // the walk animation's footstep event
+        AudioService.Instance.SFX.RequestAndPlaySound(cloud, player.transform);
+        GameBoot.RunUntil(() => groups.ContainsKey(cloud) && groups[cloud].PlayCount == 1, 5f);
+        Assert.Equal(1, groups[footstep].PlayCount);
     }
 }

@@ -1,5 +1,6 @@
 // Stand-in for Dark Tonic's Master Audio: plays nothing, but keeps its sound groups (registered by
 // DynamicSoundGroupCreators), their volumes, pitches and mutes, and which sounds are playing on which transforms.
+// The first MasterAudio object (the login scene's) lives on through the scenes that follow.
 using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
@@ -37,7 +38,7 @@ namespace DarkTonic.MasterAudio
 
         private void Awake()
         {
-            if (!instance) instance = this;
+            if (!instance) { instance = this; DontDestroyOnLoad(gameObject); }
             foreach (var creator in FindObjectsOfType<DynamicSoundGroupCreator>()) creator.Register();
         }
 
