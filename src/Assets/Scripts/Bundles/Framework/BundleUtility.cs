@@ -1,4 +1,4 @@
-// Bundle size on this machine: the size of the files that hold the bundle under the Resources folders.
+// Bundles on this machine: the files that hold a bundle under the Resources folders, and their size.
 using System.Collections.Generic;
 using System.IO;
 using UnityEngine;
