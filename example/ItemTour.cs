@@ -67,7 +67,8 @@ static class ItemTour
         var transaction = GameServerStandIn.ExtensionRequests.Skip(sent).First(r => r.Cmd == "UPDATE_USER_TRANSACTION").Params;
         Console.WriteLine("Transaction sent: " + string.Join(", ", transaction.GetSFSArray("elements").Cast<ISFSObject>().Where(e => e.ContainsKey("ITEM_CHANGES"))
             .SelectMany(e => e.GetSFSArray("ITEM_CHANGES").Cast<ISFSObject>()).Select(c => c.GetUtfString("ITEM_KEY") + " " + c.GetInt("COUNT").ToString("+0;-0"))));
-        UIGamePanelManager.Instance.Hide<UICraftingPanel>();
+        Console.WriteLine("Host: close the crafting table");
+        UICamera.Notify(panel.transform.Find("Close").gameObject, "OnClick", null);
         Until(() => UnityEngine.Object.FindObjectOfType<UICraftingPanel>() == null, 5f);
         Inventory();
     }

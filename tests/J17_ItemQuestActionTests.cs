@@ -1,5 +1,6 @@
 using InteractionSystem.Actions;
 using InteractionSystem.Triggers;
+using UnityEngine;
 using Xunit;
 
 public class J17_ItemQuestActionTests : EngineTest
@@ -10,24 +11,30 @@ public class J17_ItemQuestActionTests : EngineTest
         InteractionTest.EnterRoom();
         var press = InteractionTest.AddTrigger<TriggerGUIPress>();
         press.IsDown = true;
-        var give = press.gameObject.AddComponent<ActionGiveItem>();
-        give.ItemID = "ITM_Cog";
-        give.Amount = 3;
-        give.ShowPlayer = false;
+        var give = press.gameObject.AddComponent<ActionGiveItem>();   // a chest: its new item is shown until tapped away
+        give.ItemID = "ITM_Lantern";
+        give.Amount = 1;
         var take = press.gameObject.AddComponent<ActionRemoveItem>();
         take.ItemID = "ITM_Spring";
         take.Amount = 1;
         var global = press.gameObject.AddComponent<ActionSetUserQuestGlobal>();
         global.VarName = "workshopLever";
         global.Value = "pulled";
-        int cogs = InteractionTest.Count("ITM_Cog"), springs = InteractionTest.Count("ITM_Spring");
+        int springs = InteractionTest.Count("ITM_Spring");
 
         UICamera.Notify(press.gameObject, "OnPress", true);
+        UIItemGetPanel got = null;
+        GameBoot.RunUntil(() => (got = Object.FindObjectOfType<UIItemGetPanel>()) != null);
+        Assert.Equal("Lantern", got.ItemName.text);
+        EngineStandIn.Run(2f);
+        Assert.Equal(springs, InteractionTest.Count("ITM_Spring"));
+
+        UICamera.Notify(got.transform.Find("Background").gameObject, "OnClick", null);
         GameBoot.RunUntil(() => InteractionTest.Sent("UPDATE_USER_TRANSACTION", "ITM_Spring"));
 
-        Assert.Equal(cogs + 3, InteractionTest.Count("ITM_Cog"));
+        Assert.Equal(1, InteractionTest.Count("ITM_Lantern"));
         Assert.Equal(springs - 1, InteractionTest.Count("ITM_Spring"));
-        Assert.True(InteractionTest.Sent("UPDATE_USER_TRANSACTION", "ITM_Cog"));
+        Assert.True(InteractionTest.Sent("UPDATE_USER_TRANSACTION", "ITM_Lantern"));
         Assert.Contains("workshopLever", GameServerStandIn.GetUser("tester").GetVariable("globals").GetStringValue());
     }
 }

@@ -27,7 +27,7 @@ public class J29_CraftingBookTests : EngineTest
                 .Where(c => c.gameObject.activeSelf).Select(c => c.itemTitle.text).ToArray());
             Assert.True(page.craftSelectedButton.boxCollider.enabled);
 
-            UIGamePanelManager.Instance.Hide<UICraftingPanel>();
+            UICamera.Notify(panel.transform.Find("Close").gameObject, "OnClick", null);
             GameBoot.RunUntil(() => Object.FindObjectOfType<UICraftingPanel>() == null, 5f);
         }
     }

@@ -16,6 +16,11 @@ public class J30_CraftingTests : EngineTest
         EngineStandIn.Tick(GameBoot.Frame);
     }
 
+    static string BarCount(string itemKey)
+    {
+        return Object.FindObjectsOfType<UIInventoryBarItem>().First(b => b.UIUserItem.UserItem != null && b.UIUserItem.UserItem.ItemKey == itemKey).GetComponentInChildren<UILabel>().text;
+    }
+
     // The item changes of one transaction: "key=amount" for each package item.
     static string[] PackageChanges(ISFSObject transaction)
     {
@@ -54,5 +59,27 @@ public class J30_CraftingTests : EngineTest
         Assert.Equal(new[] { "CUR_Aether=-5", "ITM_Cog=-3", "ITM_Lantern=1", "ITM_Spring=-1" }, PackageChanges(transaction.Params).OrderBy(c => c).ToArray());
         Assert.Equal(4, ItemManager.Instance.GetUserItem("ITM_Cog").Count);
         Assert.Equal(1, ItemManager.Instance.GetUserItem("ITM_Lantern").Count);
+
+        // The crafted item's panel waits for a tap, then the book comes back.
+        UIItemGetPanel got = null;
+        GameBoot.RunUntil(() => (got = Object.FindObjectOfType<UIItemGetPanel>()) != null, 5f);
+        Assert.Equal("Lantern", got.ItemName.text);
+        UICamera.Notify(got.transform.Find("Background").gameObject, "OnClick", null);
+        GameBoot.RunUntil(() => Object.FindObjectOfType<UIItemGetPanel>() == null, 2f);
+        Assert.Equal(UICraftingPanel.CraftingView.Recipe, panel.craftingView);
+        Assert.True(panel.CraftingParypusPagesScrollView.gameObject.activeSelf);
+
+        // Paid in again (the bar counts what is left), then the table is closed: all comes back and nothing is sent.
+        int springs = ItemManager.Instance.GetUserItem("ITM_Spring").Count;
+        UICamera.Notify(panel.GetComponentInChildren<CraftSelectedButton>().gameObject, "OnPress", false);
+        DropOnTable(table, "ITM_Cog");
+        DropOnTable(table, "ITM_Spring");
+        Assert.Equal((springs - 1).ToString(), BarCount("ITM_Spring"));
+        sent = GameServerStandIn.ExtensionRequests.Count;
+        UICamera.Notify(panel.transform.Find("Close").gameObject, "OnClick", null);
+        GameBoot.RunUntil(() => Object.FindObjectOfType<UICraftingPanel>() == null, 5f);
+        GameBoot.RunUntil(() => BarCount("ITM_Spring") == springs.ToString(), 2f);
+        Assert.DoesNotContain(GameServerStandIn.ExtensionRequests.Skip(sent), r => r.Cmd == "UPDATE_USER_TRANSACTION");
+        Assert.Equal(HUDMode.Explorable, UIGamePanelManager.Instance.TheHUD.Mode);
     }
 }

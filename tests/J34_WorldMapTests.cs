@@ -16,6 +16,17 @@ public class J34_WorldMapTests : EngineTest
         Assert.True(engine.istravelable && engine.engineVisible);
         Assert.True(!deck.istravelable && deck.aetherSwirling);
         Assert.False(map.RegionsInfomation["EVR_Evercity"].GetComponent<BoxCollider>().enabled);
+        Assert.Equal(HUDMode.Map, UIGamePanelManager.Instance.TheHUD.Mode);
+
+        // Closed with its close control, the HUD is back to the room's; opened again for the warp.
+        UICamera.Notify(map.transform.Find("Close").gameObject, "OnClick", null);
+        EngineStandIn.Tick(GameBoot.Frame);
+        Assert.Null(Object.FindObjectOfType<UIMapPanel>());
+        Assert.Equal(HUDMode.Explorable, UIGamePanelManager.Instance.TheHUD.Mode);
+        Assert.True(ItemManager.Instance.TryUseFunctionalItem("ITM_Map"));
+        EngineStandIn.Tick(GameBoot.Frame);
+        map = Object.FindObjectOfType<UIMapPanel>();
+        engine = map.RegionsInfomation["NML_BeachEngine"];
 
         UICamera.Notify(engine.gameObject, "OnPress", false);
         var warp = map.GetComponentInChildren<WarpPanel>();

@@ -20,7 +20,7 @@ public class J46_PanelsAndHudTests : EngineTest
         EngineStandIn.Run(2f);
         Assert.False(ui.IsPanelShowing<UILevelUpPanel>());
 
-        UICamera.Notify(options.transform.Find("Close").gameObject, "OnClick", null);
+        UICamera.Notify(hud.SettingsButton, "OnClick", null);   // the settings button again closes Options
         GameBoot.RunUntil(() => ui.IsPanelShowing<UILevelUpPanel>(), 5f);
         Assert.False(ui.IsPanelShowing<OptionsPanel>());
         Assert.Equal("3",

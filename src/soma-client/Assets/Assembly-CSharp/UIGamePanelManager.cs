@@ -291,7 +291,9 @@ public class UIGamePanelManager : MonoBehaviour
 
     public void Hide(Type type)
     {
-        UIGamePanel panel = GetPanel(type);
+        UIGamePanel panel = type.IsInstanceOfType(currentPanel) ? currentPanel : null;
+        if (!panel)
+            panel = GetPanel(type);
         if (panel)
             panel.Hide();
     }
