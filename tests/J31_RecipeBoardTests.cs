@@ -21,5 +21,9 @@ public class J31_RecipeBoardTests : EngineTest
 
         UICamera.Notify(widget.transform.Find("Claim").gameObject, "OnClick", null);
         Assert.Equal(1, ItemManager.Instance.GetUserItem("DYE_Crimson_Recipe").Count);
+
+        UICamera.Notify(board.transform.Find("Close").gameObject, "OnClick", null);
+        EngineStandIn.Tick(GameBoot.Frame);
+        Assert.False(UIGamePanelManager.Instance.IsPanelShowing<UIRecipeBoardPanel>());
     }
 }

@@ -41,5 +41,13 @@ public class J32_WardrobeTests : EngineTest
         GameBoot.RunUntil(() => ItemManager.Instance.GetUserItem("HAT_Tricorn").Details.GetAttribute("clr1") != null, 5f);
         Assert.Equal(new Color(0.8f, 0.1f, 0.1f, 1f).ToString(), ItemManager.Instance.GetUserItem("HAT_Tricorn").Details.GetAttribute("clr1"));
         Assert.Equal(1, ItemManager.Instance.GetUserItem("DYE_Crimson").Count);
+
+        // Closed with its close control: the HUD and its bar are the room's again.
+        Assert.DoesNotContain(UIGamePanelManager.Instance.TheHUD.UIInventory.FilteredItems, i => i.ItemKey == "ITM_Map");
+        UICamera.Notify(wardrobe.transform.Find("Close").gameObject, "OnClick", null);
+        EngineStandIn.Tick(GameBoot.Frame);
+        Assert.Null(Object.FindObjectOfType<WardrobeManagerPanel>());
+        Assert.Equal(HUDMode.Explorable, UIGamePanelManager.Instance.TheHUD.Mode);
+        Assert.Contains(UIGamePanelManager.Instance.TheHUD.UIInventory.FilteredItems, i => i.ItemKey == "ITM_Map");
     }
 }
