@@ -1,3 +1,4 @@
+using System.Collections.Generic;
 using System.Linq;
 using Item;
 using UnityEngine;
@@ -6,9 +7,11 @@ using Xunit;
 public class J27_InventoryBarTests : EngineTest
 {
     [Fact]
-    public void J27_the_cog_bar_shows_the_filtered_items_with_counts_describes_one_and_scrolls_to_the_next()
+    public void J27_the_cog_bar_shows_the_filtered_items_with_counts_scrolls_between_its_ends_and_describes_one()
     {
         RoomHost.EnterDefaultRoom();
+        var exceptions = new List<string>();
+        Application.logMessageReceived += (text, trace, type) => { if (type == LogType.Exception) exceptions.Add(text); };
         UIInventoryBarController bar = UIGamePanelManager.Instance.TheHUD.UIInventory;
         Assert.Equal(new[] { "ITM_AetherMeter", "ITM_CraftingTable", "ITM_Map", "ITM_Wardrobe", "ITM_Cog", "ITM_Spring" },
             bar.FilteredItems.Select(i => i.ItemKey).ToArray());
@@ -18,13 +21,20 @@ public class J27_InventoryBarTests : EngineTest
         string middle = ItemManager.Instance.middleInventoryItemKey;
         UICamera.Notify(cog.gameObject, "OnScroll", 0.5f);
         GameBoot.RunUntil(() => ItemManager.Instance.middleInventoryItemKey != middle, 2f);
-        Assert.Equal(bar.FilteredItems.FindIndex(i => i.ItemKey == middle) + 1,
+        Assert.Equal(bar.FilteredItems.FindIndex(i => i.ItemKey == middle) - 1,
             bar.FilteredItems.FindIndex(i => i.ItemKey == ItemManager.Instance.middleInventoryItemKey));
+
+        // Scrolling on stops while the first item is on the bar, and the other way while the last one is.
+        for (int i = 0; i < 4; i++) { UICamera.Notify(cog.gameObject, "OnScroll", 0.5f); EngineStandIn.Run(0.5f); }
+        Assert.Equal("ITM_CraftingTable", ItemManager.Instance.middleInventoryItemKey);
+        for (int i = 0; i < 6; i++) { UICamera.Notify(cog.gameObject, "OnScroll", -0.5f); EngineStandIn.Run(0.5f); }
+        Assert.Equal("ITM_Wardrobe", ItemManager.Instance.middleInventoryItemKey);
 
         UICamera.currentTouch = new UICamera.MouseOrTouch();
         UICamera.currentTouchID = -2;   // a right click, as a long press on touch screens
         UICamera.Notify(cog.gameObject, "OnPress", true);
         UICamera.currentTouch = null;
         Assert.Equal("Cog", Object.FindObjectOfType<UIItemDescriptionPanel>().ItemName.text);
+        Assert.Empty(exceptions);
     }
 }

@@ -203,6 +203,7 @@ public class UIScrollView : MonoBehaviour
 
     public void Drag(Vector2 delta)
     {
+        if (!enabled) return;
         Vector3 offset = movement == Movement.Horizontal ? new Vector3(delta.x, 0f, 0f)
             : movement == Movement.Vertical ? new Vector3(0f, delta.y, 0f) : new Vector3(delta.x, delta.y, 0f);
         MoveRelative(offset);

@@ -148,6 +148,9 @@ public class UIPanel : UIRect
 public class UIRoot : MonoBehaviour
 {
     public int manualHeight = 720;
+
+    // The UI is laid out in pixels of manualHeight: the root scales it into its camera's view, two units high.
+    void Awake() { transform.localScale = Vector3.one * (2f / manualHeight); }
 }
 
 public class UIAnchor : MonoBehaviour

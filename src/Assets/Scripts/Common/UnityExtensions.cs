@@ -92,11 +92,11 @@ public static class AnimationExtensions
 
 public static class RendererExtensions
 {
-	// Whether the renderer's position is inside the camera's view.
+	// Whether the renderer's position is inside the camera's view, between its near and far clip planes.
 	public static bool IsVisibleFrom(this Renderer renderer, Camera camera)
 	{
 		Vector3 viewport = camera.WorldToViewportPoint(renderer.transform.position);
-		return viewport.z > 0f && viewport.x >= 0f && viewport.x <= 1f && viewport.y >= 0f && viewport.y <= 1f;
+		return viewport.z >= camera.nearClipPlane && viewport.z <= camera.farClipPlane && viewport.x >= 0f && viewport.x <= 1f && viewport.y >= 0f && viewport.y <= 1f;
 	}
 }
 

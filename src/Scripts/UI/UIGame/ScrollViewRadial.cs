@@ -1,7 +1,7 @@
 using UnityEngine;
 
 // The inventory cog bar's scroll view: it turns about its z axis by the momentum that drags, the scroll
-// wheel and the bar's page shifts give it, the momentum dies away, and a restricted direction stops it.
+// wheel and the bar's page shifts give it (a positive one clockwise), the momentum dies away, and a restricted direction stops it.
 // Each turn tells the bar controller the new angle (DegreeShift), which moves the items along the cogs.
 public class ScrollViewRadial : MonoBehaviour
 {
@@ -52,7 +52,7 @@ public class ScrollViewRadial : MonoBehaviour
     void Turn(float degrees)
     {
         Vector3 e = transform.localEulerAngles;
-        transform.localEulerAngles = new Vector3(e.x, e.y, Mathf.Repeat(e.z + degrees, 360f));
+        transform.localEulerAngles = new Vector3(e.x, e.y, Mathf.Repeat(e.z - degrees, 360f));
         if (mController == null) mController = GetComponentInParent<UIInventoryBarController>();
         if (mController != null) mController.DegreeShift(transform.localEulerAngles.z);
     }
