@@ -27,8 +27,8 @@ public class J27_InventoryBarTests : EngineTest
         // Scrolling on stops while the first item is on the bar, and the other way while the last one is.
         for (int i = 0; i < 4; i++) { UICamera.Notify(cog.gameObject, "OnScroll", 0.5f); EngineStandIn.Run(0.5f); }
         Assert.Equal("ITM_CraftingTable", ItemManager.Instance.middleInventoryItemKey);
-        for (int i = 0; i < 6; i++) { UICamera.Notify(cog.gameObject, "OnScroll", -0.5f); EngineStandIn.Run(0.5f); }
-        Assert.Equal("ITM_Wardrobe", ItemManager.Instance.middleInventoryItemKey);
+        for (int i = 0; i < 10; i++) { UICamera.Notify(cog.gameObject, "OnScroll", -0.5f); EngineStandIn.Run(0.5f); }
+        Assert.Equal(bar.FilteredItems[bar.FilteredItems.Count - 3].ItemKey, ItemManager.Instance.middleInventoryItemKey);
 
         UICamera.currentTouch = new UICamera.MouseOrTouch();
         UICamera.currentTouchID = -2;   // a right click, as a long press on touch screens
