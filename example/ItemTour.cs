@@ -90,11 +90,11 @@ static class ItemTour
         EngineStandIn.Run(1.5f);
         var automaton = Combatant(NpcId);
         Console.WriteLine("Combatants: " + Health(Combatant(MyId)) + ", " + Health(automaton));
-        var wrench = new ItemDefn();
-        wrench.FromXML(Xml.XMLNodeHandler.convert("<item key=\"WPN_Wrench\" cat=\"Weapon\" subcat=\"Melee\" max=\"1\"><name>Wrench</name><details><behaviour key=\"WPN_Wrench\">"
-            + "<m typ=\"spn\" key=\"MV_Whack\" spd=\"0.5\"><nam>Whack</nam><a typ=\"N\" rat=\"1\"/><a typ=\"S\" rat=\"0\"/><a typ=\"M\" rat=\"0\"/></m></behaviour></details></item>"));
-        Console.WriteLine("Host: drop the Wrench on the automaton");
-        BattleRoomLogic.Instance.OnMoveSelectedHandler(wrench.BattleBehaviour.DefaultMove, wrench, automaton);
+        Console.WriteLine("Battle bar: " + string.Join(", ", UIGamePanelManager.Instance.TheHUD.UIInventory.FilteredItems.Select(i => i.defn.name + " x" + i.Count)));
+        Console.WriteLine("Host: drop the Wrench from the battle bar on the automaton");
+        var wrench = UnityEngine.Object.FindObjectsOfType<UIInventoryBarItem>().First(b => b.UIUserItem.UserItem != null && b.UIUserItem.UserItem.ItemKey == "WPN_Wrench");
+        UICamera.Notify(wrench.gameObject, "OnPress", true); UICamera.Notify(wrench.gameObject, "OnPress", false); // picked off the bar
+        UICamera.Notify(automaton.gameObject, "OnDrop", wrench.gameObject);
         EngineStandIn.Run(0.5f);
         Console.WriteLine("Host: click to stop the spinner");
         Input.SetMouseButton(0, true); EngineStandIn.Tick(0.05f); Input.SetMouseButton(0, false);

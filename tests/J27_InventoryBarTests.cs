@@ -10,7 +10,7 @@ public class J27_InventoryBarTests : EngineTest
     {
         RoomHost.EnterDefaultRoom();
         UIInventoryBarController bar = UIGamePanelManager.Instance.TheHUD.UIInventory;
-        Assert.Equal(new[] { "ITM_AetherMeter", "ITM_CraftingTable", "ITM_Map", "ITM_Wardrobe", "ITM_Cog", "ITM_Spring" },
+        Assert.Equal(new[] { "ITM_AetherMeter", "ITM_CraftingTable", "ITM_Map", "ITM_Wardrobe", "ITM_Cog", "ITM_Spring", "WPN_Wrench" },
             bar.FilteredItems.Select(i => i.ItemKey).ToArray());
         UIInventoryBarItem cog = Object.FindObjectsOfType<UIInventoryBarItem>().Single(b => b.UIUserItem.UserItem != null && b.UIUserItem.UserItem.ItemKey == "ITM_Cog");
         Assert.Equal("7", cog.GetComponentInChildren<UILabel>().text);

@@ -64,9 +64,6 @@ public static class BattleHost
 
 public class J35_BattleRoomTests : EngineTest
 {
-    const string Wrench = "<item key=\"WPN_Wrench\" cat=\"Weapon\" subcat=\"Melee\" max=\"1\"><name>Wrench</name><details><behaviour key=\"WPN_Wrench\">"
-        + "<m typ=\"spn\" key=\"MV_Whack\" spd=\"0.5\"><nam>Whack</nam><a typ=\"N\" rat=\"1\"/><a typ=\"S\" rat=\"0\"/><a typ=\"M\" rat=\"0\"/></m></behaviour></details></item>";
-
     [Fact]
     public void J35_ARoundWithASpinnerPickWinsTheBattle()
     {
@@ -82,10 +79,11 @@ public class J35_BattleRoomTests : EngineTest
             return BattleHost.Obj(("RESULT_CODE", "OK"));
         });
 
-        var item = new Item.ItemDefn();
-        item.FromXML(Xml.XMLNodeHandler.convert(Wrench));
         var automaton = BattleHost.Combatant(BattleHost.NpcId);
-        BattleRoomLogic.Instance.OnMoveSelectedHandler(item.BattleBehaviour.DefaultMove, item, automaton); // the wrench dropped on the automaton
+        var wrench = Object.FindObjectsOfType<UIInventoryBarItem>().Single(b => b.UIUserItem.UserItem != null && b.UIUserItem.UserItem.ItemKey == "WPN_Wrench");
+        UICamera.Notify(wrench.gameObject, "OnPress", true); // the wrench picked off the battle bar and dropped on the automaton
+        UICamera.Notify(wrench.gameObject, "OnPress", false);
+        UICamera.Notify(automaton.gameObject, "OnDrop", wrench.gameObject);
         EngineStandIn.Run(0.5f);
         Input.SetMouseButton(0, true); // the click on the spinner (all normal wedge)
         EngineStandIn.Tick(0.05f);
