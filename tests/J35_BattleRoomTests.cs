@@ -52,7 +52,7 @@ public static class BattleHost
         TransitionManager.GoToBattleRoom(new BattleRoomTransitionData(Room, mob, true),
             new ExplorableRoomTransitionData("NML_Workshop", "defaultSpawn", false, true));
         GameBoot.RunUntil(() => GameServerStandIn.GetRoom(Room) != null);
-        GameServerStandIn.SetUserVariables("tester", new Dictionary<string, object> { { "combatantId", MyId }, { "level", 3 }, { "profession", 0 } });
+        GameServerStandIn.SetUserVariables("tester", new Dictionary<string, object> { { "combatantId", MyId }, { "level", 3 }, { "profession", 3 } }); // a level 3 medic
         SetRoom(("roundState", Round(1, 0)), ("npcs", Arr(Npc(20))), ("tester_status", Obj(("id", MyId), ("curHp", 100), ("maxHp", 100))));
         GameBoot.RunUntil(() => !TransitionManager.IsTransitioning && Object.FindObjectOfType<BattleRoomLogic>() != null && BattleRoomLogic.Instance.IsReady, 60f);
         EngineStandIn.Run(1.5f); // the round starts

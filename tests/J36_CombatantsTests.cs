@@ -1,3 +1,4 @@
+using System.Linq;
 using Battle;
 using UnityEngine;
 using Xunit;
@@ -13,6 +14,7 @@ public class J36_CombatantsTests : EngineTest
         Assert.True(me.IsPlayer && me.IsAlly && !automaton.IsPlayer && !automaton.IsAlly);
         Assert.Equal("Automaton", automaton.HealthBar.Name.text);
         Assert.Equal(1f, automaton.HealthPercentage);
+        Assert.Equal("Medic", me.HealthBar.ClassSpriteIcons.Single(i => i.enabled).name); // the class icon of my profession
 
         // The server scales the automaton's health mid-round.
         BattleHost.SetRoom(("npcs", BattleHost.Arr(BattleHost.Npc(12))), ("updateType", "refreshPcs"));
