@@ -23,6 +23,7 @@ public class J38_MoveResolutionTests : EngineTest
         Assert.Equal(13, automaton.currentHealth);
         Assert.Equal("7", automaton.HealthBar.DamageNumbersController.GetComponentInChildren<BattleUIDamageNumber>().amountLabel.text);
         Assert.Equal(2, automaton.StatusEffects.Single(s => s.Type == StatusEffectType.Stunned).RoundsLeft);
+        Assert.Contains(automaton.Avatar.GetComponentsInChildren<Transform>(), t => t.name == "VFX_Stunned(Clone)"); // its visual on the avatar
 
         // At the next round the server has counted the stun down.
         BattleHost.SetRoom(("roundState", BattleHost.Round(2, 0)), ("npcs", BattleHost.Arr(BattleHost.Npc(13, BattleHost.Arr(Stunned(1))))), ("updateType", "end"));
