@@ -90,6 +90,17 @@ static class ItemTour
         EngineStandIn.Run(1.5f);
         var automaton = Combatant(NpcId);
         Console.WriteLine("Combatants: " + Health(Combatant(MyId)) + ", " + Health(automaton));
+        foreach (var combatant in new[] { automaton, Combatant(MyId) })
+        {
+            Console.WriteLine("Host: right-click " + (combatant.IsPlayer ? "me" : "the automaton"));
+            UICamera.currentTouch = new UICamera.MouseOrTouch(); UICamera.currentTouchID = -2; // the right button
+            UICamera.Notify(combatant.gameObject, "OnPress", true); UICamera.Notify(combatant.gameObject, "OnPress", false);
+            UICamera.currentTouch = null; UICamera.currentTouchID = -1;
+            var info = UnityEngine.Object.FindObjectsOfType<UIGamePanel>().Single(p => p is BattleUIEnemyInfo || p is BattleUIPlayerInfo);
+            Console.WriteLine("Info panel: " + string.Join(", ", info.GetComponentsInChildren<UILabel>().Select(l => System.Text.RegularExpressions.Regex.Replace(l.text, @"\[[0-9A-F]{6}\]|\[-\]", "").Trim()).Where(t => t != "")));
+            UICamera.Notify(info.transform.Find("Background").gameObject, "OnClick", null);
+            EngineStandIn.Tick(1f / 30f);
+        }
         Console.WriteLine("Battle bar: " + string.Join(", ", UIGamePanelManager.Instance.TheHUD.UIInventory.FilteredItems.Select(i => i.defn.name + " x" + i.Count)));
         Console.WriteLine("Host: drop the Wrench from the battle bar on the automaton");
         var wrench = UnityEngine.Object.FindObjectsOfType<UIInventoryBarItem>().First(b => b.UIUserItem.UserItem != null && b.UIUserItem.UserItem.ItemKey == "WPN_Wrench");
@@ -131,7 +142,8 @@ static class ItemTour
     static ISFSObject Round(int roundId, int winState) =>
         Obj(("roundId", roundId), ("winState", winState), ("roundEndTime", GameCore.Instance.CurrentTime.AddSeconds(30).ToString("yyyy-MM-dd HH:mm:ss")));
     static ISFSObject Npc(int hp) => Obj(("id", NpcId), ("npcKey", "NPC_Automaton"), ("name", "Automaton"), ("isAlly", false), ("curHp", hp), ("maxHp", 20),
-        ("behaviour", "<behaviour><m typ=\"ran\" key=\"MV_Punch\"><nam>Punch</nam><a typ=\"0\" rat=\"1\"/></m></behaviour>"), ("actSefs", new SFSArray()));
+        ("behaviour", "<behaviour><m typ=\"ran\" key=\"MV_Punch\"><nam>Punch</nam><a typ=\"0\" rat=\"1\"/></m>"
+            + "<m typ=\"ran\" key=\"MV_Slam\"><nam>Slam</nam><a typ=\"0\" rat=\"1\"><info><thds><thd tar=\"Other:Primary\" dam=\"4:6:Blunt\"/></thds></info></a></m></behaviour>"), ("actSefs", new SFSArray()));
     static ISFSObject Loot(string key, int quantity) => Obj(("ITEM_KEY", key), ("QUANTITY", quantity));
 
     static ISFSObject Obj(params (string key, object value)[] entries)

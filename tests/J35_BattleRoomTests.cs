@@ -39,7 +39,8 @@ public static class BattleHost
 
     public static ISFSObject Npc(int hp, ISFSArray sefs = null) =>
         Obj(("id", NpcId), ("npcKey", "NPC_Automaton"), ("name", "Automaton"), ("isAlly", false), ("curHp", hp), ("maxHp", 20),
-            ("behaviour", "<behaviour><m typ=\"ran\" key=\"MV_Punch\"><nam>Punch</nam><a typ=\"0\" rat=\"1\"/></m></behaviour>"), ("actSefs", sefs ?? new SFSArray()));
+            ("behaviour", "<behaviour><m typ=\"ran\" key=\"MV_Punch\"><nam>Punch</nam><a typ=\"0\" rat=\"1\"/></m>"
+                + "<m typ=\"ran\" key=\"MV_Slam\"><nam>Slam</nam><a typ=\"0\" rat=\"1\"><info><thds><thd tar=\"Other:Primary\" dam=\"4:6:Blunt\"/></thds></info></a></m></behaviour>"), ("actSefs", sefs ?? new SFSArray()));
 
     public static void SetRoom(params (string name, object value)[] vars) =>
         GameServerStandIn.SetRoomVariables(Room, vars.ToDictionary(v => v.name, v => v.value));

@@ -22,4 +22,35 @@ public class J36_CombatantsTests : EngineTest
         Assert.Equal(0.6f, automaton.HealthPercentage, 3);
         Assert.Equal(100, me.currentHealth);
     }
+
+    [Fact]
+    public void J36_ARightClickOnACombatantOpensItsInfoWithItsEffects()
+    {
+        BattleHost.StartBattle();
+        var automaton = BattleHost.Combatant(BattleHost.NpcId);
+        // Round 2 starts with the automaton hurt and stunned for 2 rounds.
+        BattleHost.SetRoom(("roundState", BattleHost.Round(2, 0)), ("npcs", BattleHost.Arr(BattleHost.Npc(12, BattleHost.Arr(BattleHost.Obj(("def", "<sed key=\"Stunned\"/>"), ("left", 2)))))), ("updateType", "end"));
+        EngineStandIn.Run(2f);
+
+        UICamera.currentTouch = new UICamera.MouseOrTouch();
+        UICamera.currentTouchID = -2; // a right click
+        UICamera.Notify(automaton.gameObject, "OnPress", true);
+        UICamera.Notify(automaton.gameObject, "OnPress", false);
+        UICamera.currentTouch = null;
+        UICamera.currentTouchID = -1;
+        var info = Object.FindObjectOfType<BattleUIEnemyInfo>();
+        Assert.Equal("Automaton", info.Title.text);
+        Assert.Equal("12/20", info.HealthBar.HealthLabel.text);
+        Assert.Equal("Slam", info.SpecialAttackDescription.Title.text);
+        Assert.Contains("Blunt", info.SpecialAttackDescription.Description.text);
+        var stun = info.StatusController.GetComponentInChildren<BattleUIStatusEffect>();
+        Assert.Equal("UI_BTL_POP_Status_Stun", stun.StatusEffectImage.spriteName);
+        Assert.Equal(2, stun.TurnsRemainingList.Count);
+        UICamera.Notify(stun.gameObject, "OnHover", true);
+        Assert.Equal("STUNNED", stun.GetComponentInChildren<BattleUIStatusEffectInfo>().title.text);
+
+        UICamera.Notify(info.transform.Find("Background").gameObject, "OnClick", null);
+        EngineStandIn.Run(1f);
+        Assert.Null(Object.FindObjectOfType<BattleUIEnemyInfo>());
+    }
 }
