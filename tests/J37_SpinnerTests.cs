@@ -26,4 +26,30 @@ public class J37_SpinnerTests : EngineTest
         Assert.Equal(expected, picked);
         Assert.Equal(expected == "S" ? "SPECIAL" : expected == "M" ? "MISS" : "HIT", panel.GetComponentInChildren<BattleUISpinnerOutcomeListener>(true).OutcomeLabel.text);
     }
+
+    [Fact]
+    public void J37_APropsTriggerOpensTheOverworldSpinner()
+    {
+        // As a level designer sets it up: the lever's press trigger clicks a ShowGamePanel of type OverworldSpinner.
+        Prop lever = InteractionTest.EnterRoom();
+        var press = InteractionTest.AddTrigger<InteractionSystem.Triggers.TriggerGUIPress>(lever);
+        press.IsDown = true;
+        var opener = new GameObject("SpinnerOpener").AddComponent<ShowGamePanel>();
+        opener.panelType = PanelType.OverworldSpinner;
+        var open = press.gameObject.AddComponent<ActionSendMessage>();
+        open.Target = opener.gameObject;
+        open.MethodName = "OnClick";
+
+        UICamera.Notify(press.gameObject, "OnPress", true);
+        EngineStandIn.Run(0.1f);
+        var panel = Object.FindObjectOfType<UIOverworldSpinnerPanel>();
+        var hand = panel.Spinner.GetComponentInChildren<HandController>();
+        float angle = hand.CurrentAngle;
+        EngineStandIn.Run(0.2f);
+        Assert.NotEqual(angle, hand.CurrentAngle); // the hand turns
+
+        UICamera.Notify(panel.transform.Find("Close").gameObject, "OnClick", null);
+        EngineStandIn.Run(0.5f);
+        Assert.Null(Object.FindObjectOfType<UIOverworldSpinnerPanel>());
+    }
 }
