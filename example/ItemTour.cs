@@ -94,11 +94,22 @@ static class ItemTour
         EngineStandIn.Run(1.5f);
         var automaton = Combatant(NpcId);
         Console.WriteLine("Combatants: " + Health(Combatant(MyId)) + ", " + Health(automaton));
-        var wrench = new ItemDefn();
-        wrench.FromXML(Xml.XMLNodeHandler.convert("<item key=\"WPN_Wrench\" cat=\"Weapon\" subcat=\"Melee\" max=\"1\"><name>Wrench</name><details><behaviour key=\"WPN_Wrench\">"
-            + "<m typ=\"spn\" key=\"MV_Whack\" spd=\"0.5\"><nam>Whack</nam><a typ=\"N\" rat=\"1\"/><a typ=\"S\" rat=\"0\"/><a typ=\"M\" rat=\"0\"/></m></behaviour></details></item>"));
-        Console.WriteLine("Host: drop the Wrench on the automaton");
-        BattleRoomLogic.Instance.OnMoveSelectedHandler(wrench.BattleBehaviour.DefaultMove, wrench, automaton);
+        foreach (var combatant in new[] { automaton, Combatant(MyId) })
+        {
+            Console.WriteLine("Host: right-click " + (combatant.IsPlayer ? "me" : "the automaton"));
+            UICamera.currentTouch = new UICamera.MouseOrTouch(); UICamera.currentTouchID = -2; // the right button
+            UICamera.Notify(combatant.gameObject, "OnPress", true); UICamera.Notify(combatant.gameObject, "OnPress", false);
+            UICamera.currentTouch = null; UICamera.currentTouchID = -1;
+            var info = UnityEngine.Object.FindObjectsOfType<UIGamePanel>().Single(p => p is BattleUIEnemyInfo || p is BattleUIPlayerInfo);
+            Console.WriteLine("Info panel: " + string.Join(", ", info.GetComponentsInChildren<UILabel>().Select(l => System.Text.RegularExpressions.Regex.Replace(l.text, @"\[[0-9A-F]{6}\]|\[-\]", "").Trim()).Where(t => t != "")));
+            UICamera.Notify(info.transform.Find("Background").gameObject, "OnClick", null);
+            EngineStandIn.Tick(1f / 30f);
+        }
+        Console.WriteLine("Battle bar: " + string.Join(", ", UIGamePanelManager.Instance.TheHUD.UIInventory.FilteredItems.Select(i => i.defn.name + " x" + i.Count)));
+        Console.WriteLine("Host: drop the Wrench from the battle bar on the automaton");
+        var wrench = UnityEngine.Object.FindObjectsOfType<UIInventoryBarItem>().First(b => b.UIUserItem.UserItem != null && b.UIUserItem.UserItem.ItemKey == "WPN_Wrench");
+        UICamera.Notify(wrench.gameObject, "OnPress", true); UICamera.Notify(wrench.gameObject, "OnPress", false); // picked off the bar
+        UICamera.Notify(automaton.gameObject, "OnDrop", wrench.gameObject);
         EngineStandIn.Run(0.5f);
         Console.WriteLine("Host: click to stop the spinner");
         Input.SetMouseButton(0, true); EngineStandIn.Tick(0.05f); Input.SetMouseButton(0, false);
@@ -135,7 +146,8 @@ static class ItemTour
     static ISFSObject Round(int roundId, int winState) =>
         Obj(("roundId", roundId), ("winState", winState), ("roundEndTime", GameCore.Instance.CurrentTime.AddSeconds(30).ToString("yyyy-MM-dd HH:mm:ss")));
     static ISFSObject Npc(int hp) => Obj(("id", NpcId), ("npcKey", "NPC_Automaton"), ("name", "Automaton"), ("isAlly", false), ("curHp", hp), ("maxHp", 20),
-        ("behaviour", "<behaviour><m typ=\"ran\" key=\"MV_Punch\"><nam>Punch</nam><a typ=\"0\" rat=\"1\"/></m></behaviour>"), ("actSefs", new SFSArray()));
+        ("behaviour", "<behaviour><m typ=\"ran\" key=\"MV_Punch\"><nam>Punch</nam><a typ=\"0\" rat=\"1\"/></m>"
+            + "<m typ=\"ran\" key=\"MV_Slam\"><nam>Slam</nam><a typ=\"0\" rat=\"1\"><info><thds><thd tar=\"Other:Primary\" dam=\"4:6:Blunt\"/></thds></info></a></m></behaviour>"), ("actSefs", new SFSArray()));
     static ISFSObject Loot(string key, int quantity) => Obj(("ITEM_KEY", key), ("QUANTITY", quantity));
 
     static ISFSObject Obj(params (string key, object value)[] entries)

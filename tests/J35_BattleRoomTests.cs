@@ -39,7 +39,8 @@ public static class BattleHost
 
     public static ISFSObject Npc(int hp, ISFSArray sefs = null) =>
         Obj(("id", NpcId), ("npcKey", "NPC_Automaton"), ("name", "Automaton"), ("isAlly", false), ("curHp", hp), ("maxHp", 20),
-            ("behaviour", "<behaviour><m typ=\"ran\" key=\"MV_Punch\"><nam>Punch</nam><a typ=\"0\" rat=\"1\"/></m></behaviour>"), ("actSefs", sefs ?? new SFSArray()));
+            ("behaviour", "<behaviour><m typ=\"ran\" key=\"MV_Punch\"><nam>Punch</nam><a typ=\"0\" rat=\"1\"/></m>"
+                + "<m typ=\"ran\" key=\"MV_Slam\"><nam>Slam</nam><a typ=\"0\" rat=\"1\"><info><thds><thd tar=\"Other:Primary\" dam=\"4:6:Blunt\"/></thds></info></a></m></behaviour>"), ("actSefs", sefs ?? new SFSArray()));
 
     public static void SetRoom(params (string name, object value)[] vars) =>
         GameServerStandIn.SetRoomVariables(Room, vars.ToDictionary(v => v.name, v => v.value));
@@ -52,7 +53,7 @@ public static class BattleHost
         TransitionManager.GoToBattleRoom(new BattleRoomTransitionData(Room, mob, true),
             new ExplorableRoomTransitionData("NML_Workshop", "defaultSpawn", false, true));
         GameBoot.RunUntil(() => GameServerStandIn.GetRoom(Room) != null);
-        GameServerStandIn.SetUserVariables("tester", new Dictionary<string, object> { { "combatantId", MyId }, { "level", 3 }, { "profession", 0 } });
+        GameServerStandIn.SetUserVariables("tester", new Dictionary<string, object> { { "combatantId", MyId }, { "level", 3 }, { "profession", 3 } }); // a level 3 medic
         SetRoom(("roundState", Round(1, 0)), ("npcs", Arr(Npc(20))), ("tester_status", Obj(("id", MyId), ("curHp", 100), ("maxHp", 100))));
         GameBoot.RunUntil(() => !TransitionManager.IsTransitioning && Object.FindObjectOfType<BattleRoomLogic>() != null && BattleRoomLogic.Instance.IsReady, 60f);
         EngineStandIn.Run(1.5f); // the round starts
@@ -64,9 +65,6 @@ public static class BattleHost
 
 public class J35_BattleRoomTests : EngineTest
 {
-    const string Wrench = "<item key=\"WPN_Wrench\" cat=\"Weapon\" subcat=\"Melee\" max=\"1\"><name>Wrench</name><details><behaviour key=\"WPN_Wrench\">"
-        + "<m typ=\"spn\" key=\"MV_Whack\" spd=\"0.5\"><nam>Whack</nam><a typ=\"N\" rat=\"1\"/><a typ=\"S\" rat=\"0\"/><a typ=\"M\" rat=\"0\"/></m></behaviour></details></item>";
-
     [Fact]
     public void J35_ARoundWithASpinnerPickWinsTheBattle()
     {
@@ -82,10 +80,11 @@ public class J35_BattleRoomTests : EngineTest
             return BattleHost.Obj(("RESULT_CODE", "OK"));
         });
 
-        var item = new Item.ItemDefn();
-        item.FromXML(Xml.XMLNodeHandler.convert(Wrench));
         var automaton = BattleHost.Combatant(BattleHost.NpcId);
-        BattleRoomLogic.Instance.OnMoveSelectedHandler(item.BattleBehaviour.DefaultMove, item, automaton); // the wrench dropped on the automaton
+        var wrench = Object.FindObjectsOfType<UIInventoryBarItem>().Single(b => b.UIUserItem.UserItem != null && b.UIUserItem.UserItem.ItemKey == "WPN_Wrench");
+        UICamera.Notify(wrench.gameObject, "OnPress", true); // the wrench picked off the battle bar and dropped on the automaton
+        UICamera.Notify(wrench.gameObject, "OnPress", false);
+        UICamera.Notify(automaton.gameObject, "OnDrop", wrench.gameObject);
         EngineStandIn.Run(0.5f);
         Input.SetMouseButton(0, true); // the click on the spinner (all normal wedge)
         EngineStandIn.Tick(0.05f);
