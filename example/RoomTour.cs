@@ -75,6 +75,17 @@ static class RoomTour
         UICamera.Notify(choices[0].gameObject, "OnClick", null);
         EngineStandIn.Run(0.5f);
         Console.WriteLine("  dialogue: \"" + Dialog()?.phrase.Label.text + "\"");
+
+        // the new task's briefing rings on the communicator
+        UIDialog briefing = UIGamePanelManager.Instance.TheHUD.UICommunicator.dialogUI;
+        Until(() => briefing.gameObject.activeInHierarchy && briefing.choices.Choices.Any(c => c.gameObject.activeSelf), 5f);
+        choices = briefing.choices.Choices.Where(c => c.gameObject.activeSelf).ToArray();
+        Console.WriteLine("  communicator: \"" + briefing.phrase.Label.text + "\" choices: " + string.Join(", ", choices.Select(c => "[" + c.label.text + "]")));
+        Console.WriteLine("Host: alice clicks [" + choices[0].label.text + "]");
+        EngineStandIn.Run(1f);
+        UICamera.Notify(choices[0].gameObject, "OnClick", null);
+        Until(() => !briefing.gameObject.activeInHierarchy, 5f);
+        Console.WriteLine("  quest icons: " + string.Join(", ", UIGamePanelManager.Instance.TheHUD.UIQuestIcons.GetComponentsInChildren<UIQuestIconController>().Where(i => i.Quest != null).Select(i => i.Quest.QuestKey)));
     }
 
     static RemotePlayer Ann() =>

@@ -9,6 +9,7 @@ using Sfs2X;
 using Sfs2X.Entities;
 using Sfs2X.Entities.Data;
 using Sfs2X.Requests;
+using SimpleJSON;
 using UnityEngine;
 using UnityEngine.Assertions;
 using UnityEngine.Networking;
@@ -87,11 +88,33 @@ public class UIChatBox : MonoBehaviour
 	void Awake()
 	{
 		instance = this;
+		if (emotes.Count == 0)
+		{
+			LoadEmotes();
+		}
 		for (var i = 0; i < Q.Count; i++)
 		{
 			ProcessChatSpeech(Q[i].Key, Q[i].Value);
 		}
 		Q.Clear();
+	}
+
+	// The emote commands, from the data file the game ships (Resources/Data/Emotes).
+	static void LoadEmotes()
+	{
+		var file = Resources.Load<TextAsset>("Data/Emotes");
+		if (file == null)
+		{
+			return;
+		}
+		foreach (JSONNode node in JSON.Parse(file.text).AsArray)
+		{
+			emotes[node["command"]] = new EmoteCommand
+			{
+				command = node["command"], status = node["status"], isAnimated = node["isAnimated"].Value == "true", animationPath = node["animationPath"],
+				FS1PNoTarget = node["FS1PNoTarget"], FS1PTarget = node["FS1PTarget"], SP = node["SP"], TPNoTarget = node["TPNoTarget"], TPTarget = node["TPTarget"]
+			};
+		}
 	}
 
 	void Start()
