@@ -115,6 +115,7 @@ static class ItemTour
         Console.WriteLine("Host: tap the win panel");
         UICamera.Notify(background, "OnClick", null);
         Until(() => GameCore.Instance.SmartFox.LastJoinedRoom.Name == "NML_Workshop" && !Transition.TransitionManager.IsTransitioning && ExplorableRoomLogic.instance != null, 60f);
+        RoomTour.MeetJasper();
         Console.WriteLine("Back in room " + GameCore.Instance.CurrentRoomObject.RoomKey);
     }
 

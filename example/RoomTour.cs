@@ -86,6 +86,60 @@ static class RoomTour
         UICamera.Notify(choices[0].gameObject, "OnClick", null);
         Until(() => !briefing.gameObject.activeInHierarchy, 5f);
         Console.WriteLine("  quest icons: " + string.Join(", ", UIGamePanelManager.Instance.TheHUD.UIQuestIcons.GetComponentsInChildren<UIQuestIconController>().Where(i => i.Quest != null).Select(i => i.Quest.QuestKey)));
+
+        Console.WriteLine("Host: alice types \"/wave\", then picks the second emote on the emote button; ann waves");
+        UIChatPanel.TryOpenChat(true).chatInput.value = "/wave";
+        UnityEngine.Object.FindObjectOfType<UIChatPanel>().chatInput.Submit();
+        Transform emotes = UIGamePanelManager.Instance.TheHUD.EmoteButtons.transform.Find("EmotesButton");
+        UICamera.Notify(emotes.gameObject, "OnPress", true);
+        UICamera.Notify(emotes.Find("Emote1").gameObject, "OnPress", true);
+        GameServerStandIn.Say("ann", "EMO:wave /Ann/ //");
+        Until(() => UIChatBox.instance.textBox.text.Contains("Ann waves."), 5f);
+        Console.WriteLine("  chat box: " + string.Join(" | ", UIChatBox.instance.textBox.text.Trim().Split('\n').Skip(2)));
+
+        Console.WriteLine("Host: alice clicks the mission board");
+        GameObject board = GameObject.Find("Level/MissionBoard");
+        Host.Click(board);
+        Until(() => UnityEngine.Object.FindObjectOfType<UIMissionBoardPanel>() != null, 5f);
+        EngineStandIn.Run(0.5f);
+        Console.WriteLine("  mission board offers: " + string.Join(", ", UnityEngine.Object.FindObjectOfType<UIMissionBoardPanel>().GetComponentsInChildren<UIBoardWidget>().Select(w => w.QuestTitleLabel.text)));
+        Host.Click(board);
+        Until(() => UnityEngine.Object.FindObjectOfType<UIMissionBoardPanel>() == null, 5f);
+        Console.WriteLine("  mission board closed with a second click");
+    }
+
+    // Jasper in the workshop: his intro splash, his line of the quest, and the quest handed in from the HUD.
+    public static void MeetJasper()
+    {
+        QuestSystem.Quest quest = QuestSystem.QuestManager.Instance.MainQuest;
+        Prop jasper = ExplorableRoomLogic.instance.FindProp("NPC_Jasper");
+        Console.WriteLine("Host: alice clicks Jasper");
+        Input.mousePosition = Camera.main.WorldToScreenPoint(jasper.transform.position);
+        UICamera.Notify(UICamera.fallThrough, "OnPress", true);
+        EngineStandIn.Run(0.2f);
+        UICamera.Notify(UICamera.fallThrough, "OnPress", false);
+        UINpcSplashPanel splash = null;
+        Until(() => (splash = UnityEngine.Object.FindObjectOfType<UINpcSplashPanel>()) != null, 10f);
+        Console.WriteLine("  splash: " + splash.nameLabel.text + ", " + splash.taglineLabel.text);
+        Until(() => Dialog() != null && Dialog().choices.Choices.Any(c => c.gameObject.activeSelf), 10f);
+        UIChoice[] choices = Dialog().choices.Choices.Where(c => c.gameObject.activeSelf).ToArray();
+        Console.WriteLine("  dialogue: \"" + Dialog().phrase.Label.text + "\" choices: " + string.Join(", ", choices.Select(c => "[" + c.label.text + "]")));
+        Console.WriteLine("Host: alice clicks [" + choices[1].label.text + "]");
+        EngineStandIn.Run(1f);
+        UICamera.Notify(choices[1].gameObject, "OnClick", null);
+        Until(() => Dialog() != null && Dialog().phrase.Label.text.Contains("door"), 5f);
+        Console.WriteLine("  dialogue: \"" + Dialog().phrase.Label.text + "\"");
+        Console.WriteLine("Host: alice taps the dialogue on");
+        EngineStandIn.Run(1f);
+        UICamera.Notify(Dialog().fullscreenCollider.gameObject, "OnClick", null);
+
+        // the completed quest is handed in from the HUD
+        UISideQuestCompletePanel completed = null;
+        Until(() => (completed = UnityEngine.Object.FindObjectOfType<UISideQuestCompletePanel>()) != null, 10f);
+        Console.WriteLine("  quest complete: " + completed.QuestTitleLabel.text + ", rewards: RP " + completed.rewardsManager.rpReward.amountLabel.text + ", "
+            + string.Join(", ", completed.rewardsManager.itemRewards.Where(i => i.gameObject.activeSelf).Select(i => i.UserItem.defn.name + " x" + i.UserItem.Count)));
+        Until(() => QuestSystem.QuestManager.Instance.MainQuest != null && QuestSystem.QuestManager.Instance.MainQuest.QuestKey != quest.QuestKey, 10f);
+        Console.WriteLine("  next quest " + QuestSystem.QuestManager.Instance.MainQuest.QuestKey + ", RP " + Item.ItemManager.Instance.RP.Count);
     }
 
     static RemotePlayer Ann() =>

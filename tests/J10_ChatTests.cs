@@ -17,11 +17,14 @@ public class J10_ChatTests : EngineTest
         chat.chatInput.Submit();
         GameBoot.RunUntil(() => UIChatBox.instance.textBox.text.Contains("You say \"Hello there\""), 5f);
 
-        // emote definitions (no loader fills them in this code) and the emote typed as a command
-        UIChatBox.emotes["/wave"] = new UIChatBox.EmoteCommand { command = "/wave", FS1PNoTarget = "you wave.", TPNoTarget = "{0} waves." };
+        // an emote typed as a command (the emotes ship in Data/Emotes), then one picked on the HUD's emote button
         UIChatPanel.TryOpenChat(true).chatInput.value = "/wave";
         chat.chatInput.Submit();
         GameBoot.RunUntil(() => UIChatBox.instance.textBox.text.Contains("You wave."), 5f);
+        UnityEngine.Transform emoteButton = UIGamePanelManager.Instance.TheHUD.EmoteButtons.transform.Find("EmotesButton");
+        UICamera.Notify(emoteButton.gameObject, "OnPress", true);
+        UICamera.Notify(emoteButton.Find("Emote1").gameObject, "OnPress", true);
+        GameBoot.RunUntil(() => UIChatBox.instance.textBox.text.Contains("You dance."), 5f);
 
         GameServerStandIn.AddUser("ann", "NML_Workshop");
         GameServerStandIn.SetUserVariables("ann", new Dictionary<string, object> { { "spawnPointSet", true }, { "charName", "Ann" }, { "avatar", RoomHost.Avatar } });
@@ -30,5 +33,7 @@ public class J10_ChatTests : EngineTest
         GameBoot.RunUntil(() => UnityEngine.Object.FindObjectOfType<RemotePlayer>().transform.Find("Typing/Dots").gameObject.activeSelf, 5f);
         GameServerStandIn.Say("ann", "TLK:Anyone here?");
         GameBoot.RunUntil(() => UIChatBox.instance.textBox.text.Contains("Ann asks \"Anyone here?\""), 5f);
+        GameServerStandIn.Say("ann", "EMO:wave /Ann/ //");
+        GameBoot.RunUntil(() => UIChatBox.instance.textBox.text.Contains("Ann waves."), 5f);
     }
 }

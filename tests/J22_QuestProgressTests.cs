@@ -21,6 +21,19 @@ public class J22_QuestProgressTests : EngineTest
         Object.FindObjectsOfType<Prop>().First(p => p.Path == "NML_Workshop.NML_Workshop_Lever").ChangeState("On");
         GameBoot.RunUntil(() => quest.CurrentTask != null && quest.CurrentTask.key == "T2");
 
+        // The new task's briefing rings on the communicator, and the quest's HUD icon shows it updated.
+        UIHUDPanel hud = UIGamePanelManager.Instance.TheHUD;
+        UIDialog briefing = hud.UICommunicator.dialogUI;
+        GameBoot.RunUntil(() => briefing.gameObject.activeInHierarchy && briefing.choices.Choices[0].gameObject.activeSelf, 5f);
+        Assert.Equal("The lights are on! Come and tell me.", briefing.phrase.Label.text);
+        Assert.Equal(new[] { "On my way.", "In a moment." }, briefing.choices.Choices.Where(c => c.gameObject.activeSelf).Select(c => c.label.text));
+        UIQuestIconController icon = hud.UIQuestIcons.QuestIcons[0];
+        GameBoot.RunUntil(() => icon.updatedEffects.activeSelf, 5f);
+        Assert.True(icon.GetComponent<Animation>().IsPlaying("QuestIconUpdated"));
+        EngineStandIn.Run(1f);
+        UICamera.Notify(briefing.choices.Choices[0].gameObject, "OnClick", null);
+        GameBoot.RunUntil(() => !briefing.gameObject.activeInHierarchy, 5f);
+
         // Talking it through to its end node completes the last task.
         ExecutionGraph talk = quests.GetDialogueByKey("DLG_MQ01_Jasper");
         talk.NextInputNode(true);
@@ -28,13 +41,15 @@ public class J22_QuestProgressTests : EngineTest
         Assert.Null(talk.NextInputNode(0));
         GameBoot.RunUntil(() => quest.IsCompleted);
 
-        int springs = ItemManager.Instance.GetUserItem("ITM_Spring").Count;
-        Assert.True(quest.HandIn(false));
+        // The HUD hands the completed quest in: its RP and items are received and shown.
+        int springs = ItemManager.Instance.GetUserItem("ITM_Spring").Count, rp = ItemManager.Instance.RP.Count;
         GameBoot.RunUntil(() => quests.MainQuest != null && quests.MainQuest.QuestKey == "MQ02_BeachEngine");
         Assert.Equal(springs + 1, ItemManager.Instance.GetUserItem("ITM_Spring").Count);
+        Assert.Equal(rp + 50, ItemManager.Instance.RP.Count);
         Assert.Equal("MQ01_Workshop", quests.PreviousMainQuestKey);
         var completed = UIGamePanelManager.Instance.GetPanel<UISideQuestCompletePanel>(true);
         Assert.Equal("Lights in the Workshop", completed.QuestTitleLabel.text);
         Assert.Equal("50", completed.rewardsManager.rpReward.amountLabel.text);
+        Assert.Equal("ITM_Spring", completed.rewardsManager.itemRewards.Single(i => i.gameObject.activeSelf).UserItem.ItemKey);
     }
 }

@@ -11,7 +11,7 @@ public class J23_SideQuestBoardTests : EngineTest
         quest.PutUtfString("KEY", key);
         quest.PutUtfString("TYPE", "SIDE");
         quest.PutUtfString("NAME", "Job " + key);
-        quest.PutUtfString("DEFINITION", "<defn><init>Help with " + key + "</init><package><item itemKey='CUR_RP' amount='25'/></package>"
+        quest.PutUtfString("DEFINITION", "<defn><init>Help with " + key + "</init><package><item itemKey='CUR_RP' amount='25'/><item itemKey='ITM_Cog' amount='2'/></package>"
             + "<cond key='c' type='QuestSystem.EventCondition' event='ItemCrafted'><text>Craft a lantern</text></cond></defn>");
         return quest;
     }
@@ -33,7 +33,9 @@ public class J23_SideQuestBoardTests : EngineTest
         });
         GameServerStandIn.OnExtension("ABANDON_QUEST", (p, u) => { var a = new SFSObject(); a.PutUtfString("RESULT_CODE", "OK"); return a; });
 
-        var board = UIGamePanelManager.Instance.Show<UIMissionBoardPanel>();
+        // the workshop's mission board, clicked
+        UICamera.Notify(UnityEngine.GameObject.Find("Level/MissionBoard"), "OnClick", null);
+        var board = UnityEngine.Object.FindObjectOfType<UIMissionBoardPanel>();
         GameBoot.RunUntil(() => board.GetComponentsInChildren<UIBoardWidget>().Length == 3);
         UIBoardWidget[] widgets = board.GetComponentsInChildren<UIBoardWidget>();
         Assert.Equal(new[] { "Job SQ_A", "Job SQ_B", "Job SQ_C" }, widgets.Select(w => w.QuestTitleLabel.text));
@@ -41,14 +43,18 @@ public class J23_SideQuestBoardTests : EngineTest
         UICamera.Notify(widgets[1].gameObject, "OnClick", null);
         var detail = board.GetComponentInChildren<UIBoardDetailPanel>();
         Assert.Equal("25", detail.rewardManager.rpReward.amountLabel.text);
+        Assert.Equal("ITM_Cog", detail.rewardManager.itemRewards.Single(i => i.gameObject.activeSelf).UserItem.ItemKey);
         UICamera.Notify(detail.acceptButton, "OnClick", null);
         GameBoot.RunUntil(() => QuestManager.Instance.FindAcceptedQuest("SQ_B") != null);
         Quest claimed = QuestManager.Instance.FindAcceptedQuest("SQ_B");
         Assert.Equal(QuestType.SIDE, claimed.QuestType);
 
-        // Its detail panel, as the HUD quest icon opens it, abandons it after the confirmation.
-        var details = UIGamePanelManager.Instance.Show<UISideQuestPanel>(false);
-        details.Initialise(claimed);
+        // Its HUD quest icon opens its detail panel, which abandons it after the confirmation.
+        UICamera.Notify(UnityEngine.GameObject.Find("Level/MissionBoard"), "OnClick", null); // the board toggles shut
+        UIQuestIconController icon = null;
+        GameBoot.RunUntil(() => (icon = UIGamePanelManager.Instance.TheHUD.UIQuestIcons.QuestIcons.FirstOrDefault(i => i.Quest == claimed)) != null, 5f);
+        UICamera.Notify(icon.gameObject, "OnClick", null);
+        var details = UIGamePanelManager.Instance.GetPanel<UISideQuestPanel>();
         UICamera.Notify(details.AbandonQuestButton, "OnClick", null);
         UICamera.Notify(UIGamePanelManager.Instance.GetPanel<GenericConfirmationPanel>().transform.Find("Confirm").gameObject, "OnClick", null);
         GameBoot.RunUntil(() => QuestManager.Instance.FindAcceptedQuest("SQ_B") == null);

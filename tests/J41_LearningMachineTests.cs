@@ -70,7 +70,7 @@ public class J41_LearningMachineTests : EngineTest
     {
         var machine = Academy.OpenChapter();
         Assert.Equal("THE PARABLE OF THE SOWER", machine.headerController.titleLabel.text);
-        int aether = Academy.Aether;
+        int aether = Academy.Aether, rp = ItemManager.Instance.RP.Count;
 
         Academy.Open(machine, ActivityType.FictionEngine);
         Assert.NotNull(UIGamePanelManager.Instance.GetPanel<FictionEnginePanel>());
@@ -78,6 +78,7 @@ public class J41_LearningMachineTests : EngineTest
         EngineStandIn.Tick(GameBoot.Frame);
 
         Assert.Equal(aether + 20, Academy.Aether);
+        Assert.Equal(rp + 50, ItemManager.Instance.RP.Count);
         Assert.Equal("RA_NML_CH01_FF", Academy.Saved().GetUtfString("key"));
         Assert.True(Academy.Saved().GetBool("isComplete"));
         Assert.True(Academy.Tiles(machine).First(t => t.Activity.ActivityDefinition.Key == "RA_NML_CH01_FF").completedIcon.activeSelf);
