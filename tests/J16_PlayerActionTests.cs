@@ -26,4 +26,22 @@ public class J16_PlayerActionTests : EngineTest
         Assert.Equal(seat.position, player.transform.position);
         Assert.Equal(90f, player.transform.eulerAngles.y, 2);
     }
+
+    [Fact]
+    public void J16_AClickOnJasperShowsHisIntroSplashWithChatOffUntilItCloses()
+    {
+        RoomHost.EnterDefaultRoom();
+        Prop jasper = ExplorableRoomLogic.instance.FindProp("NPC_Jasper");
+        Input.mousePosition = Camera.main.WorldToScreenPoint(jasper.transform.position);
+        UICamera.Notify(UICamera.fallThrough, "OnPress", true);
+        EngineStandIn.Run(0.2f);
+        UICamera.Notify(UICamera.fallThrough, "OnPress", false);
+
+        UINpcSplashPanel splash = null;
+        GameBoot.RunUntil(() => (splash = Object.FindObjectOfType<UINpcSplashPanel>()) != null, 10f);
+        Assert.Equal("Jasper", splash.nameLabel.text);
+        Assert.Equal("Keeper of the workshop", splash.taglineLabel.text);
+        Assert.False(GameCore.Instance.ChatEnabled);
+        GameBoot.RunUntil(() => Object.FindObjectOfType<UINpcSplashPanel>() == null && GameCore.Instance.ChatEnabled, 5f);
+    }
 }

@@ -1,5 +1,7 @@
 using System.Linq;
 using BeldaRel;
+using InteractionSystem.Actions;
+using InteractionSystem.Triggers;
 using Item;
 using UnityEngine;
 using Xml;
@@ -39,5 +41,31 @@ public class J24_DialogueTests : EngineTest
         EngineStandIn.Run(1f);
         UICamera.Notify(choices[2].gameObject, "OnClick", null);
         Assert.Equal(cogs + 3, ItemManager.Instance.GetUserItem("ITM_Cog").Count);
+    }
+
+    [Fact]
+    public void J24_ADialogueShotShowsTheDialogPanelAndATapEndsIt()
+    {
+        InteractionTest.EnterRoom();
+        Transform shot = new GameObject("Shot").transform;
+        shot.position = new Vector3(10, 5, 10);
+        var press = InteractionTest.AddTrigger<TriggerGUIPress>();
+        press.IsDown = true;
+#pragma warning disable 612
+        var begin = press.gameObject.AddComponent<ActionBeginDialog>();
+#pragma warning restore 612
+        begin.CamSettings = new CutsceneCameraSettings { PositionTarget = shot, TimeToSwitch = 0.5f };
+        begin.TextOverride = "Mind the gears.";
+
+        UICamera.Notify(press.gameObject, "OnPress", true);
+        UIDialogPanel panel = null;
+        GameBoot.RunUntil(() => (panel = UIGamePanelManager.Instance.GetPanel<UIDialogPanel>(true)) != null, 5f);
+        UIDialog dialog = panel.GetComponentInChildren<UIDialog>();
+        Assert.Equal("Mind the gears.", dialog.phrase.Label.text.Trim());
+        EngineStandIn.Run(1f);
+        Assert.True(Vector3.Distance(shot.position, ExplorableRoomLogic.instance.playerCamera.transform.position) < 0.01f);
+
+        UICamera.Notify(dialog.fullscreenCollider.gameObject, "OnClick", null);
+        GameBoot.RunUntil(() => panel.Finished && UIGamePanelManager.Instance.GetPanel<UIDialogPanel>(true) == null, 5f);
     }
 }
