@@ -55,6 +55,7 @@ public class J23_SideQuestBoardTests : EngineTest
         GameBoot.RunUntil(() => (icon = UIGamePanelManager.Instance.TheHUD.UIQuestIcons.QuestIcons.FirstOrDefault(i => i.Quest == claimed)) != null, 5f);
         UICamera.Notify(icon.gameObject, "OnClick", null);
         var details = UIGamePanelManager.Instance.GetPanel<UISideQuestPanel>();
+        Assert.Equal("ITM_Cog", details.rewardsManager.itemRewards.Single(i => i.gameObject.activeSelf).UserItem.ItemKey);
         UICamera.Notify(details.AbandonQuestButton, "OnClick", null);
         UICamera.Notify(UIGamePanelManager.Instance.GetPanel<GenericConfirmationPanel>().transform.Find("Confirm").gameObject, "OnClick", null);
         GameBoot.RunUntil(() => QuestManager.Instance.FindAcceptedQuest("SQ_B") == null);
