@@ -87,15 +87,21 @@ static class RoomTour
         Until(() => !briefing.gameObject.activeInHierarchy, 5f);
         Console.WriteLine("  quest icons: " + string.Join(", ", UIGamePanelManager.Instance.TheHUD.UIQuestIcons.GetComponentsInChildren<UIQuestIconController>().Where(i => i.Quest != null).Select(i => i.Quest.QuestKey)));
 
-        Console.WriteLine("Host: alice types \"/wave\", then picks the second emote on the emote button; ann waves");
-        UIChatPanel.TryOpenChat(true).chatInput.value = "/wave";
-        UnityEngine.Object.FindObjectOfType<UIChatPanel>().chatInput.Submit();
+        Console.WriteLine("Host: alice presses Enter, types \"/wave\" and presses Enter, then picks the second emote on the emote button; ann waves");
+        int lines = UIChatBox.instance.textBox.text.Trim().Split('\n').Length;
+        Input.SetKey(KeyCode.Return, true);
+        EngineStandIn.Tick(1f / 30f);
+        Input.SetKey(KeyCode.Return, false);
+        Until(() => UnityEngine.Object.FindObjectOfType<UIChatPanel>() != null, 1f);
+        chat = UnityEngine.Object.FindObjectOfType<UIChatPanel>();
+        chat.chatInput.value = "/wave";
+        chat.chatInput.Submit();
         Transform emotes = UIGamePanelManager.Instance.TheHUD.EmoteButtons.transform.Find("EmotesButton");
         UICamera.Notify(emotes.gameObject, "OnPress", true);
         UICamera.Notify(emotes.Find("Emote1").gameObject, "OnPress", true);
         GameServerStandIn.Say("ann", "EMO:wave /Ann/ //");
         Until(() => UIChatBox.instance.textBox.text.Contains("Ann waves."), 5f);
-        Console.WriteLine("  chat box: " + string.Join(" | ", UIChatBox.instance.textBox.text.Trim().Split('\n').Skip(2)));
+        Console.WriteLine("  chat box: " + string.Join(" | ", UIChatBox.instance.textBox.text.Trim().Split('\n').Skip(lines)));
 
         Console.WriteLine("Host: alice clicks the mission board");
         GameObject board = GameObject.Find("Level/MissionBoard");
