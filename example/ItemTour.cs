@@ -115,7 +115,8 @@ static class ItemTour
         Input.SetMouseButton(0, true); EngineStandIn.Tick(0.05f); Input.SetMouseButton(0, false);
         Until(() => !automaton.IsAlive, 30f);
         Console.WriteLine("Combatants: " + Health(Combatant(MyId)) + ", " + Health(automaton));
-        Console.WriteLine("Server: round 1 ends, battle won, 10 aether and loot table LT_Automaton");
+        Console.WriteLine("Server: round 1 ends, battle won, 10 aether and loot table LT_Automaton; the automaton leaves the workshop");
+        GameServerStandIn.SetRoomVariables("NML_Workshop", new Dictionary<string, object> { { "mob1", null } });
         SetRoom(("roundState", Round(1, 1)), ("npcs", Arr(Npc(0))), ("difficulty", 0), ("stars", Arr(Obj(("id", MyId), ("rating", 150f)))),
             ("rewards", "<package><item itemKey=\"CUR_Aether\" amount=\"10\"/></package>"), ("lootTableKey", "LT_Automaton"), ("updateType", "end"));
         UIBattleWinPanel win = null;
