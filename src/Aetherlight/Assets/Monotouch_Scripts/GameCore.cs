@@ -561,11 +561,15 @@ public partial class GameCore : Singleton<GameCore>
         // The game starts once a character was chosen (or on a reconnect), unless the intro or the code panel runs first.
         if (mode != null || MainMenu.inCharacterSelectScreen)
         {
-            if (firstLogin)
+            if (result.UserStatus == TrialEndedStatus)
+            {
+                // no game, and no intro (whose end starts the game), until a code is redeemed
+            }
+            else if (firstLogin)
             {
                 firstLoginResponseEvent.Fire(null);
             }
-            else if (result.UserStatus != TrialEndedStatus)
+            else
             {
                 StartGame(mode ?? TransitionRoomMode.GoToStartRoom);
             }
