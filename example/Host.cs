@@ -39,6 +39,22 @@ static class Host
         UICamera.Notify(target, "OnClick", null);
     }
 
+    // A press and release of the mouse over a place in the room, which NGUI hands to its fall-through object.
+    public static void PressAt(Vector3 world)
+    {
+        Input.mousePosition = Camera.main.WorldToScreenPoint(world);
+        UICamera.Notify(UICamera.fallThrough, "OnPress", true);
+        EngineStandIn.Run(0.2f);
+        UICamera.Notify(UICamera.fallThrough, "OnPress", false);
+    }
+
+    public static void PressReturn()
+    {
+        Input.SetKey(KeyCode.Return, true);
+        EngineStandIn.Tick(1f / 30f);
+        Input.SetKey(KeyCode.Return, false);
+    }
+
     public static string Message(MainMenu menu)
     {
         return menu.transform.Find("Message").GetComponent<UILabel>().text;

@@ -82,10 +82,7 @@ static class ItemTour
         Mob mob = null;
         Until(() => (mob = UnityEngine.Object.FindObjectOfType<Mob>()) != null && mob.IsLoaded, 10f);
         Console.WriteLine("Host: alice clicks the ground at the automaton and walks into it");
-        Input.mousePosition = Camera.main.WorldToScreenPoint(mob.transform.position);
-        UICamera.Notify(UICamera.fallThrough, "OnPress", true);
-        EngineStandIn.Run(0.2f);
-        UICamera.Notify(UICamera.fallThrough, "OnPress", false);
+        Host.PressAt(mob.transform.position);
         Until(() => (battleRoom = GameCore.Instance.SmartFox.LastJoinedRoom.Name) != "NML_Workshop", 30f);
         Console.WriteLine("Server: battle room " + battleRoom + ", round 1");
         GameServerStandIn.SetUserVariables(me, new Dictionary<string, object> { { "combatantId", MyId } });

@@ -43,15 +43,11 @@ static class RoomTour
         Console.WriteLine("  remote player Ann at " + Ann().position);
 
         Console.WriteLine("Host: alice presses Enter, types \"Hello there\" and presses Enter; ann says \"Anyone here?\"");
-        Input.SetKey(KeyCode.Return, true);
-        EngineStandIn.Tick(1f / 30f);
-        Input.SetKey(KeyCode.Return, false);
+        Host.PressReturn();
         Until(() => UnityEngine.Object.FindObjectOfType<UIChatPanel>() != null, 1f);
         UIChatPanel chat = UnityEngine.Object.FindObjectOfType<UIChatPanel>();
         chat.chatInput.value = "Hello there";
-        Input.SetKey(KeyCode.Return, true);
-        EngineStandIn.Tick(1f / 30f);
-        Input.SetKey(KeyCode.Return, false);
+        Host.PressReturn();
         GameServerStandIn.Say("ann", "TLK:Anyone here?");
         Until(() => UIChatBox.instance.textBox.text.Contains("Anyone here?"), 5f);
         Console.WriteLine("  chat box: " + UIChatBox.instance.textBox.text.Trim().Replace("\n", " | "));
@@ -60,10 +56,7 @@ static class RoomTour
         Console.WriteLine("  quest " + quest.QuestKey + ", task " + quest.CurrentTask.key + " \"" + quest.CurrentTask.name + "\"");
         Prop lever = ExplorableRoomLogic.instance.FindProp("NML_Workshop_Lever");
         Console.WriteLine("Host: alice clicks the lever (state " + lever.stateMachine.CurrentState.StateName + ")");
-        Input.mousePosition = Camera.main.WorldToScreenPoint(lever.transform.position);
-        UICamera.Notify(UICamera.fallThrough, "OnPress", true);
-        EngineStandIn.Run(0.2f);
-        UICamera.Notify(UICamera.fallThrough, "OnPress", false);
+        Host.PressAt(lever.transform.position);
         Until(() => lever.stateMachine.CurrentState.StateName == "Off" && quest.CurrentTask.key != "T1", 10f);
         bool sent = GameServerStandIn.ExtensionRequests.Any(r => r.Cmd == "UPDATE_USER_TRANSACTION" && r.Params.ToJson().Contains("Off"));
         Console.WriteLine("  lever state " + lever.stateMachine.CurrentState.StateName + (sent ? ", sent in a transaction" : ", NOT sent"));
@@ -91,13 +84,11 @@ static class RoomTour
 
         Console.WriteLine("Host: alice presses Enter, types \"/wave\" and presses Enter, then picks the second emote on the emote button; ann waves");
         int lines = UIChatBox.instance.textBox.text.Trim().Split('\n').Length;
-        Input.SetKey(KeyCode.Return, true);
-        EngineStandIn.Tick(1f / 30f);
-        Input.SetKey(KeyCode.Return, false);
+        Host.PressReturn();
         Until(() => UnityEngine.Object.FindObjectOfType<UIChatPanel>() != null, 1f);
         chat = UnityEngine.Object.FindObjectOfType<UIChatPanel>();
         chat.chatInput.value = "/wave";
-        chat.chatInput.Submit();
+        Host.PressReturn();
         Transform emotes = UIGamePanelManager.Instance.TheHUD.EmoteButtons.transform.Find("EmotesButton");
         UICamera.Notify(emotes.gameObject, "OnPress", true);
         UICamera.Notify(emotes.Find("Emote1").gameObject, "OnPress", true);
@@ -122,10 +113,7 @@ static class RoomTour
         QuestSystem.Quest quest = QuestSystem.QuestManager.Instance.MainQuest;
         Prop jasper = ExplorableRoomLogic.instance.FindProp("NPC_Jasper");
         Console.WriteLine("Host: alice clicks Jasper");
-        Input.mousePosition = Camera.main.WorldToScreenPoint(jasper.transform.position);
-        UICamera.Notify(UICamera.fallThrough, "OnPress", true);
-        EngineStandIn.Run(0.2f);
-        UICamera.Notify(UICamera.fallThrough, "OnPress", false);
+        Host.PressAt(jasper.transform.position);
         UINpcSplashPanel splash = null;
         Until(() => (splash = UnityEngine.Object.FindObjectOfType<UINpcSplashPanel>()) != null, 10f);
         Console.WriteLine("  splash: " + splash.nameLabel.text + ", " + splash.taglineLabel.text);

@@ -6,7 +6,6 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using SimpleJSON;
 using UnityEngine;
 
 public class StressBots : MonoBehaviour
@@ -25,8 +24,7 @@ public class StressBots : MonoBehaviour
             chatPercent = chatPercent,
             roomPercent = roomPercent,
             gameVersion = GameVersion.LoadFromResources(),
-            servers = JSON.Parse(Resources.Load<TextAsset>("Data/GameServers").text).AsArray
-                .Select(s => new GameServer(s["name"], s["ip"], s["port"].AsInt, s["onlinePlayers"].AsInt)).ToList()
+            servers = GameCore.LoadServerList()
         };
         var hosts = new List<StressBots>();
         foreach (string name in names)

@@ -53,6 +53,15 @@ public static class RoomHost
     public const string Avatar = "<config gen=\"M\"><slot id=\"Body\"><uitem itemkey=\"BODY_StarterRags\" count=\"0\"><details /></uitem></slot>"
         + "<slot id=\"Head\"><uitem itemkey=\"HEAD_Normal\" count=\"0\"><details /></uitem></slot></config>";
 
+    // A short press of the mouse over a place in the room, which NGUI delivers to its fall-through object, the player.
+    public static void PressAt(Vector3 world)
+    {
+        Input.mousePosition = Camera.main.WorldToScreenPoint(world);
+        UICamera.Notify(UICamera.fallThrough, "OnPress", true);
+        EngineStandIn.Run(0.2f);
+        UICamera.Notify(UICamera.fallThrough, "OnPress", false);
+    }
+
     // In the default room, as after Play.
     public static GameCore EnterDefaultRoom(string name = "tester")
     {

@@ -25,9 +25,7 @@ public class J02_LoginTests : EngineTest
     {
         GameServerStandIn.RefuseLogin("bob", "Wrong username or password.");
         MainMenu menu = LoginScreen.Open();
-        LoginScreen.Type(menu, "Pages/Login/Username", "Bob");
-        LoginScreen.Type(menu, "Pages/Login/Password", "guess");
-        LoginScreen.Click(menu, "Pages/Login/LoginButton");
+        LoginScreen.Submit(menu, "Bob", "guess");
         GameBoot.RunUntil(() => LoginScreen.Message(menu).text == "Wrong username or password.");
 
         Assert.Equal(Color.red, LoginScreen.Message(menu).color);
@@ -40,9 +38,7 @@ public class J02_LoginTests : EngineTest
     {
         GameServerStandIn.RefuseLogin("ann", "ERROR_CLIENT_VERSION");
         MainMenu menu = LoginScreen.Open();
-        LoginScreen.Type(menu, "Pages/Login/Username", "Ann");
-        LoginScreen.Type(menu, "Pages/Login/Password", "secret");
-        LoginScreen.Click(menu, "Pages/Login/LoginButton");
+        LoginScreen.Submit(menu, "Ann", "secret");
         GameBoot.RunUntil(() => menu.GetComponentInChildren<GenericNotificationPanel>() != null);
 
         GenericNotificationPanel notice = menu.GetComponentInChildren<GenericNotificationPanel>();
@@ -68,11 +64,17 @@ public static class LoginScreen
     public static MainMenu LogIn(string name)
     {
         MainMenu menu = Open();
-        Type(menu, "Pages/Login/Username", name);
-        Type(menu, "Pages/Login/Password", "secret");
-        Click(menu, "Pages/Login/LoginButton");
+        Submit(menu, name, "secret");
         WaitForPage(menu, PageType.CharacterSelect);
         return menu;
+    }
+
+    // The name and password typed into the login page, and Login clicked.
+    public static void Submit(MainMenu menu, string name, string password)
+    {
+        Type(menu, "Pages/Login/Username", name);
+        Type(menu, "Pages/Login/Password", password);
+        Click(menu, "Pages/Login/LoginButton");
     }
 
     public static void WaitForPage(MainMenu menu, PageType page)

@@ -59,9 +59,7 @@ public class J03_SignupTests : EngineTest
             return answer;
         });
         MainMenu menu = LoginScreen.Open();
-        LoginScreen.Type(menu, "Pages/Login/Username", "Nova");
-        LoginScreen.Type(menu, "Pages/Login/Password", "secret");
-        LoginScreen.Click(menu, "Pages/Login/LoginButton");
+        LoginScreen.Submit(menu, "Nova", "secret");
         LoginScreen.WaitForPage(menu, PageType.Activate);
 
         LoginScreen.Type(menu, "Pages/Activate/Code", "A1B2C3");

@@ -11,10 +11,7 @@ public class J08_PlayerMovementTests : EngineTest
         Prop lever = ExplorableRoomLogic.instance.FindProp("NML_Workshop_Lever");
 
         // a short press on the lever, which NGUI delivers to its fall-through object, the player
-        Input.mousePosition = Camera.main.WorldToScreenPoint(lever.transform.position);
-        UICamera.Notify(UICamera.fallThrough, "OnPress", true);
-        EngineStandIn.Run(0.2f);
-        UICamera.Notify(UICamera.fallThrough, "OnPress", false);
+        RoomHost.PressAt(lever.transform.position);
 
         GameBoot.RunUntil(() => lever.stateMachine.CurrentState.StateName == "Off", 10f);
         Assert.True(Vector3.Distance(player.position, lever.transform.position) < 1.5f);

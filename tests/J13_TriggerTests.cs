@@ -34,10 +34,7 @@ public class J13_TriggerTests : EngineTest
         var clickable = Volume<TriggerClick>(lever, new Vector3(0, 1, 1), 0);
 
         // a press on the floor inside the volume, which NGUI delivers to its fall-through object, the player: he walks in
-        Input.mousePosition = Camera.main.WorldToScreenPoint(new Vector3(6, 0, 1));
-        UICamera.Notify(UICamera.fallThrough, "OnPress", true);
-        EngineStandIn.Run(0.2f);
-        UICamera.Notify(UICamera.fallThrough, "OnPress", false);
+        RoomHost.PressAt(new Vector3(6, 0, 1));
         GameBoot.RunUntil(() => InteractionTest.Count("ITM_Cog") == cogs + 1, 10f);
 
         Input.mousePosition = Camera.main.WorldToScreenPoint(clickable.transform.position);

@@ -32,10 +32,7 @@ public class J16_PlayerActionTests : EngineTest
     {
         RoomHost.EnterDefaultRoom();
         Prop jasper = ExplorableRoomLogic.instance.FindProp("NPC_Jasper");
-        Input.mousePosition = Camera.main.WorldToScreenPoint(jasper.transform.position);
-        UICamera.Notify(UICamera.fallThrough, "OnPress", true);
-        EngineStandIn.Run(0.2f);
-        UICamera.Notify(UICamera.fallThrough, "OnPress", false);
+        RoomHost.PressAt(jasper.transform.position);
 
         UINpcSplashPanel splash = null;
         GameBoot.RunUntil(() => (splash = Object.FindObjectOfType<UINpcSplashPanel>()) != null, 10f);

@@ -45,10 +45,7 @@ public class J17_ItemQuestActionTests : EngineTest
         lever.transform.Find("States/On/Push").gameObject.AddComponent<ActionGiveAether>().Amount = 5;
         int aether = InteractionTest.Count("CUR_Aether");
 
-        UnityEngine.Input.mousePosition = UnityEngine.Camera.main.WorldToScreenPoint(lever.transform.position);
-        UICamera.Notify(UICamera.fallThrough, "OnPress", true);
-        UnityEngine.EngineStandIn.Run(0.2f);
-        UICamera.Notify(UICamera.fallThrough, "OnPress", false);
+        RoomHost.PressAt(lever.transform.position);
         GameBoot.RunUntil(() => UnityEngine.Object.FindObjectOfType<ParticleController>() != null);
         GameBoot.RunUntil(() => InteractionTest.Count("CUR_Aether") == aether + 5);
     }

@@ -45,10 +45,7 @@ public class J19_RuleMobTests : EngineTest
         CommandManager.Instance.ExecuteCommands("#ApplyRepel()");
         GameBoot.RunUntil(() => Mob.IsGlobalRepelApplied && !Requests.RequestManager.Instance.UserTransactionStack.HasTransactionInProgress);
         // a press on the ground at the mob, which NGUI delivers to its fall-through object, the player: he walks into it
-        Input.mousePosition = Camera.main.WorldToScreenPoint(mob.transform.position);
-        UICamera.Notify(UICamera.fallThrough, "OnPress", true);
-        EngineStandIn.Run(0.2f);
-        UICamera.Notify(UICamera.fallThrough, "OnPress", false);
+        RoomHost.PressAt(mob.transform.position);
         GameBoot.RunUntil(() => Vector3.Distance(player.position, mob.transform.position) < 0.8f && !player.IsPathFinding, 10f);
         EngineStandIn.Run(1f);
         Assert.False(mob.InBattle);

@@ -8,10 +8,7 @@ public class J31_RecipeBoardTests : EngineTest
     public void J31_the_board_shows_the_recipes_of_the_coming_levels_and_claim_adds_the_recipe()
     {
         RoomHost.EnterDefaultRoom();
-        var opener = new GameObject("RecipeBoardButton").AddComponent<ShowGamePanel>();
-        opener.panelType = PanelType.RecipeBoard;
-        opener.modal = false;
-        UICamera.Notify(opener.gameObject, "OnClick", null);
+        UICamera.Notify(GameObject.Find("Level/RecipeBoard"), "OnClick", null);
         var board = Object.FindObjectOfType<UIRecipeBoardPanel>();
 
         UICamera.Notify(board.transform.Find("Tabs/Dyes").gameObject, "OnClick", null);

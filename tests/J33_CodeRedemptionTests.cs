@@ -8,9 +8,7 @@ public class J33_CodeRedemptionTests : EngineTest
     {
         MainMenu menu = LoginScreen.Open();
         GameServerStandIn.LoginData.PutUtfString("USER_STATUS", "TRIAL_ENDED");
-        LoginScreen.Type(menu, "Pages/Login/Username", "Ann");
-        LoginScreen.Type(menu, "Pages/Login/Password", "secret");
-        LoginScreen.Click(menu, "Pages/Login/LoginButton");
+        LoginScreen.Submit(menu, "Ann", "secret");
         GameBoot.RunUntil(() => menu.GetComponentInChildren<CodeRedeemPanel>() != null);
         CodeRedeemPanel panel = menu.GetComponentInChildren<CodeRedeemPanel>();
         UILabel message = panel.transform.Find("Message").GetComponent<UILabel>();

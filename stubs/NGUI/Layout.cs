@@ -21,11 +21,12 @@ public class UIGrid : MonoBehaviour
     public bool repositionNow { get { return mReposition; } set { mReposition = value; } }
     public bool sorted { get { return sorting == Sorting.Alphabetic; } set { sorting = value ? Sorting.Alphabetic : Sorting.None; } }
 
-    // The children that take part in the layout, in layout order.
-    public List<Transform> GetChildList()
+    public List<Transform> GetChildList() => ChildList(transform, hideInactive, sorting);
+
+    // A grid's or table's children in layout order: the active ones (or all), sorted as asked.
+    internal static List<Transform> ChildList(Transform t, bool hideInactive, Sorting sorting)
     {
         var result = new List<Transform>();
-        var t = transform;
         for (int i = 0; i < t.childCount; i++)
         {
             var c = t.GetChild(i);
@@ -83,20 +84,7 @@ public class UITable : MonoBehaviour
 
     public bool repositionNow { get { return mReposition; } set { mReposition = value; } }
 
-    public List<Transform> GetChildList()
-    {
-        var result = new List<Transform>();
-        var t = transform;
-        for (int i = 0; i < t.childCount; i++)
-        {
-            var c = t.GetChild(i);
-            if (!hideInactive || c.gameObject.activeSelf) result.Add(c);
-        }
-        if (sorting == UIGrid.Sorting.Alphabetic) UIGrid.Sort(result, (a, b) => string.CompareOrdinal(a.name, b.name));
-        else if (sorting == UIGrid.Sorting.Horizontal) UIGrid.Sort(result, (a, b) => a.localPosition.x.CompareTo(b.localPosition.x));
-        else if (sorting == UIGrid.Sorting.Vertical) UIGrid.Sort(result, (a, b) => b.localPosition.y.CompareTo(a.localPosition.y));
-        return result;
-    }
+    public List<Transform> GetChildList() => UIGrid.ChildList(transform, hideInactive, sorting);
 
     void Start() { Reposition(); }
     void Update() { if (mReposition) Reposition(); }

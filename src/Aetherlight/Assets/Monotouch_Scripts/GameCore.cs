@@ -279,7 +279,7 @@ public partial class GameCore : Singleton<GameCore>
         smartFox.Connect(server.ip, server.port);
     }
 
-    private static List<GameServer> LoadServerList()
+    public static List<GameServer> LoadServerList()
     {
         var servers = new List<GameServer>();
         var list = Resources.Load<TextAsset>(ServerListResource);
@@ -561,15 +561,11 @@ public partial class GameCore : Singleton<GameCore>
         // The game starts once a character was chosen (or on a reconnect), unless the intro or the code panel runs first.
         if (mode != null || MainMenu.inCharacterSelectScreen)
         {
-            if (result.UserStatus == TrialEndedStatus)
-            {
-                // no game, and no intro (whose end starts the game), until a code is redeemed
-            }
-            else if (firstLogin)
+            if (firstLogin && result.UserStatus != TrialEndedStatus) // the intro's end starts the game
             {
                 firstLoginResponseEvent.Fire(null);
             }
-            else
+            else if (result.UserStatus != TrialEndedStatus)
             {
                 StartGame(mode ?? TransitionRoomMode.GoToStartRoom);
             }
