@@ -35,38 +35,65 @@ static class ItemTour
     static void Inventory() =>
         Console.WriteLine("Inventory bar: " + string.Join(", ", UIGamePanelManager.Instance.TheHUD.UIInventory.FilteredItems.Select(i => i.defn.name + " x" + i.Count)));
 
+    // A right click on the bar's item: the description panel it opens.
+    static UIItemDescriptionPanel Describe(string key)
+    {
+        Console.WriteLine("Host: right-click " + ItemManager.Instance.GetUserItem(key).defn.name + " on the inventory bar");
+        GameObject barItem = UnityEngine.Object.FindObjectsOfType<UIInventoryBarItem>().First(b => b.UIUserItem.UserItem != null && b.UIUserItem.UserItem.ItemKey == key).gameObject;
+        UICamera.currentTouch = new UICamera.MouseOrTouch(); UICamera.currentTouchID = -2; // the right button
+        UICamera.Notify(barItem, "OnPress", true); EngineStandIn.Tick(1f / 30f); UICamera.Notify(barItem, "OnPress", false);
+        UICamera.currentTouch = null; UICamera.currentTouchID = -1;
+        var panels = UnityEngine.Object.FindObjectsOfType<UIItemDescriptionPanel>();
+        Console.WriteLine("Description panels: " + string.Join(", ", panels.Select(p => p.ItemName.text + (p.UseButton.activeSelf ? " [Use]" : ""))));
+        return panels.Single();
+    }
+
     static void Craft()
     {
-        Console.WriteLine("Host: use the crafting table");
-        ItemManager.Instance.TryUseFunctionalItem("ITM_CraftingTable");
+        var cog = Describe("ITM_Cog");
+        Console.WriteLine("Host: close it");
+        UICamera.Notify(cog.transform.Find("Close").gameObject, "OnClick", null);
+        Until(() => UnityEngine.Object.FindObjectOfType<UIItemDescriptionPanel>() == null, 2f);
+        var described = Describe("ITM_CraftingTable");
+        Console.WriteLine("Host: click Use");
+        UICamera.Notify(described.UseButton, "OnClick", null);
         Until(() => UnityEngine.Object.FindObjectOfType<RecipePageController>() != null, 5f);
         var panel = UnityEngine.Object.FindObjectOfType<UICraftingPanel>();
         var page = panel.GetComponentInChildren<RecipePageController>();
         Console.WriteLine("Crafting book: " + page.recipe.item.defn.name + " from " + string.Join(" + ", page.masterIngredentController.craftingIngredentControllers
             .Where(c => c.gameObject.activeSelf).Select(c => c.itemTitle.text)) + ", aether " + page.AetherCost.text);
-        Console.WriteLine("Host: click Craft");
-        UICamera.Notify(panel.GetComponentInChildren<CraftSelectedButton>().gameObject, "OnPress", false);
-        CraftingArea table = panel.CraftingArea;
-        foreach (string key in new[] { "ITM_Cog", "ITM_Spring" })
+        for (int craft = 0; craft < 2; craft++)
         {
-            Console.WriteLine("Host: drop " + ItemManager.Instance.GetUserItem(key).defn.name + " on the crafting table");
-            var barItem = UnityEngine.Object.FindObjectsOfType<UIInventoryBarItem>().First(b => b.UIUserItem.UserItem != null && b.UIUserItem.UserItem.ItemKey == key);
-            UICamera.Notify(barItem.gameObject, "OnPress", true); UICamera.Notify(barItem.gameObject, "OnPress", false); // picked off the bar
-            UICamera.Notify(table.gameObject, "OnDrop", barItem.gameObject);
-            EngineStandIn.Tick(1f / 30f);
+            Console.WriteLine("Host: click Craft");
+            UICamera.Notify(panel.GetComponentInChildren<CraftSelectedButton>().gameObject, "OnPress", false);
+            CraftingArea table = panel.CraftingArea;
+            foreach (string key in new[] { "ITM_Cog", "ITM_Spring" })
+            {
+                Console.WriteLine("Host: drop " + ItemManager.Instance.GetUserItem(key).defn.name + " on the crafting table");
+                var barItem = UnityEngine.Object.FindObjectsOfType<UIInventoryBarItem>().First(b => b.UIUserItem.UserItem != null && b.UIUserItem.UserItem.ItemKey == key);
+                UICamera.Notify(barItem.gameObject, "OnPress", true); UICamera.Notify(barItem.gameObject, "OnPress", false); // picked off the bar
+                UICamera.Notify(table.gameObject, "OnDrop", barItem.gameObject);
+                EngineStandIn.Tick(1f / 30f);
+            }
+            Console.WriteLine("Host: drag aether from the aether meter onto the table");
+            UICamera.hoveredObject = table.gameObject;
+            UICamera.Notify(UIGamePanelManager.Instance.TheHUD.UIAetherMeter.gameObject, "OnPress", true);
+            Until(() => table.isReady, 2f);
+            table.anim.Play("ANM__HammerTimeReady"); // the animation's end, which the engine stand-in does not play
+            Until(() => table.HammerTimePanel.activeSelf, 2f);
+            Console.WriteLine("Host: hammer the table");
+            int sent = GameServerStandIn.ExtensionRequests.Count;
+            Until(() => { UICamera.Notify(table.gameObject, "OnClick", null); return GameServerStandIn.ExtensionRequests.Skip(sent).Any(r => r.Cmd == "UPDATE_USER_TRANSACTION"); }, 5f);
+            var transaction = GameServerStandIn.ExtensionRequests.Skip(sent).First(r => r.Cmd == "UPDATE_USER_TRANSACTION").Params;
+            Console.WriteLine("Transaction sent: " + string.Join(", ", transaction.GetSFSArray("elements").Cast<ISFSObject>().Where(e => e.ContainsKey("ITEM_CHANGES"))
+                .SelectMany(e => e.GetSFSArray("ITEM_CHANGES").Cast<ISFSObject>()).Select(c => c.GetUtfString("ITEM_KEY") + " " + c.GetInt("COUNT").ToString("+0;-0"))));
+            Console.WriteLine("The crafting avatar holds its " + table.Hammer.name);
+            UIItemGetPanel got = null;
+            Until(() => (got = UnityEngine.Object.FindObjectOfType<UIItemGetPanel>()) != null, 5f);
+            Console.WriteLine("Host: tap the " + got.ItemName.text + " away");
+            UICamera.Notify(got.transform.Find("Background").gameObject, "OnClick", null);
+            Until(() => UnityEngine.Object.FindObjectOfType<UIItemGetPanel>() == null, 2f);
         }
-        Console.WriteLine("Host: drag aether from the aether meter onto the table");
-        UICamera.hoveredObject = table.gameObject;
-        UICamera.Notify(UIGamePanelManager.Instance.TheHUD.UIAetherMeter.gameObject, "OnPress", true);
-        Until(() => table.isReady, 2f);
-        table.anim.Play("ANM__HammerTimeReady"); // the animation's end, which the engine stand-in does not play
-        Until(() => table.HammerTimePanel.activeSelf, 2f);
-        Console.WriteLine("Host: hammer the table");
-        int sent = GameServerStandIn.ExtensionRequests.Count;
-        Until(() => { UICamera.Notify(table.gameObject, "OnClick", null); return GameServerStandIn.ExtensionRequests.Skip(sent).Any(r => r.Cmd == "UPDATE_USER_TRANSACTION"); }, 5f);
-        var transaction = GameServerStandIn.ExtensionRequests.Skip(sent).First(r => r.Cmd == "UPDATE_USER_TRANSACTION").Params;
-        Console.WriteLine("Transaction sent: " + string.Join(", ", transaction.GetSFSArray("elements").Cast<ISFSObject>().Where(e => e.ContainsKey("ITEM_CHANGES"))
-            .SelectMany(e => e.GetSFSArray("ITEM_CHANGES").Cast<ISFSObject>()).Select(c => c.GetUtfString("ITEM_KEY") + " " + c.GetInt("COUNT").ToString("+0;-0"))));
         Console.WriteLine("Host: close the crafting table");
         UICamera.Notify(panel.transform.Find("Close").gameObject, "OnClick", null);
         Until(() => UnityEngine.Object.FindObjectOfType<UICraftingPanel>() == null, 5f);

@@ -1,5 +1,7 @@
+using System.Linq;
 using QuestSystem;
 using Sfs2X.Entities.Data;
+using UnityEngine;
 using Xunit;
 
 public class J25_EpisodeTests : EngineTest
@@ -35,17 +37,23 @@ public class J25_EpisodeTests : EngineTest
         GameServerStandIn.OnExtension("GET_QUEST", (p, u) => Answer("QUEST", endOfEpisode));
 
         // A user without a main quest gets the next one at login; it ends the free episode and the next is not paid for.
-        GameCore.Instance.StartCoroutine(UIGamePanelManager.InstantiateUICoroutine(true));
-        GameBoot.Login();
+        RoomHost.EnterDefaultRoom();
         QuestManager quests = QuestManager.Instance;
         GameBoot.RunUntil(() => quests.Ready && quests.MainQuest != null);
         Assert.True(quests.MainQuest.IsEndEpisodeQuest);
         Assert.True(quests.IsInEpisode(EpisodeCode.EP01_B));
-        UIGamePanelManager.Instance.TryToShowNextInStack();
 
-        var paywall = UIGamePanelManager.Instance.GetPanel<UIEpisodePaywallPanel>(true);
-        Assert.True(paywall != null && paywall.gameObject.activeSelf);
-        Assert.Equal("Subscribe to continue with The Beach Engine.", paywall.descriptionLabel.text);
+        // The HUD's quest icon opens the paywall; put away with its close control, it opens again, and the episode stays locked.
+        UIQuestIconController icon = null;
+        GameBoot.RunUntil(() => (icon = Object.FindObjectsOfType<UIQuestIconController>().SingleOrDefault(i => i.Quest == quests.MainQuest)) != null, 10f);
+        for (int opening = 0; opening < 2; opening++)
+        {
+            UICamera.Notify(icon.gameObject, "OnClick", null);
+            var paywall = Object.FindObjectOfType<UIEpisodePaywallPanel>();
+            Assert.Equal("Subscribe to continue with The Beach Engine.", paywall.descriptionLabel.text);
+            UICamera.Notify(paywall.transform.Find("Close").gameObject, "OnClick", null);
+            GameBoot.RunUntil(() => Object.FindObjectOfType<UIEpisodePaywallPanel>() == null, 2f);
+        }
         Assert.False(quests.IsInEpisode(EpisodeCode.EP02_A));
     }
 }

@@ -30,11 +30,35 @@ public class J27_InventoryBarTests : EngineTest
         for (int i = 0; i < 10; i++) { UICamera.Notify(cog.gameObject, "OnScroll", -0.5f); EngineStandIn.Run(0.5f); }
         Assert.Equal(bar.FilteredItems[bar.FilteredItems.Count - 3].ItemKey, ItemManager.Instance.middleInventoryItemKey);
 
-        UICamera.currentTouch = new UICamera.MouseOrTouch();
-        UICamera.currentTouchID = -2;   // a right click, as a long press on touch screens
+        // One description panel a right click; its close control puts it away, and a press picks a bar item again.
+        UIItemDescriptionPanel described = Describe("ITM_Cog");
+        Assert.Equal("Cog", described.ItemName.text);
+        UICamera.Notify(described.transform.Find("Close").gameObject, "OnClick", null);
+        GameBoot.RunUntil(() => Object.FindObjectOfType<UIItemDescriptionPanel>() == null, 2f);
         UICamera.Notify(cog.gameObject, "OnPress", true);
-        UICamera.currentTouch = null;
-        Assert.Equal("Cog", Object.FindObjectOfType<UIItemDescriptionPanel>().ItemName.text);
+        UICamera.Notify(cog.gameObject, "OnPress", false);
+        Assert.Equal(cog, InventoryPanelTouchManager.Instance.SelectedItem);
         Assert.Empty(exceptions);
+    }
+
+    // A right click (a long press on touch screens) on the bar's item: the description panels it opens, which are one.
+    public static UIItemDescriptionPanel Describe(string itemKey)
+    {
+        GameObject item = Object.FindObjectsOfType<UIInventoryBarItem>().First(b => b.UIUserItem.UserItem != null && b.UIUserItem.UserItem.ItemKey == itemKey).gameObject;
+        UICamera.currentTouch = new UICamera.MouseOrTouch();
+        UICamera.currentTouchID = -2;
+        UICamera.Notify(item, "OnPress", true);
+        EngineStandIn.Tick(GameBoot.Frame);
+        UICamera.Notify(item, "OnPress", false);
+        UICamera.currentTouchID = -1;
+        UICamera.currentTouch = null;
+        return Object.FindObjectsOfType<UIItemDescriptionPanel>().Single();
+    }
+
+    // The bar item used with its description's Use button, which closes the panel.
+    public static void UseFromBar(string itemKey)
+    {
+        UICamera.Notify(Describe(itemKey).UseButton, "OnClick", null);
+        GameBoot.RunUntil(() => Object.FindObjectOfType<UIItemDescriptionPanel>() == null, 2f);
     }
 }

@@ -8,7 +8,7 @@ public class J29_CraftingBookTests : EngineTest
     // Uses the crafting table from the inventory, as its HUD socket does, and waits for the book's recipe pages.
     public static UICraftingPanel OpenCraftingTable()
     {
-        Assert.True(ItemManager.Instance.TryUseFunctionalItem("ITM_CraftingTable"));
+        J27_InventoryBarTests.UseFromBar("ITM_CraftingTable");
         GameBoot.RunUntil(() => Object.FindObjectOfType<RecipePageController>() != null, 5f);
         return Object.FindObjectOfType<UICraftingPanel>();
     }

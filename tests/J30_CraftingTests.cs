@@ -1,3 +1,4 @@
+using System.Collections.Generic;
 using System.Linq;
 using Item;
 using Sfs2X.Entities.Data;
@@ -29,19 +30,12 @@ public class J30_CraftingTests : EngineTest
             .Select(c => c.GetUtfString("ITEM_KEY") + "=" + c.GetInt("COUNT")).ToArray();
     }
 
-    [Fact]
-    public void J30_dropping_the_ingredients_and_aether_on_the_table_crafts_the_item_in_one_transaction()
+    // The recipe's ingredients and aether paid in, then hammered until the table sends its transaction.
+    static ISFSObject Craft(UICraftingPanel panel)
     {
-        RoomHost.EnterDefaultRoom();
-        UICraftingPanel panel = J29_CraftingBookTests.OpenCraftingTable();
-        UICamera.Notify(panel.GetComponentInChildren<CraftSelectedButton>().gameObject, "OnPress", false);
         CraftingArea table = panel.CraftingArea;
-
-        DropOnTable(table, "ITM_Spring");
-        Assert.Empty(table.ItemsInPot);
         DropOnTable(table, "ITM_Cog");
         DropOnTable(table, "ITM_Spring");
-
         UICamera.hoveredObject = table.gameObject;
         UICamera.Notify(UIGamePanelManager.Instance.TheHUD.UIAetherMeter.gameObject, "OnPress", true);
         GameBoot.RunUntil(() => table.isReady, 2f);
@@ -54,32 +48,48 @@ public class J30_CraftingTests : EngineTest
             UICamera.Notify(table.gameObject, "OnClick", null);
             return GameServerStandIn.ExtensionRequests.Skip(sent).Any(r => r.Cmd == "UPDATE_USER_TRANSACTION");
         }, 5f);
+        return GameServerStandIn.ExtensionRequests.Skip(sent).First(r => r.Cmd == "UPDATE_USER_TRANSACTION").Params;
+    }
 
-        var transaction = GameServerStandIn.ExtensionRequests.Skip(sent).First(r => r.Cmd == "UPDATE_USER_TRANSACTION");
-        Assert.Equal(new[] { "CUR_Aether=-5", "ITM_Cog=-3", "ITM_Lantern=1", "ITM_Spring=-1" }, PackageChanges(transaction.Params).OrderBy(c => c).ToArray());
-        Assert.Equal(4, ItemManager.Instance.GetUserItem("ITM_Cog").Count);
-        Assert.Equal(1, ItemManager.Instance.GetUserItem("ITM_Lantern").Count);
-
-        // The crafted item's panel waits for a tap, then the book comes back.
-        UIItemGetPanel got = null;
-        GameBoot.RunUntil(() => (got = Object.FindObjectOfType<UIItemGetPanel>()) != null, 5f);
-        Assert.Equal("Lantern", got.ItemName.text);
-        UICamera.Notify(got.transform.Find("Background").gameObject, "OnClick", null);
-        GameBoot.RunUntil(() => Object.FindObjectOfType<UIItemGetPanel>() == null, 2f);
-        Assert.Equal(UICraftingPanel.CraftingView.Recipe, panel.craftingView);
-        Assert.True(panel.CraftingParypusPagesScrollView.gameObject.activeSelf);
-
-        // Paid in again (the bar counts what is left), then the table is closed: all comes back and nothing is sent.
-        int springs = ItemManager.Instance.GetUserItem("ITM_Spring").Count;
+    [Fact]
+    public void J30_dropping_the_ingredients_and_aether_on_the_table_crafts_the_item_in_one_transaction()
+    {
+        RoomHost.EnterDefaultRoom();
+        var exceptions = new List<string>();
+        Application.logMessageReceived += (text, trace, type) => { if (type == LogType.Exception) exceptions.Add(text); };
+        UICraftingPanel panel = J29_CraftingBookTests.OpenCraftingTable();
         UICamera.Notify(panel.GetComponentInChildren<CraftSelectedButton>().gameObject, "OnPress", false);
+        CraftingArea table = panel.CraftingArea;
+
+        // Paid in (the bar counts what is left), then the table is closed: all comes back and nothing is sent.
+        DropOnTable(table, "ITM_Spring");
+        Assert.Empty(table.ItemsInPot);
         DropOnTable(table, "ITM_Cog");
         DropOnTable(table, "ITM_Spring");
-        Assert.Equal((springs - 1).ToString(), BarCount("ITM_Spring"));
-        sent = GameServerStandIn.ExtensionRequests.Count;
+        Assert.Equal("1", BarCount("ITM_Spring"));
+        int sent = GameServerStandIn.ExtensionRequests.Count;
         UICamera.Notify(panel.transform.Find("Close").gameObject, "OnClick", null);
         GameBoot.RunUntil(() => Object.FindObjectOfType<UICraftingPanel>() == null, 5f);
-        GameBoot.RunUntil(() => BarCount("ITM_Spring") == springs.ToString(), 2f);
+        GameBoot.RunUntil(() => BarCount("ITM_Spring") == "2", 2f);
         Assert.DoesNotContain(GameServerStandIn.ExtensionRequests.Skip(sent), r => r.Cmd == "UPDATE_USER_TRANSACTION");
         Assert.Equal(HUDMode.Explorable, UIGamePanelManager.Instance.TheHUD.Mode);
+
+        // Opened again, the recipe is crafted twice in a row, the second time with the hammer the avatar held the first.
+        panel = J29_CraftingBookTests.OpenCraftingTable();
+        for (int craft = 0; craft < 2; craft++)
+        {
+            UICamera.Notify(panel.GetComponentInChildren<CraftSelectedButton>().gameObject, "OnPress", false);
+            Assert.Equal(new[] { "CUR_Aether=-5", "ITM_Cog=-3", "ITM_Lantern=1", "ITM_Spring=-1" }, PackageChanges(Craft(panel)).OrderBy(c => c).ToArray());
+
+            // The crafted item's panel waits for a tap, then the book comes back.
+            UIItemGetPanel got = null;
+            GameBoot.RunUntil(() => (got = Object.FindObjectOfType<UIItemGetPanel>()) != null, 5f);
+            Assert.Equal("Lantern", got.ItemName.text);
+            UICamera.Notify(got.transform.Find("Background").gameObject, "OnClick", null);
+            GameBoot.RunUntil(() => Object.FindObjectOfType<UIItemGetPanel>() == null, 2f);
+            Assert.Equal(UICraftingPanel.CraftingView.Recipe, panel.craftingView);
+            Assert.True(panel.CraftingParypusPagesScrollView.gameObject.activeSelf);
+        }
+        Assert.Empty(exceptions);
     }
 }

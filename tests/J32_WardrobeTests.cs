@@ -21,7 +21,7 @@ public class J32_WardrobeTests : EngineTest
     {
         RoomHost.EnterDefaultRoom();
         ItemManager.Instance.AddItem("HAT_CaptainsCap", 1);
-        Assert.True(ItemManager.Instance.TryUseFunctionalItem("ITM_Wardrobe"));
+        J27_InventoryBarTests.UseFromBar("ITM_Wardrobe");
         var wardrobe = Object.FindObjectOfType<WardrobeManagerPanel>();
         GameBoot.RunUntil(() => wardrobe.WardrobeAvatarAnimator != null, 5f);
         GameObject hatZone = wardrobe.transform.Find("Stage/HatZone").gameObject;

@@ -9,7 +9,7 @@ public class J34_WorldMapTests : EngineTest
     public void J34_the_map_shows_the_regions_and_a_warp_goes_to_the_clicked_regions_room()
     {
         RoomHost.EnterDefaultRoom();
-        Assert.True(ItemManager.Instance.TryUseFunctionalItem("ITM_Map"));
+        J27_InventoryBarTests.UseFromBar("ITM_Map");
         EngineStandIn.Tick(GameBoot.Frame);
         var map = Object.FindObjectOfType<UIMapPanel>();
         Region engine = map.RegionsInfomation["NML_BeachEngine"], deck = map.RegionsInfomation["FL_TopDeck"];
@@ -23,7 +23,7 @@ public class J34_WorldMapTests : EngineTest
         EngineStandIn.Tick(GameBoot.Frame);
         Assert.Null(Object.FindObjectOfType<UIMapPanel>());
         Assert.Equal(HUDMode.Explorable, UIGamePanelManager.Instance.TheHUD.Mode);
-        Assert.True(ItemManager.Instance.TryUseFunctionalItem("ITM_Map"));
+        J27_InventoryBarTests.UseFromBar("ITM_Map");
         EngineStandIn.Tick(GameBoot.Frame);
         map = Object.FindObjectOfType<UIMapPanel>();
         engine = map.RegionsInfomation["NML_BeachEngine"];

@@ -220,7 +220,7 @@ public class UIUserItem : MonoBehaviour {
             dragScrollview = GetComponent<UIDragScrollView>();
 		}
 
-        if (InputManager.Instance.HasSecondaryActionOccurred() && dragScrollview.scrollView.currentMomentum.x == 0f && panel == null && down) {
+        if (InputManager.Instance.HasSecondaryActionOccurred() && dragScrollview != null && dragScrollview.scrollView.currentMomentum.x == 0f && panel == null && down) {
             ShowItemDescription();
         }
 	}

@@ -407,6 +407,7 @@ public class UICraftingPanel : UIGamePanel
         // Lock player
         theHud.Mode = HUDMode.Crafting;
         ExplorableRoomLogic.instance.SetPlayerLock( true );
+        craftingVisualAvatar.ChangePc( GameCore.Instance.PlayerAvatarConfig.ToString() );
 
         // Set the type of recipe book icon
         if ( OneBook )
