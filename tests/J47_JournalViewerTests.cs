@@ -16,7 +16,8 @@ public class J47_JournalViewerTests : EngineTest
         items.AddItem("PJ_E01_S01_P01", 1);
         items.AddItem("PJ_E01_S02_P01", 1);
 
-        Assert.True(items.TryUseFunctionalItem("ITM_PostmansJournal"));
+        EngineStandIn.Tick(GameBoot.Frame); // the bar shows the new items
+        J27_InventoryBarTests.UseFromBar("ITM_PostmansJournal");
         var journal = UIGamePanelManager.Instance.GetPanel<UIJournalViewer>();
         Assert.Equal(HUDMode.QuestViewer, UIGamePanelManager.Instance.TheHUD.Mode);
         Transform episodes = journal.uiTableChapter.transform;
