@@ -48,6 +48,18 @@ static class Host
         UICamera.Notify(UICamera.fallThrough, "OnPress", false);
     }
 
+    // A right click (a long press on touch screens): the press, a frame, the release.
+    public static void RightClick(GameObject target)
+    {
+        UICamera.currentTouch = new UICamera.MouseOrTouch();
+        UICamera.currentTouchID = -2;
+        UICamera.Notify(target, "OnPress", true);
+        EngineStandIn.Tick(1f / 30f);
+        UICamera.Notify(target, "OnPress", false);
+        UICamera.currentTouch = null;
+        UICamera.currentTouchID = -1;
+    }
+
     public static void PressReturn()
     {
         Input.SetKey(KeyCode.Return, true);

@@ -39,10 +39,7 @@ static class ItemTour
     static UIItemDescriptionPanel Describe(string key)
     {
         Console.WriteLine("Host: right-click " + ItemManager.Instance.GetUserItem(key).defn.name + " on the inventory bar");
-        GameObject barItem = UnityEngine.Object.FindObjectsOfType<UIInventoryBarItem>().First(b => b.UIUserItem.UserItem != null && b.UIUserItem.UserItem.ItemKey == key).gameObject;
-        UICamera.currentTouch = new UICamera.MouseOrTouch(); UICamera.currentTouchID = -2; // the right button
-        UICamera.Notify(barItem, "OnPress", true); EngineStandIn.Tick(1f / 30f); UICamera.Notify(barItem, "OnPress", false);
-        UICamera.currentTouch = null; UICamera.currentTouchID = -1;
+        Host.RightClick(BarItem(key).gameObject);
         var panels = UnityEngine.Object.FindObjectsOfType<UIItemDescriptionPanel>();
         Console.WriteLine("Description panels: " + string.Join(", ", panels.Select(p => p.ItemName.text + (p.UseButton.activeSelf ? " [Use]" : ""))));
         return panels.Single();
@@ -70,7 +67,7 @@ static class ItemTour
             foreach (string key in new[] { "ITM_Cog", "ITM_Spring" })
             {
                 Console.WriteLine("Host: drop " + ItemManager.Instance.GetUserItem(key).defn.name + " on the crafting table");
-                var barItem = UnityEngine.Object.FindObjectsOfType<UIInventoryBarItem>().First(b => b.UIUserItem.UserItem != null && b.UIUserItem.UserItem.ItemKey == key);
+                var barItem = BarItem(key);
                 UICamera.Notify(barItem.gameObject, "OnPress", true); UICamera.Notify(barItem.gameObject, "OnPress", false); // picked off the bar
                 UICamera.Notify(table.gameObject, "OnDrop", barItem.gameObject);
                 EngineStandIn.Tick(1f / 30f);
@@ -121,9 +118,7 @@ static class ItemTour
         foreach (var combatant in new[] { automaton, Combatant(MyId) })
         {
             Console.WriteLine("Host: right-click " + (combatant.IsPlayer ? "me" : "the automaton"));
-            UICamera.currentTouch = new UICamera.MouseOrTouch(); UICamera.currentTouchID = -2; // the right button
-            UICamera.Notify(combatant.gameObject, "OnPress", true); UICamera.Notify(combatant.gameObject, "OnPress", false);
-            UICamera.currentTouch = null; UICamera.currentTouchID = -1;
+            Host.RightClick(combatant.gameObject);
             var info = UnityEngine.Object.FindObjectsOfType<UIGamePanel>().Single(p => p is BattleUIEnemyInfo || p is BattleUIPlayerInfo);
             Console.WriteLine("Info panel: " + string.Join(", ", info.GetComponentsInChildren<UILabel>().Select(l => System.Text.RegularExpressions.Regex.Replace(l.text, @"\[[0-9A-F]{6}\]|\[-\]", "").Trim()).Where(t => t != "")));
             UICamera.Notify(info.transform.Find("Background").gameObject, "OnClick", null);
@@ -131,7 +126,7 @@ static class ItemTour
         }
         Console.WriteLine("Battle bar: " + string.Join(", ", UIGamePanelManager.Instance.TheHUD.UIInventory.FilteredItems.Select(i => i.defn.name + " x" + i.Count)));
         Console.WriteLine("Host: drop the Wrench from the battle bar on the automaton");
-        var wrench = UnityEngine.Object.FindObjectsOfType<UIInventoryBarItem>().First(b => b.UIUserItem.UserItem != null && b.UIUserItem.UserItem.ItemKey == "WPN_Wrench");
+        var wrench = BarItem("WPN_Wrench");
         UICamera.Notify(wrench.gameObject, "OnPress", true); UICamera.Notify(wrench.gameObject, "OnPress", false); // picked off the bar
         UICamera.Notify(automaton.gameObject, "OnDrop", wrench.gameObject);
         EngineStandIn.Run(0.5f);
@@ -165,6 +160,7 @@ static class ItemTour
         if (!done()) throw new TimeoutException("ItemTour: waited " + seconds + " s");
     }
 
+    static UIInventoryBarItem BarItem(string key) => UnityEngine.Object.FindObjectsOfType<UIInventoryBarItem>().First(b => b.UIUserItem.UserItem != null && b.UIUserItem.UserItem.ItemKey == key);
     static CombatantViewController Combatant(int id) => UnityEngine.Object.FindObjectsOfType<CombatantViewController>().Single(c => c.Id == id);
     static string Health(CombatantViewController c) => (c.IsPlayer ? "me" : c.HealthBar.Name.text) + " " + c.currentHealth + " hp";
     static void SetRoom(params (string name, object value)[] vars) => GameServerStandIn.SetRoomVariables(battleRoom, vars.ToDictionary(v => v.name, v => v.value));

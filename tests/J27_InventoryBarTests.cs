@@ -44,14 +44,7 @@ public class J27_InventoryBarTests : EngineTest
     // A right click (a long press on touch screens) on the bar's item: the description panels it opens, which are one.
     public static UIItemDescriptionPanel Describe(string itemKey)
     {
-        GameObject item = Object.FindObjectsOfType<UIInventoryBarItem>().First(b => b.UIUserItem.UserItem != null && b.UIUserItem.UserItem.ItemKey == itemKey).gameObject;
-        UICamera.currentTouch = new UICamera.MouseOrTouch();
-        UICamera.currentTouchID = -2;
-        UICamera.Notify(item, "OnPress", true);
-        EngineStandIn.Tick(GameBoot.Frame);
-        UICamera.Notify(item, "OnPress", false);
-        UICamera.currentTouchID = -1;
-        UICamera.currentTouch = null;
+        Host.RightClick(J32_WardrobeTests.BarItem(itemKey));
         return Object.FindObjectsOfType<UIItemDescriptionPanel>().Single();
     }
 

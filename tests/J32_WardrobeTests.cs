@@ -5,7 +5,7 @@ using Xunit;
 
 public class J32_WardrobeTests : EngineTest
 {
-    static GameObject BarItem(string itemKey)
+    public static GameObject BarItem(string itemKey)
     {
         return Object.FindObjectsOfType<UIInventoryBarItem>().First(b => b.UIUserItem.UserItem != null && b.UIUserItem.UserItem.ItemKey == itemKey).gameObject;
     }
