@@ -34,7 +34,7 @@ public class ActionPlayPlayerActionAnimation : ActionPlayerAnimationBase
     {
         get
         {
-            if (timer < 0f)
+            if (timer <= 0f)
             {
                 return true;
             }
