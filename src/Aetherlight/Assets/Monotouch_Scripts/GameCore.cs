@@ -429,6 +429,7 @@ public partial class GameCore : Singleton<GameCore>
         }
         Debug.Log("[GameCore] Auto login for room " + roomName);
         while (Status != GameStatus.Ready && Status != GameStatus.FailedToConnect && Status != GameStatus.Disconnected
+               && Status != GameStatus.NeedsUpdate && Status != GameStatus.ActivationRequired
                && !(Status == GameStatus.Connected && pendingLogin == null))
         {
             yield return null;
