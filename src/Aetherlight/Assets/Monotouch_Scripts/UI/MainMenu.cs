@@ -984,6 +984,10 @@ public partial class MainMenu : MonoBehaviour
 
     private void OnCharacterDeletion(BaseEvent evt)
     {
+        if ((string)evt.Params["cmd"] != "CHARACTER_DLTN")
+        {
+            return;
+        }
         alreadyDeletingCharacter = false;
         SmartFox.RemoveEventListener(SFSEvent.EXTENSION_RESPONSE, OnCharacterDeletion);
         SFSObject result = (SFSObject)evt.Params["params"];
@@ -1010,7 +1014,7 @@ public partial class MainMenu : MonoBehaviour
             avatars.RemoveAt(position);
             character_levels.RemoveAt(position);
             character_professions.RemoveAt(position);
-            characterDict.Remove(position);
+            characterDict.Remove(chosenCharacter);
 
             if (deletingMainCharacter) // Gotta delete all these as well
             {
@@ -1075,6 +1079,10 @@ public partial class MainMenu : MonoBehaviour
 
     private void OnCharacterCreation(BaseEvent evt)
     {
+        if ((string)evt.Params["cmd"] != "CHARACTER_CRTN")
+        {
+            return;
+        }
         SmartFox.RemoveEventListener(SFSEvent.EXTENSION_RESPONSE, OnCharacterCreation);
         SFSObject result = (SFSObject)evt.Params["params"];
         if (result.GetUtfString("RESULT_CODE") == "OK")
@@ -1122,6 +1130,10 @@ public partial class MainMenu : MonoBehaviour
 
     private void OnAvatarCreation(BaseEvent evt)
     {
+        if ((string)evt.Params["cmd"] != "AVATAR_CRTN")
+        {
+            return;
+        }
         SmartFox.RemoveEventListener(SFSEvent.EXTENSION_RESPONSE, OnAvatarCreation);
         SFSObject result = (SFSObject)evt.Params["params"];
         if (result.GetUtfString("RESULT_CODE") == "OK")
