@@ -53,7 +53,7 @@ public class LevelTransitionController : MonoBehaviour
         this.spin.ZeroRotation();
         for (int i = 0; i < 100; i++)
         {
-            this.blueFill.fillAmount += fillIncrements;
+            this.blueFill.fillAmount += 1f / 100f;
             this.spin.transform.rotation = Quaternion.Euler(0f, 0f, this.blueFill.fillAmount * 360f * -1f);
             yield return new WaitForSeconds(fillIncrements);
         }
