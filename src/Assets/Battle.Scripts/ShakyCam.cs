@@ -15,6 +15,7 @@ public class ShakyCam : MonoBehaviour {
 	// Use this for initialization
 	void Start () {
 		baseRotation = transform.localEulerAngles;
+		target = baseRotation;
 	}
 	
 	// Update is called once per frame
