@@ -76,5 +76,5 @@ public class ModuleData
     public string TipHeader = "";
     public string TipCopy = "";
     public Color ColorTintBackground = Color.white;
-    public Texture2D PictureTexture = new Texture2D(2, 2);
+    public Texture2D PictureTexture;
 }
