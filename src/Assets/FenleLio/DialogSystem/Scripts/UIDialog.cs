@@ -23,6 +23,7 @@ public class UIDialog : MonoBehaviour
     private int playersResponce = -1;
 
     private Vector3 dialogPositionOverride = Vector3.zero;
+    private readonly System.Collections.Generic.HashSet<UIPhrase> offsetPhrases = new System.Collections.Generic.HashSet<UIPhrase>();
 
     public enum DialogType
     {
@@ -481,7 +482,8 @@ public class UIDialog : MonoBehaviour
         {
             if (options != null)
             {
-                phrase.Snap.WorldOffset += options.extraWorldOffset;
+                if (offsetPhrases.Add(phrase))
+                    phrase.Snap.WorldOffset += options.extraWorldOffset;
                 phrase.Snap.allowOffScreen = options.allowOffScreen;
             }
             if (actorTransform)
@@ -578,7 +580,7 @@ public class UIDialog : MonoBehaviour
         phrase.gameObject.SetActive(false);
         foreach (UIChoice c in choices.GetComponentsInChildren<UIChoice>())
         {
-            Destroy(c.gameObject);
+            c.gameObject.SetActive(false);
         }
     }
 }
