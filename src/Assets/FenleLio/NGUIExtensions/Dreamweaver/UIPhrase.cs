@@ -115,8 +115,8 @@ public class UIPhrase : MonoBehaviour
         {
             Vector3 targetPos;
             if (tailTarget != null)
-                targetPos = snap.GetScreenPosOfTarget(tailTarget, Vector3.up);
-            else if (!snap.GetWorldTargetScreenPos(out targetPos))
+                targetPos = Snap.GetScreenPosOfTarget(tailTarget, Vector3.up);
+            else if (!Snap.GetWorldTargetScreenPos(out targetPos))
                 return;
 
             Vector3 myPos = UICamera.mainCamera.WorldToScreenPoint(tail.transform.position);
