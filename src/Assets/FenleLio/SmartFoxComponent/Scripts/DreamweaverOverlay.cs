@@ -14,7 +14,7 @@ public class DreamweaverOverlay : MonoBehaviour
 
     IEnumerator Start()
     {
-        if (!UIGamePanelManager.Instance || !UIGamePanelManager.Instance.TheHUD)
+        while (!UIGamePanelManager.Instance || !UIGamePanelManager.Instance.TheHUD)
             yield return null;
         screenFx = Instantiate(prefab) as GameObject;
         myDreamweaverScreenFX = screenFx.GetComponent<DreamweaverScreenFX>();
