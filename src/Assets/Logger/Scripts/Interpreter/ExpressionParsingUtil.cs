@@ -7,7 +7,8 @@ public class ExecutionParseUtil
         int parameterStart = exepression.IndexOf("(");
         name = exepression.Substring(0, parameterStart).Trim();
 
-        string[] exParams = exepression.Substring(parameterStart+1, exepression.IndexOf(")")-parameterStart-1).Split(new char[]{','});
+        string paramText = exepression.Substring(parameterStart+1, exepression.IndexOf(")")-parameterStart-1);
+        string[] exParams = paramText.Trim().Length == 0 ? new string[0] : paramText.Split(new char[]{','});
 
         parameters = new object[exParams.Length];
         for (int i = 0; i < exParams.Length; i++)
