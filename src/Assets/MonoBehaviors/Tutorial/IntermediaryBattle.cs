@@ -150,7 +150,6 @@ public class IntermediaryBattle : MonoBehaviour
                 UIGamePanelManager.Instance.TheHUD.UITutorial.tapHelper.SetHelperStateOff();
                 UIGamePanelManager.Instance.TheHUD.UITutorial.tapHelper.ShowPointer(false);
                 Singleton<BattleRoomLogic>.Instance.stateChanged -= tutorialManager.intermediaryBattle.StateChanged;
-                UIGamePanelManager.Instance.TheHUD.UITutorial.teachingBattle++;
                 return;
             }
         }
