@@ -92,7 +92,7 @@ public class SingleParticle : MonoBehaviour {
 			mo.SetFloat("_T", Mathf.Repeat(timer,1));
 			mo.SetMatrix("_M", m);
 			mo.SetVector("_L", setTextureLayer);
-			mo.SetVector("_UVA", new Vector4 (uvItx.Evaluate (s)*uvItxMultiplyer, uvIty.Evaluate (s), 1, 1) * uvItyMultiplyer );
+			mo.SetVector("_UVA", new Vector4 (uvItx.Evaluate (s)*uvItxMultiplyer, uvIty.Evaluate (s)*uvItyMultiplyer, 1, 1) );
 			mo.SetColor("_Color", colorOverLife.Evaluate(s));
 		}
 		
