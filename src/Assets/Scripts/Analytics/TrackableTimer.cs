@@ -45,6 +45,7 @@ namespace Tracking
         private void AddDuration(DateTime time)
         {
             duration += (float) (time - startTime).TotalSeconds;
+            startTime = time;
             PlayerPrefs.SetFloat(GetPrefKey(), duration);
         }
 
