@@ -76,7 +76,10 @@ namespace Battle
 			var node = new XMLNode(NodeName);
 			node.SetAttribute("n", this.FriendlyName);
 			node.SetAttribute("t", this.Time.ToString());
-			node.SetAttribute("bk", this.soundBundleKey.ToSerializableString());
+			if (this.soundBundleKey != null)
+			{
+				node.SetAttribute("bk", this.soundBundleKey.ToSerializableString());
+			}
 			node.AddNode(spawnSoundPoint.ToXML("ssp"));
 
 			return node;
