@@ -108,7 +108,7 @@ public class MusicManager : MonoBehaviour
     {
         foreach (MusicPlayer mPlayer in activeMusicPlayers)
         {
-            if (mPlayer.State == MusicPlayer.PlayState.Playing)
+            if (mPlayer.Track.id == trackID && mPlayer.State == MusicPlayer.PlayState.Playing)
                 return true;
         }
 
