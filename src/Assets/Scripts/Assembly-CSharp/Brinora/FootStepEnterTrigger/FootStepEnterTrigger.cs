@@ -87,6 +87,9 @@ public class FootStepEnterTrigger : MonoBehaviour
             SetFootStepHandlerSound(footStepSoundType, cachedHandlers[col]);
         }
 
+        if (!IsLocalPlayerFootCollider(col))
+            return;
+
         if (isEntering)
         {
             int id = gameObject.GetInstanceID();
@@ -130,6 +133,11 @@ public class FootStepEnterTrigger : MonoBehaviour
                     break;
             }
         }
+    }
+
+    bool IsLocalPlayerFootCollider(Collider col)
+    {
+        return cachedHandlers.ContainsKey(col) && col.transform.IsChildOf(ExplorableRoomLogic.instance.localPlayer.transform);
     }
 
     void SetFootStepHandler(Collider col)
