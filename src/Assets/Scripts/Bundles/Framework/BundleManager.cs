@@ -197,10 +197,9 @@ namespace Bundles
 			T asset = null;
 			if (key != null)
 			{
-				if (!IsAssetDownloadedOrDownloading(key))
-					StartDownload(key, type, false, clearAfterUse);
-				while (!IsAssetDownloaded(key) && !HasAssetDownloadFailed(key))
-					yield return null;
+				if (IsAssetDownloadedOrDownloading(key) || StartDownload(key, type, false, clearAfterUse))
+					while (!IsAssetDownloaded(key) && !HasAssetDownloadFailed(key))
+						yield return null;
 				if (IsAssetDownloaded(key))
 					asset = GetSingleAsset<T>(key);
 			}
@@ -213,10 +212,9 @@ namespace Bundles
 		{
 			if (key != null)
 			{
-				if (!IsAssetDownloadedOrDownloading(key))
-					StartDownload(key, requestType);
-				while (!IsAssetDownloaded(key) && !HasAssetDownloadFailed(key))
-					yield return null;
+				if (IsAssetDownloadedOrDownloading(key) || StartDownload(key, requestType))
+					while (!IsAssetDownloaded(key) && !HasAssetDownloadFailed(key))
+						yield return null;
 			}
 
 			if (onDone != null)
