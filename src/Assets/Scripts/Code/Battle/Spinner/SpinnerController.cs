@@ -311,7 +311,10 @@ namespace Battle
         {
             foreach (WedgeController wedge in wedges)
             {
-                Destroy(wedge.gameObject);
+                if (wedge != null)
+                {
+                    Destroy(wedge.gameObject);
+                }
             }
             wedges.Clear();
         }
@@ -331,6 +334,9 @@ namespace Battle
 
             if (Mathf.Approximately(w.StartAngle, w.EndAngle))
             {
+                // Keep a null placeholder so wedge indices stay aligned with data indices.
+                Destroy(wedge.gameObject);
+                wedges.Add(null);
                 return;
             }
 
@@ -352,7 +358,10 @@ namespace Battle
 
             foreach (WedgeController wc in this.wedges)
             {
-                wc.FadeOutWedge(true);
+                if (wc != null)
+                {
+                    wc.FadeOutWedge(true);
+                }
             }
         }
 
@@ -364,7 +373,10 @@ namespace Battle
 
             for (int i = 0; i < wedges.Count; ++i)
             {
-                wedges[i].OnFinishedSpinning();
+                if (wedges[i] != null)
+                {
+                    wedges[i].OnFinishedSpinning();
+                }
             }
             yield return new WaitForSeconds(0.65f);
             Show(false);
