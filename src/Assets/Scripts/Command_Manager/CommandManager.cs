@@ -223,12 +223,13 @@ public class CommandManager : MonoBehaviour
 	{
 		// Rather than do any familiarity unlocking here, we're going to force the whole thing to global
 		Debug.LogWarning("[FOG] Set Region [" + regionKey + "] to Global [" + value + "] started");
-		UserItem userItem = new UserItem(ItemManager.Instance.GetUserItem("ITM_FogUnlocker"));
+		UserItem userItem = ItemManager.Instance.GetUserItem("ITM_FogUnlocker");
 			
 		if(userItem == null){
 			ItemManager.Instance.AddItem("ITM_FogUnlocker", 1);
 			userItem = ItemManager.Instance.GetUserItem("ITM_FogUnlocker");
 		}
+		userItem = new UserItem(userItem);
 
 		bool foundregion = false;
 
