@@ -56,7 +56,7 @@ public class RecipePageMasterController : MonoBehaviour
         {
             CreateElement(list[i], i);
             yield return new WaitForEndOfFrame();
-            if (i == 0)
+            if (i == 0 && items.Count > 0)
                 GetComponentInChildren<UICenterOnChild>().CenterOn(items[0].transform);
         }
         yield return null;
@@ -99,6 +99,8 @@ public class RecipePageMasterController : MonoBehaviour
 			recipeNode = i.defn.details.GetFirstNodeOfType ("craft");
 			Debug.LogError ("Getting item details looking for craft type possibly old item " + i.defn.key);
 		}
+		if (recipeNode == null)
+			return null;
 		i = new Item.UserItem(recipeNode.GetString("target"),	recipeNode.GetInteger("amount", 1)); //need to do this to show the crafted item... either recipe or item
 
 
