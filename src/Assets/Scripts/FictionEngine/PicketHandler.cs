@@ -153,7 +153,7 @@ public class PicketHandler : DragDropItem
         nodeCurrentlyLinkedToPicket = null;
 
         RaycastHit hit = UICamera.lastHit;
-        if (hit.collider.name == "Picket")
+        if (hit.collider != null && hit.collider.name == "Picket")
         {
             //if this picket is currently occupied, the new node will take its place.
             if ((draggableAnswer != null) && draggableAnswer.LinkedNode != null  )
