@@ -86,7 +86,7 @@ public class FootstepParticlesPool : MonoBehaviour
     {
         for (int i = 0; i < pool.Length; ++i)
         {
-            Destroy(pool[i]);
+            Destroy(pool[i].gameObject);
         }
     }
 }
