@@ -72,6 +72,7 @@ public class CopperPetalDriver : MonoBehaviour
         if (immediate)
         {
             currentSpeedPer = percentage;
+            speedChanging = true;
         }
     }
 
