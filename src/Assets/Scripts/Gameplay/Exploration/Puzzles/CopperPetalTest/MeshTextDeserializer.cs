@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using UnityEngine;
 using Random = UnityEngine.Random;
 
@@ -94,10 +95,10 @@ public class MeshTextDeserializer : MonoBehaviour
 
         // store as a Vector4
         Vector4 result = new Vector4(
-            float.Parse(sArray[0]),
-            float.Parse(sArray[1]),
-            float.Parse(sArray[2]),
-            float.Parse(sArray[3]));
+            float.Parse(sArray[0], CultureInfo.InvariantCulture),
+            float.Parse(sArray[1], CultureInfo.InvariantCulture),
+            float.Parse(sArray[2], CultureInfo.InvariantCulture),
+            float.Parse(sArray[3], CultureInfo.InvariantCulture));
 
         return result;
     }
@@ -115,8 +116,8 @@ public class MeshTextDeserializer : MonoBehaviour
 
         // store as a Vector2
         Vector2 result = new Vector2(
-            float.Parse(sArray[0]),
-            float.Parse(sArray[1]));
+            float.Parse(sArray[0], CultureInfo.InvariantCulture),
+            float.Parse(sArray[1], CultureInfo.InvariantCulture));
 
         return result;
     }
@@ -134,9 +135,9 @@ public class MeshTextDeserializer : MonoBehaviour
 
         // store as a Color
         Color result = new Color(
-            float.Parse(sArray[0]),
-            float.Parse(sArray[1]),
-            float.Parse(sArray[2]));
+            float.Parse(sArray[0], CultureInfo.InvariantCulture),
+            float.Parse(sArray[1], CultureInfo.InvariantCulture),
+            float.Parse(sArray[2], CultureInfo.InvariantCulture));
 
         return result;
     }
@@ -154,9 +155,9 @@ public class MeshTextDeserializer : MonoBehaviour
 
         // store as a Vector3
         Vector3 result = new Vector3(
-            float.Parse(sArray[0]),
-            float.Parse(sArray[1]),
-            float.Parse(sArray[2]));
+            float.Parse(sArray[0], CultureInfo.InvariantCulture),
+            float.Parse(sArray[1], CultureInfo.InvariantCulture),
+            float.Parse(sArray[2], CultureInfo.InvariantCulture));
 
         return result;
     }
