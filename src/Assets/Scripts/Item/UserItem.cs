@@ -100,7 +100,7 @@ namespace Item
         }
 
         public bool HasTag(string tag) {
-            return itemDefn.HasTag( tag );
+            return defn.HasTag( tag );
         }
 
         public UserItem() { }
