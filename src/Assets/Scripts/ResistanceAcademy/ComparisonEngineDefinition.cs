@@ -35,6 +35,8 @@ namespace ResistanceAcademy
         protected override void AddToDetailsNode(XMLNode node)
         {
             node.AddNode(comparisonData.ToXML());
+            node.AddTextNode(ComparisonEngineXmlNodeName, ComparisonEngineXml);
+            node.AddTextNode(BibleChaptersXmlNodeName, BibleChapters);
             base.AddToDetailsNode(node);
         }
 
