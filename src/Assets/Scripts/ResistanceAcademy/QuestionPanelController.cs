@@ -33,7 +33,7 @@ namespace ResistanceAcademy
 				return;
 			}
 
-            foreach (var transform in uiGrid.GetComponentsInChildren<Transform>())
+            foreach (var transform in uiGrid.GetComponentsInChildren<Transform>(true))
 			{
 				transform.gameObject.SetActive(true);
 			}
