@@ -67,7 +67,8 @@ namespace ResistanceAcademy
                     if (item.Key == entry.Value)
                     {
                         Debug.Log(entry.Key);
-                        var answer = NodeIdToControllerDic[entry.Key];
+                        AnswerNodeController answer;
+                        if (!NodeIdToControllerDic.TryGetValue(entry.Key, out answer)) continue;
                         item.Value.PassParameters(answer);
                     }
                 }
