@@ -23,6 +23,7 @@ public class LoginRotateAvatar : MonoBehaviour
 	public void RotateByAmount(float rotationAmount, bool falloff = true)
 	{
 		rotationAmount /= 2;
+		this.rotationAmount = rotationAmount;
 		rotationPivot.Rotate (0f, rotationAmount, 0f, Space.World);
 		
 		StopCoroutine ("FallOffRotationPositive");
