@@ -74,7 +74,7 @@ public class MobChaseRange : MonoBehaviour {
     /// Detect whether players enter the nearby radius of the mob
     /// </summary>
     void OnTriggerEnter(Collider other) {
-        if (mob == null || !mob.gameObject.activeSelf || mob.FollowTarget != null) {
+        if (mob == null || !mob.gameObject.activeSelf) {
             return;
         }
         BasePlayer otherPlayer = other.GetComponent<BasePlayer>();
