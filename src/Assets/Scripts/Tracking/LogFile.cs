@@ -134,6 +134,7 @@ namespace Tracking
 				return;
 
 			currentFile.Close();
+			currentFile = null;
 			File.Delete(filepath);
 		}
 
