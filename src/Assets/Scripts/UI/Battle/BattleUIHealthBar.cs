@@ -20,5 +20,6 @@ public class BattleUIHealthBar : MonoBehaviour
     {
         currentHealth = Health;
         HealthBar.fillAmount = (float)currentHealth / (float)maxHealth;
+        HealthLabel.text = currentHealth + "/" + maxHealth;
     }
 }
