@@ -33,6 +33,7 @@ public class UIGamePanel : MonoBehaviour
 	public virtual void Show()
     {
 		this.gameObject.SetActive (true);
+		IsHiding = false;
 
 		UIAnimation = GetComponent<Animation>();
 
