@@ -273,7 +273,7 @@ public class UIInventoryBarController : UIHUDElement
 
     public void PageShiftScrollViewRightMany()
     {
-        StartCoroutine(ScrollInDirection(1, 20));
+        StartCoroutine(ScrollInDirection(-1, 20));
     }
 
     private void InitialiseCogSegments()
