@@ -32,9 +32,9 @@ public class UIOnHoverAnimatorTrigger : MonoBehaviour
 
     private void Delay()
     {
-        if (!anim.GetBool("Head") && !anim.GetBool("Eyes") && !anim.GetBool("Clothes"))
+        if (!anim.GetBool("Head") && !anim.GetBool("Eyes") && !anim.GetBool("Clothes") && !anim.GetBool("Skin"))
         {
-            anim.GetBool("Skin");
+            anim.SetBool("Idle", true);
         }
     }
 }
