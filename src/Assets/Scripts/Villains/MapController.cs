@@ -118,6 +118,8 @@ namespace Map
             Debug.Log("Saving players region infomation. Total of: " + RegionWarpPoints.Count + " regions.");
 
             var mapItem = ItemManager.Instance.GetUserItem("ITM_Map");
+            if (mapItem == null)
+                return;
 
             XMLNode details = new XMLNode();
             details.ElementName = "details";
@@ -197,7 +199,7 @@ namespace Map
 
         public void UnsetAllAetherSwirls()
         {
-            foreach(var currentRegion in RegionWarpPoints)
+            foreach(var currentRegion in RegionWarpPoints.ToList())
             {
                 currentRegion.Value.hasAetherSwirling = false;
                 RegionWarpPoints[currentRegion.Key] = currentRegion.Value;
