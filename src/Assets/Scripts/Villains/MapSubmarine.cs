@@ -19,7 +19,7 @@ namespace Map
         void OnClick()
         {
             anim.SetTrigger("surface");
-            if (up)
+            if (!up)
             {
                 MapAudioTrigger.PlaySound(MapAudioTrigger.landType.submarine);
                 splash.Emit(20);
