@@ -70,6 +70,7 @@ public class CraftingIngredentMasterController : MonoBehaviour {
 	
 	public void AssessAvailabiltyOfIngredents()
 	{
+		hasAllIngredents = true;
 		foreach(var itemCards in craftingIngredentControllers)
 		{
 			hasAllIngredents &= itemCards.AssessAndShowAvailability();
