@@ -88,7 +88,7 @@ public class CraftingCard
 
 	public void SetAsRepairable(bool repair, float percOff)
 	{
-		if(isRepairing){
+		if(isRepairing && repair){
 			return;
 		}
 		this.isRepairing = repair;
