@@ -97,6 +97,8 @@ public class AudioSwitchOnSpeedChange : MonoBehaviour
 			if (string.IsNullOrEmpty(setting.SoundGroup) == false && AudioService.IsCreated)
 				AudioService.Instance.SFX.StopSoundOnTransform(setting.SoundGroup, targetTransform);
 		}
+		soundGroupsPlaying.Clear();
+		readyToPlay = true;
 	}
 
 	private void OnDestroy()
