@@ -100,6 +100,7 @@ public class BibleController : MonoBehaviour {
 				bbi.AddDictionaryEntry(chapterNumber,chapterContent);
 				chapterContent="";
 				chapterNumber=node.GetTextNode("chapter");
+				chapterContent+=node.GetTextNode("text");
 			}
 			else
 			{
