@@ -24,12 +24,14 @@ public class BridgeLensController : MonoBehaviour
     private string lensMoveRightSoundName = "SND_Scene_RA_Lens-Alt";
 
     private int step;
+    private Vector3 targetRot;
 
     private void Awake()
     {
         rotateTween.targetType = UITweener.TargetType.RelativeZ;
         rotateTween.target = target.gameObject;
         rotateTween.enabled = false;
+        targetRot = target.localEulerAngles;
     }
 
     private void Start()
@@ -39,7 +41,7 @@ public class BridgeLensController : MonoBehaviour
 
     public void RotateLeft()
     {
-        Vector3 currentRot = target.localEulerAngles;
+        Vector3 currentRot = targetRot;
 
         if (step <= -maxStepsEitherSide)
             return;
@@ -49,13 +51,14 @@ public class BridgeLensController : MonoBehaviour
         rotateTween.from = currentRot;
         currentRot.z -= rotationAmount;
         rotateTween.to = currentRot;
+        targetRot = currentRot;
 
         StartCoroutine(PlayCoroutine(lensMoveLeftSoundName, rotationDelay));
     }
 
     public void RotateRight()
     {
-        Vector3 currentRot = target.localEulerAngles;
+        Vector3 currentRot = targetRot;
 
         if (step >= maxStepsEitherSide)
             return;
@@ -65,6 +68,7 @@ public class BridgeLensController : MonoBehaviour
         rotateTween.from = currentRot;
         currentRot.z += rotationAmount;
         rotateTween.to = currentRot;
+        targetRot = currentRot;
 
         StartCoroutine(PlayCoroutine(lensMoveRightSoundName, rotationDelay));
     }
