@@ -324,7 +324,7 @@ public class BattleRoomLogic : Singleton<BattleRoomLogic>, IRoom
 
     private IEnumerator RunStateCoroutine()
     {
-        yield return StartCoroutine(currentState.UpdateCoroutine(context));
+        yield return currentState.UpdateCoroutine(context);
         stateCoroutine = null;
     }
 
@@ -572,9 +572,6 @@ public class BattleRoomLogic : Singleton<BattleRoomLogic>, IRoom
             return;
         }
 
-        GameObject newRemotePlayer = UnityEngine.Object.Instantiate(Resources.Load("Prefabs/RemotePlayer")) as GameObject;
-        RemotePlayer rp = newRemotePlayer.GetComponent<RemotePlayer>();
-
         User sender = (User)evt.Params["sender"];
         List<UserVariable> uv = sender.GetVariables();
 
@@ -585,7 +582,12 @@ public class BattleRoomLogic : Singleton<BattleRoomLogic>, IRoom
         if (playerAvatar != null)
             config = AvatarConfig.ParseConfig(playerAvatar);
 
-        remotePlayers[sender.Name] = rp;
+        if (!remotePlayers.ContainsKey(sender.Name))
+        {
+            GameObject newRemotePlayer = UnityEngine.Object.Instantiate(Resources.Load("Prefabs/RemotePlayer")) as GameObject;
+            RemotePlayer rp = newRemotePlayer.GetComponent<RemotePlayer>();
+            remotePlayers[sender.Name] = rp;
+        }
 
         string chatSenderName = UIPlayerInfoPanel.GetDisplayableCharacterName(sender);
 
@@ -654,7 +656,7 @@ public class BattleRoomLogic : Singleton<BattleRoomLogic>, IRoom
                     }
                     else
                     {
-                        string myName = UIPlayerInfoPanel.GetDisplayableCharacterName(instance.localPlayer.user);
+                        string myName = UIPlayerInfoPanel.GetDisplayableCharacterName(Singleton<GameCore>.Instance.SmartFox.MySelf);
                         if (target == myName)
                             outputText = emoteCommand.SP;
                         else
