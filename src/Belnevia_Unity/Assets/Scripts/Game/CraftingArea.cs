@@ -412,6 +412,7 @@ public class CraftingArea : MonoBehaviour
 
         if (CheckIfReady())
         {
+            isReady = true;
             inProcessOfMasterCrafting = false;
             StopCoroutine("RollMasterCrafting");
             ItemHasAllIngredents();
