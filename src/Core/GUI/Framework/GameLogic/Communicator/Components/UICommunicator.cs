@@ -273,6 +273,11 @@ public class UICommunicator : UIHUDElement
 			yield return null;
 		}
 
+		if (!IsRinging)
+		{
+			yield break;
+		}
+
 		AnswerRinging();
 
 		StartCoroutine(ShowCover());
@@ -535,6 +540,7 @@ public class UICommunicator : UIHUDElement
 		ShowNPCInTelegraph(npcKey);
 		dialogUI.gameObject.SetActive(true);
 		dialogUI.SetUpForCommunicator(dialog, this, dialogLocalPosition);
+		dialogUI.OnDialogEnd -= EndDialog;
 		dialogUI.OnDialogEnd += EndDialog;
 
 		if (onComplete != null)
