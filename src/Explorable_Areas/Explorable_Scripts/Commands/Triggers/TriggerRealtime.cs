@@ -74,7 +74,7 @@ namespace InteractionSystem.Triggers
         DateTime GenerateTriggerTime()
         {
             float seconds = UnityEngine.Random.Range(minTriggerInterval, maxTriggerInterval);
-            return GameCore.Instance.CurrentTime.AddMinutes(seconds);
+            return GameCore.Instance.CurrentTime.AddSeconds(seconds);
         }
 
         void StartWaitingUntilTime(DateTime time)
