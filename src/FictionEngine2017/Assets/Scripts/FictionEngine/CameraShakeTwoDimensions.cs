@@ -28,7 +28,7 @@ public class CameraShakeTwoDimensions : MonoBehaviour
     {
         if (shake <= 0)
         {
-            originalPos = cam.transform.position;
+            originalPos = shakePoint.position;
         }
 
         shake = amount;
@@ -56,7 +56,7 @@ public class CameraShakeTwoDimensions : MonoBehaviour
         }
 
         shake = 0.0f;
-        shakePoint.position = startingPosition;
+        shakePoint.position = originalPos;
     }
 
     // used for testing
