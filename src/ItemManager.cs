@@ -650,6 +650,12 @@ namespace Item
 
 		private void OnItemSendResponse(BaseEvent evt)
 		{
+			var cmd = (string) evt.Params["cmd"];
+			if (cmd != "USE_ITEM")
+			{
+				return;
+			}
+
 			var obj = (SFSObject) evt.Params["params"];
 			var result = obj.GetUtfString("resp");
 			var ikey = obj.GetUtfString("ikey");
