@@ -89,9 +89,9 @@ public class GreatEngine : MonoBehaviour
         Debug.Log("[AETHER] Aether recieved successfully! Aether level = " + this.aetherLevel);
         this.RefreshSpeed();
         this.GiveRP((int)amount);
-        if (ExplorableRoomLogic.instance.fogController.IsGlobalFog(true))
+        if (fogController != null && fogController.IsGlobalFog(true))
         {
-            ExplorableRoomLogic.instance.fogController.SetFogToZeroThenReturnToNormal();
+            fogController.SetFogToZeroThenReturnToNormal();
         }
         return 0f;
     }
