@@ -90,6 +90,8 @@ public class FictionEngineSpinButton : MonoBehaviour
 		this.rightSpinner.enabled = true;
 		base.Invoke("SwitchOnMouseActions", 1.2f);
 		base.Invoke("StartCheckBounds", 1.4f);
+		this.AllFictionPiecesInPlace = false;
+		this.AllFactPiecesInPlace = false;
 		base.StartCoroutine(this.DetatchJoints(this.RetrieveJoints(true), true));
 		base.StartCoroutine(this.DetatchJoints(this.RetrieveJoints(false), false));
 	}
