@@ -14,6 +14,7 @@ namespace InteractionSystem
         private Dictionary<Prop, Queue<Action>> propActions = new Dictionary<Prop, Queue<Action>>();
 
         private bool isExecutingAnyActions;
+        private int executingQueueCount;
 
         public static bool Run(List<Condition> conditions)
         {
@@ -143,6 +144,7 @@ namespace InteractionSystem
             if (queue == null)
                 yield break;
 
+            executingQueueCount++;
             isExecutingAnyActions = true;
             
             while (ExplorableRoomLogic.instance == null || !ExplorableRoomLogic.instance.IsReady)
@@ -158,7 +160,8 @@ namespace InteractionSystem
             
             RequestManager.Instance.UserTransactionStack.End("InteractionManagerActions");
 
-            isExecutingAnyActions = false;
+            executingQueueCount--;
+            isExecutingAnyActions = executingQueueCount > 0;
         }
 
         private IEnumerator StartExecutingActionsSubCoroutine(Queue<Action> queue, InteractionContext context = null)
