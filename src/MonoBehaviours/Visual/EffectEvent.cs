@@ -85,7 +85,10 @@ namespace Battle
 			XMLNode node = new XMLNode(NodeName);
 			node.SetAttribute("n", FriendlyName);
 			node.SetAttribute("t", Time.ToString());
-			node.SetAttribute("bk", particleBundleKey.ToSerializableString());
+			if (particleBundleKey != null)
+			{
+				node.SetAttribute("bk", particleBundleKey.ToSerializableString());
+			}
 
 			node.SetAttribute("mType", ((int)moveType).ToString());
 			node.AddNode(GameObjectUtil.AnimationCurveToXml(moveCurve, "mCurve"));
