@@ -12,7 +12,7 @@ namespace Battle
 		public const string NodeName = "obj";
 		[SerializeField] private float time;
 		[SerializeField] private string friendlyName = "Unnamed";
-		public List<bool> equipmentValues;
+		public List<bool> equipmentValues = new List<bool>();
 		public string FriendlyName
 		{
 			get => friendlyName;
