@@ -154,6 +154,7 @@ namespace ResistanceAcademy
                             valTweeners [i].Duration = 0.25f;
                         }
                     }
+                    setUpTweens = true;
                 }
 
                 if (bibleTextLabel != null)
@@ -206,6 +207,11 @@ namespace ResistanceAcademy
             if (currentBibleChapterIndex != chapterIndex)
             {
                 currentBibleChapterIndex = chapterIndex;
+                if (highlightVerseStart >= 0)
+                {
+                    StartCoroutine(HighlightAfterPageChange(highlightVerseStart.ToString(), highlightVerseEnd.ToString()));
+                    return;
+                }
                 StartCoroutine(PlayPageChangeTween());
             }
 
@@ -213,6 +219,12 @@ namespace ResistanceAcademy
             {
                 bibleTextLabel.text = HighlightVerse(bibleTextLabel.text, highlightVerseStart.ToString(), highlightVerseEnd.ToString());
             }
+        }
+
+        private IEnumerator HighlightAfterPageChange(string strStart, string strEnd)
+        {
+            yield return StartCoroutine(PlayPageChangeTween());
+            bibleTextLabel.text = HighlightVerse(bibleTextLabel.text, strStart, strEnd);
         }
 
         private int GetChapterIndex(int chapter)
@@ -272,9 +284,9 @@ namespace ResistanceAcademy
             if (strSource.Contains(strStart) && strSource.Contains(strEnd))
             {
                 int start_point = strSource.IndexOf(strStart, 0) + strStart.Length;
-                strSource = strSource.Insert(start_point - 1, "[b]");
-                int end_point = strSource.IndexOf(strEnd, start_point);
-                strSource = strSource.Insert(end_point - 1, "[/b]");
+                strSource = strSource.Insert(start_point - strStart.Length, "[b]");
+                int end_point = strSource.IndexOf(strEnd, start_point + 3);
+                strSource = strSource.Insert(end_point, "[/b]");
 
                 return strSource;
             }
