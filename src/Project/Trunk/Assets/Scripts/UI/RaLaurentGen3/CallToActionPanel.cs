@@ -109,6 +109,7 @@ namespace ResistanceAcademy
                             valTweeners[i].Duration = 0.25f;
                         }
                     }
+                    setUpTweens = true;
                 }              
 
                 pageTweener.Play(false);
