@@ -41,9 +41,10 @@ public class J22_QuestProgressTests : EngineTest
         Assert.Null(talk.NextInputNode(0));
         GameBoot.RunUntil(() => quest.IsCompleted);
 
-        // The HUD hands the completed quest in: its RP and items are received and shown.
+        // The HUD hands the completed quest in: its RP and items are received and shown once the next main quest is set.
         int springs = ItemManager.Instance.GetUserItem("ITM_Spring").Count, rp = ItemManager.Instance.RP.Count;
-        GameBoot.RunUntil(() => quests.MainQuest != null && quests.MainQuest.QuestKey == "MQ02_BeachEngine");
+        GameBoot.RunUntil(() => UIGamePanelManager.Instance.GetPanel<UISideQuestCompletePanel>(true) != null);
+        Assert.Equal("MQ02_BeachEngine", quests.MainQuest.QuestKey);
         Assert.Equal(springs + 1, ItemManager.Instance.GetUserItem("ITM_Spring").Count);
         Assert.Equal(rp + 50, ItemManager.Instance.RP.Count);
         Assert.Equal("MQ01_Workshop", quests.PreviousMainQuestKey);

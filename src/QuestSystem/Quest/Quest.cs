@@ -66,7 +66,7 @@ namespace QuestSystem
 			/// has no reset time
 			None,
 			ResetDaily,
-			ResetWeekly = 1
+			ResetWeekly
 		}
 
 		/// <summary>
@@ -339,7 +339,8 @@ namespace QuestSystem
 
 				if (npcDialogue.ContainsKey(graph.npcKey))
 				{
-					npcDialogue[graph.npcKey].Add(name, graph);
+					if (!npcDialogue[graph.npcKey].ContainsKey(name))
+						npcDialogue[graph.npcKey].Add(name, graph);
 				}
 				else
 				{
@@ -719,7 +720,8 @@ namespace QuestSystem
 
 						if (npcDialogue.ContainsKey(dialogue.npcKey))
 						{
-							npcDialogue[dialogue.npcKey].Add(sName, dialogue);
+							if (!npcDialogue[dialogue.npcKey].ContainsKey(sName))
+								npcDialogue[dialogue.npcKey].Add(sName, dialogue);
 						}
 						else
 						{
@@ -727,7 +729,10 @@ namespace QuestSystem
 						}
 					}
 
-					allDialogue.Add(dialogue.graphKey, dialogue);
+					if (!dialogue.name.StartsWith("ITM_"))
+					{
+						allDialogue.Add(dialogue.graphKey, dialogue);
+					}
 					QuestManager.Instance.CacheDialogue(dialogue.graphKey, dialogue);
 				}
 
@@ -1240,7 +1245,7 @@ namespace QuestSystem
 				yield return null;
 			}
 			
-			yield return QuestManager.Instance.StartSafeCoroutine(HandInSubCoroutine());
+			yield return QuestManager.Instance.StartSafeCoroutine(HandInSubCoroutine()).coroutine;
 			
 			// show completion panel
 			if (!silent)
