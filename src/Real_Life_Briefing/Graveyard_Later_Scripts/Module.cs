@@ -58,7 +58,7 @@ public class Module : MonoBehaviour {
             labelTipCopy.text = data.TipCopy;
         }
         TintColor = data.ColorTintBackground;
-        if (imageTexture && data.PictureTexture)
+        if (imageTextureLink && data.PictureTexture)
         {
             imageTexture = data.PictureTexture;
         }
