@@ -88,6 +88,7 @@ namespace ResistanceAcademy
             {
                 definition.Key = obj.GetUtfString(KeyFieldName);
                 definition.IndexInChapter = obj.GetInt(IndexFieldName);
+                definition.PreReqKey = obj.GetUtfString(PreReqFieldName);
                 string details = obj.GetUtfString(DetailsFieldName);
                 if (!string.IsNullOrEmpty(details))
                 {
