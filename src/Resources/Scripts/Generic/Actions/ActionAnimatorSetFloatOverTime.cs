@@ -38,7 +38,7 @@ public class ActionAnimatorSetFloatOverTime : ActionAnimatorBase
 
 	private void Update()
 	{
-		if (completion < 1)
+		if (updating && completion < 1)
 		{
 			float speedVehicle = 0;
 			if (moveMethod == MoveMethod.Timed)
