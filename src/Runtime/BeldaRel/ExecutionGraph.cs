@@ -166,7 +166,10 @@ namespace BeldaRel
         public InputNode NextInputNode(bool start)
         {
             if (start)
+            {
+                currentGraph = this;
                 currNode = GetNode(0);
+            }
 
             WalkGraph();
 
