@@ -206,6 +206,17 @@ namespace BeldaRel
 				conditions.Add(o.GetString("conditions") ?? "");
 		}
 
+		protected override void WriteXML(XMLNode node)
+		{
+			int i = 0;
+			foreach (XMLNode o in node.GetNodesOfType("out"))
+			{
+				if (i < conditions.Count && !string.IsNullOrEmpty(conditions[i]))
+					o.SetAttribute("conditions", conditions[i]);
+				i++;
+			}
+		}
+
 		public override ExecutionNode Execute(ExecutionGraph graph)
 		{
 			for (int i = 0; i < outputs.Count; i++)
