@@ -301,7 +301,10 @@ namespace QuestSystem
             if (!graphName.StartsWith("ITM_")) graphName = graph.npcKey;
 
             if (npcDialogue.ContainsKey(graph.npcKey))
-                npcDialogue[graph.npcKey].Add(graphName, graph);
+            {
+                if (!npcDialogue[graph.npcKey].ContainsKey(graphName))
+                    npcDialogue[graph.npcKey].Add(graphName, graph);
+            }
             else
                 npcDialogue.Add(graph.npcKey, new Dictionary<string, ExecutionGraph>
                 {
