@@ -298,7 +298,7 @@ public class UIAetherMeter : UIHUDElement
             {
                 var success = false;
                 float result;
-                consumer.TryConsumeAether(cursorAetherAmount = 0f, out result, out success);
+                consumer.TryConsumeAether(cursorAetherAmount, out result, out success);
                 int roundedResult = Mathf.RoundToInt(result);
                 totalAetherAmount = Mathf.RoundToInt(roundedResult + vialAetherAmount);
                 if (success)
