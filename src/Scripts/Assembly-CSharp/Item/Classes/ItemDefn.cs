@@ -201,8 +201,9 @@ namespace Item
                 return false;
             }
 
-            if (((professionRestriction1 != StatsManager.Instance.CurrentProfression) && (professionRestriction1 != StatsManager.Profession.None))
-                || ((professionRestriction2 != StatsManager.Instance.CurrentProfression) && (professionRestriction2 != StatsManager.Profession.None)))
+            if (((professionRestriction1 != StatsManager.Profession.None) || (professionRestriction2 != StatsManager.Profession.None))
+                && !(((professionRestriction1 == StatsManager.Instance.CurrentProfression) && (professionRestriction1 != StatsManager.Profession.None))
+                || ((professionRestriction2 == StatsManager.Instance.CurrentProfression) && (professionRestriction2 != StatsManager.Profession.None))))
             {
                 message = "This item is Profession Restricted!";
                 return false;
