@@ -11,7 +11,8 @@ namespace InteractionSystem.Conditions
         {
             get
             {
-                return QuestSystem.QuestManager.Instance.MainQuest.Variables.ContainsKey(Variable);        
+                var mainQuest = QuestSystem.QuestManager.Instance.MainQuest;
+                return mainQuest != null && mainQuest.Variables.ContainsKey(Variable);        
             }
         }
     }
