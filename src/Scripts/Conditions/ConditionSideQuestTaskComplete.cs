@@ -33,6 +33,9 @@ namespace InteractionSystem.Conditions
                 if (QuestManager.Instance == null)
                     return false;
 
+                if (givenTask == null)
+                    findTasks();
+
                 if (givenTask != null) 
                 {
                     return givenTask.IsMet;
