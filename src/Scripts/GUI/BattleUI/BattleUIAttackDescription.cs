@@ -30,8 +30,9 @@ public class BattleUIAttackDescription : MonoBehaviour
 
         min = Mathf.Abs(min);
         max = Mathf.Abs(max);
-        min = Mathf.Min(min, max);
+        int lowest = Mathf.Min(min, max);
         max = Mathf.Max(min, max);
+        min = lowest;
 
         string actionString = NoCol + ((isHeal) ? "Heals" : "Deals") + EndCol;
         string hitTypeString = NoCol + ((isHeal) ? "points" : "damage") + EndCol;
