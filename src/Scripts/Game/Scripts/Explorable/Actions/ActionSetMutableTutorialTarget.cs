@@ -26,16 +26,17 @@ public class ActionSetMutableTutorialTarget : InteractionSystem.Actions.Action
 
         if (newTargetIndex < 0)
         {
+            if (string.IsNullOrEmpty(FinalTarget))
+            {
+                Debug.Log("Calling remove target");
+                UIGamePanelManager.Instance.TheHUD.UITutorial.RemoveTarget();
+                return;
+            }
+
             var finalTarget = ExplorableRoomLogic.instance.FindProp(FinalTarget);
 
             if(finalTarget != null && finalTarget.gameObject != null)
             {
-                if (FinalTarget.Length <= 0)
-                {
-                    Debug.Log("Calling remove target");
-                    UIGamePanelManager.Instance.TheHUD.UITutorial.RemoveTarget();
-                }
-                    
                 UIGamePanelManager.Instance.TheHUD.UITutorial.SetTarget(
                     finalTarget.gameObject,
                     false,
