@@ -554,7 +554,7 @@ namespace QuestSystem {
 			}
 
 			ExecutionGraph tasksDialogue = cachedQuest.FindNPCDialogue(npcName);
-			var beldarel = CreateGiveQuestDialogue(npcName, helpText, cachedQuest.key, tasksDialogue.graphKey);
+			var beldarel = CreateGiveQuestDialogue(npcName, helpText, cachedQuest.key, tasksDialogue != null ? tasksDialogue.graphKey : "");
 
 			return beldarel;
 
@@ -950,6 +950,7 @@ namespace QuestSystem {
 			TAExtensionRequestUtility.GetNextMainQuest(smartFox, (quest) => {
 				if (quest == null) {
 					Debug.LogError("No main quest found, this should never happen");
+					startNewQuestCallback(false, null);
 					return;
 				}
 
