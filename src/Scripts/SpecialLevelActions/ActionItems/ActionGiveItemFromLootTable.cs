@@ -15,13 +15,14 @@ public class ActionGiveItemFromLootTable : InteractionSystem.Actions.Action
 	public string lootTableKey = "";
 
 	private UIGamePanel currentPanel;		// Reference to the created panel to wait for.
+	private bool awaitingReply;				// True while the loot table request has not yet replied.
 	
 	/// <summary>
 	/// Don't go to the next step until no panel is being displayed.
 	/// </summary>
 	public override bool IsReady
 	{
-		get { return currentPanel == null; }
+		get { return currentPanel == null && !awaitingReply; }
 	}
 	
 	public override bool ReadyToEnqueue
@@ -35,7 +36,9 @@ public class ActionGiveItemFromLootTable : InteractionSystem.Actions.Action
 	protected override void DoActionImpl(InteractionContext context)
 	{
 		if(lootTableKey != ""){
-			TAExtensionRequestUtility.GetLootTableRewards(Singleton<GameCore>.Instance.SmartFox, (LootTableRewardsResponse result) => {
+			awaitingReply = true;
+			if (!TAExtensionRequestUtility.GetLootTableRewards(Singleton<GameCore>.Instance.SmartFox, (LootTableRewardsResponse result) => {
+				awaitingReply = false;
 				if(result != null){
 					string itemKey = result.rewardItemKeys[0];
 					int quantity = result.rewardQuantities[0];
@@ -66,7 +69,8 @@ public class ActionGiveItemFromLootTable : InteractionSystem.Actions.Action
 						AudioService.Instance.SFX.RequestAndPlaySound (userItem.defn.soundKey, this.transform, 1f, 0f, 1f, false);
 					}
 				}
-			}, lootTableKey);
+			}, lootTableKey))
+				awaitingReply = false;
 		}
 	}
 	
@@ -77,7 +81,7 @@ public class ActionGiveItemFromLootTable : InteractionSystem.Actions.Action
 	{
 		get {
 			// The current item panel has gone away.
-			if (currentPanel == null)
+			if (currentPanel == null && !awaitingReply)
 				return true;
 			else
 				return false;
