@@ -32,7 +32,7 @@ public class ActionSendMessage : InteractionSystem.Actions.Action
 	
 	protected override void DoActionImpl(InteractionContext context)
 	{
-		Target.SendMessage (MethodName);
+		Target.SendMessage (MethodName, Value, Options);
 	}
 	
 	/// <summary>
