@@ -658,6 +658,7 @@ namespace Transition
                 if (inMaintenance.Value)
                 {
                     messageCode = AetherlightMessage.SmartFoxMaintenance;
+                    handled = true;
                 }
             }
 
