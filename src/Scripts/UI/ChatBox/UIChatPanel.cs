@@ -10,6 +10,7 @@ public class UIChatPanel : UIGamePanel
     private LocalPlayer player;
 
     private bool closing;
+    private int shownFrame;
 
     private void Awake() {
         chatInput.label.pivot = UIWidget.Pivot.Left;
@@ -40,7 +41,7 @@ public class UIChatPanel : UIGamePanel
     }
 
     private void Update() {
-        if (closing) { return; }
+        if (closing || Time.frameCount == shownFrame) { return; }
         
         if (player != null && player.IsPathFinding && chatInput.value.Trim() == "")
         {
@@ -94,6 +95,8 @@ public class UIChatPanel : UIGamePanel
     }
 
     public override void Show() {
+        closing = false;
+        shownFrame = Time.frameCount;
         base.Show();
         chatInput.isSelected = true;
         chatInput.value = "";
