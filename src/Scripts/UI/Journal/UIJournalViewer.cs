@@ -222,6 +222,10 @@ public class UIJournalViewer : UIGamePanel {
         uiGridPages.keepWithinPanel = true;
         
         var data = j.TemplateAsset;
+        if (data == null) {
+            Debug.LogError("Journal viewer asset is not available for " + j.Item.ItemKey);
+            return;
+        }
         
         for (int i = 0; i < data.PageData.Count; i++) {
             Debug.Log("Available templates " + FXPageTemplates.Count +  "- Asking for template " + j.TemplateAsset.PageData[i].TemplateID);
@@ -327,8 +331,11 @@ public class UIJournalViewer : UIGamePanel {
         List<PostmansJournal.JournalSegment> epSet = EpisodeDataSet[e];
         Pointer.Episode = e;
         if (UseSections) {
+            var builtSections = new HashSet<Section>();
             foreach (var section in epSet) {
-                ConstructSection(e, section.Section);
+                if (builtSections.Add(section.Section)) {
+                    ConstructSection(e, section.Section);
+                }
             }
 
             uiTableSection.Reposition();
