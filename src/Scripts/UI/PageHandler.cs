@@ -44,7 +44,7 @@ public class PageHandler : MonoBehaviour
 
     public bool GoToPage(int page)
     {
-        if (isChangingPage || currentPage == page) { return false; }
+        if (isChangingPage || currentPage == Clamp(page)) { return false; }
         isChangingPage = true;
         lastTargetPage = Clamp(page);
         if (woodPanelAnimator.gameObject.activeSelf)
