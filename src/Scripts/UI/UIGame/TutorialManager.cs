@@ -171,6 +171,7 @@ public class TutorialManager : UIHUDElement {
                 tapHelper.tutorialTapIconController.offsetIcon = false;
 
                 if (UIGamePanelManager.Instance.TheHUD.UITutorial.teachingQuestInteraction) { //bool teaching quest controls the things for unlocking the building crafting section
+                    UIGamePanelManager.Instance.TheHUD.UIQuestIcons.questUpdate -= intermediaryQuest.ViewChange;
                     UIGamePanelManager.Instance.TheHUD.UIQuestIcons.questUpdate += intermediaryQuest.ViewChange;
                 }
                 break;
@@ -474,9 +475,12 @@ public class TweenObjects : UIMetaTweener
 		{
 			base.enabled = value;
 			
-			foreach (var tween in createdTweens)
+			if (createdTweens != null)
 			{
-				tween.enabled = this.enabled;
+				foreach (var tween in createdTweens)
+				{
+					tween.enabled = this.enabled;
+				}
 			}
 		}
 	}
@@ -490,11 +494,11 @@ public class TweenObjects : UIMetaTweener
 		
 		var o = (TweenObjects)copy;
 
-		Array.Copy(objects, o.objects, objects.Length);
+		o.objects = (GameObject[])objects.Clone();
 
 		o.totalDelay = totalDelay;
 		
-		o.createdTweens = new List<UITweener>(createdTweens);
+		o.createdTweens = createdTweens != null ? new List<UITweener>(createdTweens) : null;
 	}
 
 	void InitializeCreatedTweens()
