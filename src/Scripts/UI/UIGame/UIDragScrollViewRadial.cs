@@ -28,7 +28,7 @@ public class UIDragScrollViewRadial : MonoBehaviour
     }
     void FindScrollView ()
     {
-        scrollViewRadial = GetComponentInParent<ScrollViewRadial>();
+        if (scrollViewRadial == null) scrollViewRadial = GetComponentInParent<ScrollViewRadial>();
     }
     void Start ()
     {
