@@ -51,13 +51,14 @@ public class ComparisonEngine
         public void FromXML(XMLNode node)
         {
             this.id = (int)(node.GetInteger("id") ?? -1);
-            this.title = (string)(node.GetAttribute("text").Replace("^^", "'"));
+            this.title = (string)(node.GetAttribute("title").Replace("^^", "'"));
             
             List<XMLNode> answerSetNodes = node.GetNodesOfType("AnswerSets");
             foreach (XMLNode answerSetNode in answerSetNodes)
             {
                 AnswerSet answerSet = new AnswerSet();
                 answerSet.FromXML(answerSetNode);
+                this.answerSet = answerSet;
             }
             
         }
@@ -141,7 +142,7 @@ public class ComparisonEngine
 
         public void FromXML(XMLNode node)
         {
-            XMLNode answerSetNode = node.GetFirstNodeOfType("AnswerSets");
+            XMLNode answerSetNode = node;
             XMLNode lhsNode = answerSetNode.GetFirstNodeOfType("LHSNodes");
             XMLNode rhsNode = answerSetNode.GetFirstNodeOfType("RHSNodes");
 
@@ -160,14 +161,14 @@ public class ComparisonEngine
             this.rhsBibleVerseLink = rhsBibleNode.GetAttribute("verse");
 
 
-            List<XMLNode> lhsNodes = answerSetNode.GetNodesOfType("LHSNodes");
+            List<XMLNode> lhsNodes = lhsNode.GetNodesOfType("choice");
             foreach(XMLNode n in lhsNodes)
             {
                 AnswerSetNode node1 = new AnswerSetNode();
                 node1.FromXML(n);
                 this.lhsNodes.Add(node1);
             }
-            List<XMLNode> rhsNodes = answerSetNode.GetNodesOfType("RHSNodes");
+            List<XMLNode> rhsNodes = rhsNode.GetNodesOfType("choice");
             foreach (XMLNode n in rhsNodes)
             {
                 AnswerSetNode node1 = new AnswerSetNode();
@@ -195,7 +196,7 @@ public class ComparisonEngine
 
         public void FromXML(XMLNode node)
         {
-            this.content = (string)(node.GetAttribute("text").Replace("^^", "'"));
+            this.content = (string)(node.GetAttribute("content").Replace("^^", "'"));
             this.interactable = node.GetBoolean("interactable", true);
         }
 
