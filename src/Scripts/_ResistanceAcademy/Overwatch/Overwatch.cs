@@ -128,6 +128,8 @@ namespace ResistanceAcademy
 							Time.time - startTime));
 
 			isLoadingChapter = false;
+			if (currentChapter != null && currentChapter != chapter)
+				StartCoroutine(LoadChapterCoroutine(currentChapter, false));
 		}
 
 		#endregion
