@@ -148,7 +148,7 @@ public class LocalPlayer : NetworkedPlayer
 	{
         isDown = down;
 		if (Utils.IsTouch)
-			if (HasSelectedRemotePlayer(out _touchHoldRemotePlayerHitObj))
+			if (down ? HasSelectedRemotePlayer(out _touchHoldRemotePlayerHitObj) : rightMouseHold)
 				RightMousePressed(down);
 			else
 				LeftMousePressed(down);
@@ -791,7 +791,7 @@ public class LocalPlayer : NetworkedPlayer
                         }
                     }
 
-					if(trigger is TriggerDefaultItemResponse)
+					if(trigger is TriggerDefaultItemResponse && cachedItem != null)
 					{
 						hasUseItemAction = true;
 						showMessage = true;
