@@ -2,6 +2,7 @@ using UnityEngine;
 
 public class UIQuestDescriptionManager : MonoBehaviour
 {
+    [SerializeField]
     private UILabel descriptionLabel;
 
     public void Populate(string description)
