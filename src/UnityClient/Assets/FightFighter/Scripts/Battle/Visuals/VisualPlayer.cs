@@ -59,15 +59,15 @@ namespace Battle
             {
                 this.visuals = move.Visuals;
                 this.endTime = move.Visuals.endTime;
-            }
 
-            // Populate our state dictionaries
-            foreach (IVisualEvent impactEvent in this.visuals.impactPoints) this.eventsDictionary.Add(impactEvent, false);
-            foreach (IVisualEvent effectEvent in this.visuals.effectEvents) this.eventsDictionary.Add(effectEvent, false);
-            foreach (IVisualEvent soundEvent in this.visuals.soundEvents) this.eventsDictionary.Add(soundEvent, false);
-            foreach (IVisualEvent objectEvent in this.visuals.objectEvents) this.eventsDictionary.Add(objectEvent, false);
-            foreach (IVisualEvent cameraShakeEvent in this.visuals.cameraShakeEvents) this.eventsDictionary.Add(cameraShakeEvent, false);
-            foreach (IVisualEvent footstepEvent in this.visuals.footStepEvents) this.eventsDictionary.Add(footstepEvent, false);
+                // Populate our state dictionaries
+                foreach (IVisualEvent impactEvent in this.visuals.impactPoints) this.eventsDictionary.Add(impactEvent, false);
+                foreach (IVisualEvent effectEvent in this.visuals.effectEvents) this.eventsDictionary.Add(effectEvent, false);
+                foreach (IVisualEvent soundEvent in this.visuals.soundEvents) this.eventsDictionary.Add(soundEvent, false);
+                foreach (IVisualEvent objectEvent in this.visuals.objectEvents) this.eventsDictionary.Add(objectEvent, false);
+                foreach (IVisualEvent cameraShakeEvent in this.visuals.cameraShakeEvents) this.eventsDictionary.Add(cameraShakeEvent, false);
+                foreach (IVisualEvent footstepEvent in this.visuals.footStepEvents) this.eventsDictionary.Add(footstepEvent, false);
+            }
             this.eventsBuffer = new List<IVisualEvent>(this.eventsDictionary.Keys);
         }
 
@@ -139,6 +139,10 @@ namespace Battle
                                 dontNeedToDownload.Add(bundleKey); // don't need to wait for it
                             }
                         }
+                    }
+                    else
+                    {
+                        dontNeedToDownload.Add(bundleKey);
                     }
                 }
 
