@@ -49,6 +49,7 @@ namespace Battle
 		private Action<string> onHide;
 		private float currentSpeed = 0f;
 		private List<WedgeController> wedges;
+		private List<int> wedgeDataIndices = new List<int>();
 		private float currentWedgeAngle = 0f;
 		private string lastActionType;
 		#endregion Fields
@@ -92,7 +93,7 @@ namespace Battle
 
 				if (wedgeController == null) 
 					continue;
-				SpinnerWedgeData wedgeData = data.GetWedge(i);
+				SpinnerWedgeData wedgeData = data.GetWedge(wedgeDataIndices[i]);
 
 				wedgeController.UpdateWedge(wedgeData.StartAngle, wedgeData.EndAngle, data.WedgeMode);
 			}
@@ -134,9 +135,14 @@ namespace Battle
 
 			if (data.Wedges != null)
 			{
+				int dataIndex = 0;
 				foreach (SpinnerWedgeData wedgeData in data.Wedges)
 				{
+					int countBefore = wedges.Count;
 					AddWedge(wedgeData);
+					if (wedges.Count > countBefore)
+						wedgeDataIndices.Add(dataIndex);
+					dataIndex++;
 				}
 			}
 
@@ -286,6 +292,7 @@ namespace Battle
 			}
 
 			wedges.Clear();
+			wedgeDataIndices.Clear();
 		}
 
 		// Add wedges
