@@ -32,6 +32,7 @@ namespace Battle
 
 		private bool canChat = true;
 		private bool isCountingDown = false;
+		private int countdownId = 0;
 		private const string timeRunningOutSound = "BattleTimeRunningOut";
 		private const string timeRanOutSound = "BattleTimeRanOut";
 		private const float timeRunningOutThreshold = 5f;
@@ -118,6 +119,7 @@ namespace Battle
 				timerUiParent.SetActive(true);
 
 			isCountingDown = true;
+			countdownId++;
 			StartCoroutine(CountdownCoroutine(timeLeft, callback));
 		}
 
@@ -168,7 +170,8 @@ namespace Battle
 		private IEnumerator CountdownCoroutine(float timeLeft, Action callback)
 		{
 			float totalTimeLeft = timeLeft;
-			while (timeLeft > 0 && isCountingDown)
+			int myId = countdownId;
+			while (timeLeft > 0 && isCountingDown && myId == countdownId)
 			{
 				if (timerHand)
 				{
@@ -184,6 +187,8 @@ namespace Battle
 				yield return new WaitForSeconds(1f);
 				timeLeft--;
 			}
+
+			if (myId != countdownId) yield break;
 
 			StopCountdown();
 
