@@ -131,6 +131,7 @@ protected override void OnDragDropRelease(GameObject surface)
     else
     {
 		Debug.Log("Dropped on invalid container - returning to original parent");
+		mTrans.parent = mParent;
     }
 
     mParent = mTrans.parent;
