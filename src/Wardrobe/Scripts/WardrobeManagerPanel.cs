@@ -310,6 +310,9 @@ public class WardrobeManagerPanel : UIGamePanel
 			}
 		}
 
+		if (item.defn == null)
+			return;
+
         //first we check if the item equipped and the item that is trying to be equipped are not the same, if they are, then do nothing.
 
 		switch(item.defn.subCategory)
@@ -439,7 +442,6 @@ public class WardrobeManagerPanel : UIGamePanel
                     baseColorHatSecondary = ColorHelper.GetColorFromItemDefn(item)[1];
 
                 }
-                baseColorHatSecondary = baseColorHatPrimary = Color.green;
                 break;
 
 			case ("Mask"):
