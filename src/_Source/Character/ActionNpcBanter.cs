@@ -198,10 +198,12 @@ public class ActionNpcBanter : ActionNpcBase
 		else if (!string.IsNullOrEmpty(DialogKey))
 		{
 			Debug.LogError("Dialog [" + DialogKey + "] not found");
+			isFinished = true;
 		}
 		else
 		{
 			Debug.LogError("You need to specify either a DialogKey or Text");
+			isFinished = true;
 		}
 
 		if (!npc.IsMoving && !npc.IsPathFinding && turnToFacePlayer)
@@ -274,6 +276,7 @@ public class ActionNpcBanter : ActionNpcBase
         }
         else
         {
+            cogsworthyFinished = true;
             if(!string.IsNullOrEmpty(DialogKey))
                 Debug.LogError("Dialog [" + DialogKey + "] not found");
 
