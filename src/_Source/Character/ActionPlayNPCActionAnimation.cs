@@ -44,7 +44,7 @@ public class ActionPlayNPCActionAnimation : ActionNPCAnimationBase
     {
         get
         {
-            return timer < 0;
+            return timer <= 0;
         }
     }
 }
