@@ -11,7 +11,7 @@ public class ActionPlayNPCFacialAnimation : ActionNPCAnimationBase
 
     protected override void DoActionImpl(InteractionContext context)
     {
-        if (animClip == null) return;
+        if (animClip == null) { timer = -1; return; }
 
         if (targetMode == TargetMode.Key) 
         {
@@ -22,7 +22,7 @@ public class ActionPlayNPCFacialAnimation : ActionNPCAnimationBase
             PlayFacialAnimation(animClip);
         }
 
-        timer = clipLength;
+        timer = clipLength > 0 ? clipLength : -1;
     }
 
     void PlayFacialAnimation(AnimationClip animationClip)
