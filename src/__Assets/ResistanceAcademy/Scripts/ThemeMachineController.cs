@@ -406,7 +406,7 @@ namespace ResistanceAcademy
 		{
 			HideAllChoices();
 
-			if(!userData.UnlockedNextActivity)
+			if(userData != null && !userData.UnlockedNextActivity)
 			{
 				LearningMachineController.Instance.UnlockNextActivity(userData.Key, UnlockedNextActivity);
 			}
