@@ -33,7 +33,7 @@ namespace InteractionSystem.Actions
 
                 player.transform.parent = null;
                 
-                player.avatar.SetAnimatorBool("Sitting", true);
+                player.avatar.SetAnimatorBool("Sitting", false);
             }
         }
     }
