@@ -80,8 +80,8 @@ public class BattleAvatar : VisualAvatar
             bindPoints.Offhand = new AvatarWeaponBindPoints();
 
             if (!attachmentSlots.ContainsKey(AttachmentSlot.PrimaryWeapon)) { loading = false; }
-            if (!attachmentSlots.ContainsKey(AttachmentSlot.OffhandWeapon)) { loading = false; }
-            if (!attachmentSlots.ContainsKey(AttachmentSlot.Gauntlet)) { loading = false; }
+            else if (!attachmentSlots.ContainsKey(AttachmentSlot.OffhandWeapon)) { loading = false; }
+            else if (!attachmentSlots.ContainsKey(AttachmentSlot.Gauntlet)) { loading = false; }
             else
             {
                 BundleKey itemKey = Item.ItemDefn.CreateMediaBundleKey(item.key, item.IsGendered, avConfig.gender);
