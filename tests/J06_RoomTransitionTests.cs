@@ -30,4 +30,19 @@ public class J06_RoomTransitionTests : EngineTest
         GameBoot.RunUntil(() => !TransitionManager.IsTransitioning);
         Assert.Equal("NML_Workshop", core.SmartFox.LastJoinedRoom.Name);
     }
+
+    [Fact]
+    public void J06_AFailedRoomChangeDuringMaintenanceShowsTheMaintenanceMessage()
+    {
+        RoomHost.EnterDefaultRoom();
+        GameServerStandIn.OnWeb("/maintenance", (method, url, body) => (200, "{\"maintenance\": true}"));
+
+        // joining a battle whose room is gone fails
+        var mob = new Battle.MobData("Automaton", "MOB_Automaton_1", "MOB_Automaton", "NML_Workshop", null, null, null);
+        TransitionManager.GoToBattleRoom(new BattleRoomTransitionData("BTL_Workshop", mob, false),
+            new ExplorableRoomTransitionData("NML_Workshop", "defaultSpawn", false, true));
+        GameBoot.RunUntil(() => Object.FindObjectOfType<GenericConfirmationPanel>() != null, 15f);
+        GenericConfirmationPanel message = Object.FindObjectOfType<GenericConfirmationPanel>();
+        Assert.Equal(AetherlightMessage.SmartFoxMaintenance.ToFormattedMessage(), message.transform.Find("Description").GetComponent<UILabel>().text);
+    }
 }
