@@ -38,6 +38,29 @@ public class J04_CharacterTests : EngineTest
     }
 
     [Fact]
+    public void J04_DeletingTheMainCharacterListedSecondLeavesTheOthersAndMakesTheNextOneMain()
+    {
+        var characters = new SFSArray();
+        characters.AddSFSObject(Character("ann_1", "Bo Reed", 7, StatsManager.Profession.Medic));
+        characters.AddSFSObject(Character("ann", "Ann Reed", 3, StatsManager.Profession.Soldier));
+        characters.AddSFSObject(Character("ann_2", "Cy Reed", 1, StatsManager.Profession.None));
+        GameServerStandIn.LoginData.PutSFSArray("CHARACTERS", characters);
+        GameServerStandIn.OnExtension("CHARACTER_DLTN", (p, user) => Ok());
+
+        // The main character is the one chosen when the page opens.
+        MainMenu menu = LoginScreen.LogIn("Ann");
+        Assert.Equal("Ann Reed", LoginScreen.Text(menu, "Pages/CharacterSelect/Slot1/Name/Label"));
+        LoginScreen.Click(menu, "Pages/CharacterSelect/DeleteButton");
+        LoginScreen.Type(menu, "Pages/CharacterSelect/ConfirmDeletion/Password", "ann reed");
+        LoginScreen.Click(menu, "Pages/CharacterSelect/ConfirmDeletion/ConfirmButton");
+        GameBoot.RunUntil(() => !menu.transform.Find("Pages/CharacterSelect/Slot3").gameObject.activeSelf);
+
+        Assert.Equal("Bo Reed", LoginScreen.Text(menu, "Pages/CharacterSelect/Slot1/Name/Label"));
+        Assert.Equal("Cy Reed", LoginScreen.Text(menu, "Pages/CharacterSelect/Slot2/Name/Label"));
+        Assert.Equal(new[] { "ann", "ann_2" }, MainMenu.characters);
+    }
+
+    [Fact]
     public void J04_NewCharacterIsCreatedOnTheServerAndJoinsTheList()
     {
         ISFSObject created = null;
