@@ -61,6 +61,34 @@ public class J04_CharacterTests : EngineTest
     }
 
     [Fact]
+    public void J04_ARefusedDeletionKeepsTheCharacterThoughOtherAnswersArriveMeanwhile()
+    {
+        var characters = new SFSArray();
+        characters.AddSFSObject(Character("ann", "Ann Reed", 3, StatsManager.Profession.Soldier));
+        characters.AddSFSObject(Character("ann_1", "Bo Reed", 7, StatsManager.Profession.Medic));
+        GameServerStandIn.LoginData.PutSFSArray("CHARACTERS", characters);
+        GameServerStandIn.OnExtension("CHARACTER_DLTN", (p, user) =>
+        {
+            var refusal = new SFSObject();
+            refusal.PutUtfString("RESULT_CODE", "REFUSED");
+            refusal.PutUtfString("RESULT_MESSAGE", "Wrong password.");
+            return refusal;
+        });
+
+        // Bo is deleted while the player's items are still on their way; the server refuses.
+        MainMenu menu = LoginScreen.LogIn("Ann");
+        GameBoot.RunUntil(() => GameServerStandIn.ExtensionRequests.Exists(r => r.Cmd == "GET_USER_ITEMS"));
+        LoginScreen.Click(menu, "Pages/CharacterSelect/Slot2");
+        LoginScreen.Click(menu, "Pages/CharacterSelect/DeleteButton");
+        LoginScreen.Type(menu, "Pages/CharacterSelect/ConfirmDeletion/Password", "bo reed");
+        LoginScreen.Click(menu, "Pages/CharacterSelect/ConfirmDeletion/ConfirmButton");
+        GameBoot.RunUntil(() => LoginScreen.Message(menu).text == "Wrong password.");
+
+        Assert.Equal("Bo Reed", LoginScreen.Text(menu, "Pages/CharacterSelect/Slot2/Name/Label"));
+        Assert.Equal(new[] { "ann", "ann_1" }, MainMenu.characters);
+    }
+
+    [Fact]
     public void J04_NewCharacterIsCreatedOnTheServerAndJoinsTheList()
     {
         ISFSObject created = null;
