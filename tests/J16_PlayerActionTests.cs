@@ -41,4 +41,28 @@ public class J16_PlayerActionTests : EngineTest
         Assert.False(GameCore.Instance.ChatEnabled);
         GameBoot.RunUntil(() => Object.FindObjectOfType<UINpcSplashPanel>() == null && GameCore.Instance.ChatEnabled, 5f);
     }
+
+    [Fact]
+    public void J16_GettingOffTheMineCartEndsThePlayersSittingPose()
+    {
+        InteractionTest.EnterRoom();
+        var cart = new GameObject("Cart").AddComponent<AW_SplineTools.AW_PathFollower>();
+        cart.nameId = "Cart";
+        var getOn = InteractionTest.AddTrigger<TriggerGUIPress>();
+        getOn.IsDown = true;
+        getOn.gameObject.AddComponent<ActionMineCartRide>().pathFollowerNameId = "Cart";
+        var getOff = InteractionTest.AddTrigger<TriggerGUIPress>();
+        getOff.IsDown = true;
+        getOff.gameObject.AddComponent<ActionMineCartRide>().ride = false;
+        LocalPlayer player = ExplorableRoomLogic.instance.localPlayer;
+        Animator animator = player.avatar.characterAnim.animator;
+
+        UICamera.Notify(getOn.gameObject, "OnPress", true);
+        GameBoot.RunUntil(() => player.transform.parent == cart.transform);
+        Assert.True(animator.GetBool("Sitting"));
+
+        UICamera.Notify(getOff.gameObject, "OnPress", true);
+        GameBoot.RunUntil(() => player.transform.parent == null && !player.IsLocked);
+        Assert.False(animator.GetBool("Sitting"));
+    }
 }
