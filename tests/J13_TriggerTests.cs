@@ -1,3 +1,4 @@
+using System.Reflection;
 using InteractionSystem.Triggers;
 using UnityEngine;
 using Xunit;
@@ -71,5 +72,24 @@ public class J13_TriggerTests : EngineTest
         int springs = InteractionTest.Count("ITM_Spring");
 
         GameBoot.RunUntil(() => InteractionTest.Count("ITM_Spring") == springs + 1);
+    }
+
+    [Fact]
+    public void J13_RealtimeTriggerWaitsItsIntervalInSeconds()
+    {
+        Prop lever = InteractionTest.EnterRoom();
+        var realtime = new GameObject("Realtime").AddComponent<TriggerRealtime>();
+        realtime.transform.parent = lever.transform.Find("States/Off");
+        foreach (string interval in new[] { "minTriggerInterval", "maxTriggerInterval" })
+            typeof(TriggerRealtime).GetField(interval, BindingFlags.NonPublic | BindingFlags.Instance).SetValue(realtime, 2f);
+        var give = realtime.gameObject.AddComponent<ActionGiveItem>();
+        give.ItemID = "ITM_Cog";
+        give.ShowPlayer = false;
+        int cogs = InteractionTest.Count("ITM_Cog");
+
+        // The player pulls the lever into its "Off" state, whose timer then starts: a cog comes 2 seconds later.
+        RoomHost.PressAt(lever.transform.position);
+        GameBoot.RunUntil(() => lever.stateMachine.CurrentState.StateName == "Off", 10f);
+        GameBoot.RunUntil(() => InteractionTest.Count("ITM_Cog") > cogs, 5f);
     }
 }
