@@ -65,4 +65,21 @@ public class J16_PlayerActionTests : EngineTest
         GameBoot.RunUntil(() => player.transform.parent == null && !player.IsLocked);
         Assert.False(animator.GetBool("Sitting"));
     }
+
+    [Fact]
+    public void J16_APlayerAnimationWithNoClipLengthFinishesAndTheNextActionRuns()
+    {
+        InteractionTest.EnterRoom();
+        var press = InteractionTest.AddTrigger<TriggerGUIPress>();
+        press.IsDown = true;
+        // The clip is art, which this repository leaves out; its length was left at 0.
+        press.gameObject.AddComponent<ActionPlayPlayerActionAnimation>().animClip = new AnimationClip();
+        var give = press.gameObject.AddComponent<ActionGiveItem>();
+        give.ItemID = "ITM_Cog";
+        give.ShowPlayer = false;
+        int cogs = InteractionTest.Count("ITM_Cog");
+
+        UICamera.Notify(press.gameObject, "OnPress", true);
+        GameBoot.RunUntil(() => InteractionTest.Count("ITM_Cog") == cogs + 1, 5f);
+    }
 }
