@@ -92,4 +92,21 @@ public class J13_TriggerTests : EngineTest
         GameBoot.RunUntil(() => lever.stateMachine.CurrentState.StateName == "Off", 10f);
         GameBoot.RunUntil(() => InteractionTest.Count("ITM_Cog") > cogs, 5f);
     }
+
+    [Fact]
+    public void J13_APlainInteractionWithAPropDoesNotFireItsDefaultItemResponse()
+    {
+        Prop lever = InteractionTest.EnterRoom();
+        var response = InteractionTest.AddTrigger<TriggerDefaultItemResponse>(lever);
+        var give = response.gameObject.AddComponent<ActionGiveItem>();
+        give.ItemID = "ITM_Cog";
+        give.ShowPlayer = false;
+        int cogs = InteractionTest.Count("ITM_Cog");
+
+        // The player walks to the lever with no item chosen: it is pushed, and the response for a used item stays quiet.
+        RoomHost.PressAt(lever.transform.position);
+        GameBoot.RunUntil(() => lever.stateMachine.CurrentState.StateName == "Off", 10f);
+        EngineStandIn.Run(1f);
+        Assert.Equal(cogs, InteractionTest.Count("ITM_Cog"));
+    }
 }
