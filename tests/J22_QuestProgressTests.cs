@@ -2,6 +2,7 @@ using System.Linq;
 using BeldaRel;
 using Item;
 using QuestSystem;
+using Sfs2X.Entities.Data;
 using UnityEngine;
 using Xunit;
 
@@ -52,5 +53,26 @@ public class J22_QuestProgressTests : EngineTest
         Assert.Equal("Lights in the Workshop", completed.QuestTitleLabel.text);
         Assert.Equal("50", completed.rewardsManager.rpReward.amountLabel.text);
         Assert.Equal("ITM_Spring", completed.rewardsManager.itemRewards.Single(i => i.gameObject.activeSelf).UserItem.ItemKey);
+    }
+
+    [Fact]
+    public void J22_HandingInTheLastMainQuestStillShowsItsCompletion()
+    {
+        // The server has no main quest after this one.
+        GameServerStandIn.OnExtension("GET_NEXT_MAIN_QUEST", (p, u) => { var a = new SFSObject(); a.PutUtfString("RESULT_CODE", "OK"); return a; });
+        RoomHost.EnterDefaultRoom();
+        Quest quest = QuestManager.Instance.MainQuest;
+        Object.FindObjectsOfType<Prop>().First(p => p.Path == "NML_Workshop.NML_Workshop_Lever").ChangeState("On");
+        GameBoot.RunUntil(() => quest.CurrentTask != null && quest.CurrentTask.key == "T2");
+        ExecutionGraph talk = QuestManager.Instance.GetDialogueByKey("DLG_MQ01_Jasper");
+        talk.NextInputNode(true);
+        talk.NextInputNode(1);
+        talk.NextInputNode(0);
+        GameBoot.RunUntil(() => quest.IsCompleted);
+
+        // Handed in all the same: its completion shows, and the quests are no longer waiting for a main quest.
+        GameBoot.RunUntil(() => UIGamePanelManager.Instance.GetPanel<UISideQuestCompletePanel>(true) != null, 10f);
+        Assert.Equal("Lights in the Workshop", UIGamePanelManager.Instance.GetPanel<UISideQuestCompletePanel>(true).QuestTitleLabel.text);
+        Assert.False(QuestManager.Instance.WaitingForMainQuest);
     }
 }
