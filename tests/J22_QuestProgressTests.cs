@@ -75,4 +75,25 @@ public class J22_QuestProgressTests : EngineTest
         Assert.Equal("Lights in the Workshop", UIGamePanelManager.Instance.GetPanel<UISideQuestCompletePanel>(true).QuestTitleLabel.text);
         Assert.False(QuestManager.Instance.WaitingForMainQuest);
     }
+
+    [Fact]
+    public void J22_TheBriefingAnsweredAsSoonAsItRingsDoesNotOpenAgain()
+    {
+        RoomHost.EnterDefaultRoom();
+        Object.FindObjectsOfType<Prop>().First(p => p.Path == "NML_Workshop.NML_Workshop_Lever").ChangeState("On");
+
+        // The player clicks the communicator the moment it rings, and answers the briefing.
+        UICommunicator communicator = UIGamePanelManager.Instance.TheHUD.UICommunicator;
+        GameBoot.RunUntil(() => communicator.IsRinging, 5f);
+        UICamera.Notify(communicator.gameObject, "OnClick", null);
+        UIDialog briefing = communicator.dialogUI;
+        GameBoot.RunUntil(() => briefing.gameObject.activeInHierarchy && briefing.choices.Choices[0].gameObject.activeSelf, 5f);
+        EngineStandIn.Run(1f);
+        UICamera.Notify(briefing.choices.Choices[0].gameObject, "OnClick", null);
+        GameBoot.RunUntil(() => !briefing.gameObject.activeInHierarchy, 5f);
+
+        // It stays answered.
+        EngineStandIn.Run(2f);
+        Assert.False(briefing.gameObject.activeInHierarchy);
+    }
 }
