@@ -108,4 +108,19 @@ public class J35_BattleRoomTests : EngineTest
         Assert.Null(Object.FindObjectOfType<BattleRoomLogic>());
         Assert.NotNull(ExplorableRoomLogic.instance);
     }
+
+    [Fact]
+    public void J35_AnotherPlayersLinesAndEmotesShowInTheBattleChat()
+    {
+        GameServerStandIn.LoginVariables["charName"] = "Tess";
+        BattleHost.StartBattle();
+        GameServerStandIn.AddUser("ann", BattleHost.Room, new Dictionary<string, object> { { "charName", "Ann" }, { "avatar", RoomHost.Avatar } });
+
+        // Ann talks, then waves at the player: one remote player stands for her, and the wave is shown as at the player.
+        GameServerStandIn.Say("ann", "TLK:Hold on!");
+        GameServerStandIn.Say("ann", "EMO:wave /Ann/ /Tess/");
+        GameBoot.RunUntil(() => UIChatBox.instance.textBox.text.Contains("Ann waves at you."), 5f);
+        Assert.Contains("Ann exclaims \"Hold on!\"", UIChatBox.instance.textBox.text);
+        Assert.Single(Object.FindObjectsOfType<RemotePlayer>());
+    }
 }
