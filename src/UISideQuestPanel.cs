@@ -79,7 +79,7 @@ public class UISideQuestPanel : UIGamePanel
 
         panel.Populate("Abandon Quest?", "Are you sure you want to abandon this quest?", "Abandon", () =>
         {
-            var tormelioRequest = new TAAbandonQuestER(GameCore.Instance.SmartFox, (success) =>
+            var abandonRequest = new TAAbandonQuestER(GameCore.Instance.SmartFox, (success) =>
             {
                 if (!success) return;
 
@@ -93,8 +93,8 @@ public class UISideQuestPanel : UIGamePanel
 
                 UIGamePanelManager.Instance.TheHUD.UIQuestIcons.PopulateSideQuests();
             });
-            tormelioRequest.InitializeData(this.quest.key);
-            tormelioRequest.Send(null);
+            abandonRequest.InitializeData(this.quest.key);
+            abandonRequest.Send(null);
 
             this.Hide();
         }, "Cancel", null);
