@@ -24,9 +24,9 @@ namespace Battle
 
 		public static OfflineCombatantViewController CreatePlayableCombatant(AvatarConfig avatarConfig, Transform parent)
 		{
-			OfflineCombatantViewController ofableland = OfflineCombatantViewController.CreateCombatant(parent);
-			ofableland.InitialisePlayer(avatarConfig);
-			return ofableland;
+			OfflineCombatantViewController viewController = OfflineCombatantViewController.CreateCombatant(parent);
+			viewController.InitialisePlayer(avatarConfig);
+			return viewController;
 		}
 
 		private void InitialisePlayer(AvatarConfig avatarConfig)
