@@ -857,9 +857,9 @@ public class CraftingArea : MonoBehaviour
         ResetHiddenItems();
         if (AetherPaid)
         {
-            UserItem denfaether = ItemManager.Instance.Aether;
+            UserItem aether = ItemManager.Instance.Aether;
             int amount = Mathf.RoundToInt(recipe.AetherCost);
-            ItemManager.Instance.AddItem(denfaether.ItemKey, amount);
+            ItemManager.Instance.AddItem(aether.ItemKey, amount);
         }
     }
 
