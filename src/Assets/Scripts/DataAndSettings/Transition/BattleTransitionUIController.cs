@@ -63,10 +63,10 @@ namespace Transition
 				yield return 0;
 				for (int i = 0; i < particles.Length; ++i)
 				{
-					var ssas = particles[i];
-					ssas.transform.parent = null;
-					ssas.Play();
-					DontDestroyOnLoad(ssas.gameObject);
+					var particle = particles[i];
+					particle.transform.parent = null;
+					particle.Play();
+					DontDestroyOnLoad(particle.gameObject);
 				}
 			}
 		}
