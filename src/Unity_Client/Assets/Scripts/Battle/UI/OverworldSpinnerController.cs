@@ -301,21 +301,21 @@ namespace Battle
 			if (!wedgePrefab)
 				return;
 
-			WedgeController wgdge = (WedgeController)Instantiate(wedgePrefab);
+			WedgeController wedge = (WedgeController)Instantiate(wedgePrefab);
 
-			if (!wgdge)
+			if (!wedge)
 				return;
 			
 			if (Mathf.Approximately(w.StartAngle, w.EndAngle))
 				return;
 
-			wgdge.transform.parent = tweener != null ? tweener.transform : parentObj.transform;
-			wgdge.transform.Reset();
+			wedge.transform.parent = tweener != null ? tweener.transform : parentObj.transform;
+			wedge.transform.Reset();
 
-			wgdge.Initialise(w.ActionType, w.Name, w.Color); 
-			wgdge.UpdateWedge(w.StartAngle, w.EndAngle, SpinnerData.WedgeModeType.Normal);
+			wedge.Initialise(w.ActionType, w.Name, w.Color); 
+			wedge.UpdateWedge(w.StartAngle, w.EndAngle, SpinnerData.WedgeModeType.Normal);
 
-			wedges.Add(wgdge);
+			wedges.Add(wedge);
 		}
 
 		// Fade out the background spinner /wedges
