@@ -41,7 +41,7 @@ public class EstablishViewingFrustrum : MonoBehaviour
         float leftX = cam.ViewportToWorldPoint(new Vector3(0, 0, 0)).x;
         float rightX = cam.ViewportToWorldPoint(new Vector3(1, 0, 0)).x;
         float topY = cam.ViewportToWorldPoint(new Vector3(0, 1, 0)).y;
-        float youToo = cam.ViewportToWorldPoint(new Vector3(0, 0, 0)).y;
+        float bottomY = cam.ViewportToWorldPoint(new Vector3(0, 0, 0)).y;
 
         BoxCollider2D Bc2dLeft = ConstructionPointLeft.AddComponent<BoxCollider2D>();
 
@@ -71,7 +71,7 @@ public class EstablishViewingFrustrum : MonoBehaviour
         SetSizeOfSpringDoor(RightSpringDoor, RightSpringDoorSprite, false);
         SetPositionOfSpringDoor(RightSpringDoor.gameObject.transform.parent.gameObject, false);
 
-        ConstructionPointBottom.transform.SetYPos(youToo);
+        ConstructionPointBottom.transform.SetYPos(bottomY);
         ConstructionPointBottom.name = "Bottom Edge";
     }
 
