@@ -209,16 +209,16 @@ public class RecipePageController : MonoBehaviour
 	public void SetCraftableStatus(bool set, CraftingCard c)
 	{
 		//Special Case for Repairing Gear
-		Item.UserItem ourDeference = Item.ItemManager.Instance.GetUserItem (c.item.ItemKey);
+		Item.UserItem ownedItem = Item.ItemManager.Instance.GetUserItem (c.item.ItemKey);
 		if (DurabilityLabel != null) {
 			DurabilityLabel.text = "";
 		}
-		if (ourDeference != null && DurabilityLabel != null && ourDeference.Count > 0) {
-			bool isDurable = ourDeference.defn.statBonuses.ContainsKey (Item.ItemDefn.DurabilityLabel);
+		if (ownedItem != null && DurabilityLabel != null && ownedItem.Count > 0) {
+			bool isDurable = ownedItem.defn.statBonuses.ContainsKey (Item.ItemDefn.DurabilityLabel);
 			bool repairable = false;
 			if (isDurable) {
-				var current = ourDeference.Details.GetInteger ("Durability") ?? ourDeference.defn.statBonuses [Item.ItemDefn.DurabilityLabel];
-				var max = ourDeference.defn.statBonuses [Item.ItemDefn.DurabilityLabel];
+				var current = ownedItem.Details.GetInteger ("Durability") ?? ownedItem.defn.statBonuses [Item.ItemDefn.DurabilityLabel];
+				var max = ownedItem.defn.statBonuses [Item.ItemDefn.DurabilityLabel];
 
 				DurabilityLabel.text = "" + current + "/" + max;
 				float repairedPercentage = Mathf.Clamp01 (1f - (float)current/(float)max);
@@ -232,7 +232,7 @@ public class RecipePageController : MonoBehaviour
 				c.SetAsRepairable (repairable, repairedPercentage);
 			}
 
-			if(ourDeference.Count >= ourDeference.defn.maxAmount && !repairable) {
+			if(ownedItem.Count >= ownedItem.defn.maxAmount && !repairable) {
 				CraftableLabel.text = "MAX";
 				CraftableLabel.color = ColorUnavailable;
 				LockedButtonSprite.SetActive (true);
