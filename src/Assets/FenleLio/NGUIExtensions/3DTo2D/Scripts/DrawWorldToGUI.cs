@@ -72,8 +72,8 @@ public class DrawWorldToGUI : MonoBehaviour
 
             transform.localPosition = transform.localPosition + adjust;
 
-            Vector3 atog = transform.localPosition + finalOffset;
-            transform.localPosition = new Vector3(atog.x, atog.y, 0);
+            Vector3 offsetPosition = transform.localPosition + finalOffset;
+            transform.localPosition = new Vector3(offsetPosition.x, offsetPosition.y, 0);
         }
     }
 
