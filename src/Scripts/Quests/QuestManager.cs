@@ -1224,10 +1224,10 @@ namespace QuestSystem {
 
 				// Start distributed object loading - Quest / Objective Props
 				if (ExplorableRoomLogic.instance != null) {
-					var route = quest.QuestKey;
+					var startedQuestKey = quest.QuestKey;
 
 					isBusy = true;
-					ExplorableRoomLogic.instance.LoadQuestPropsAsync(route, () => {
+					ExplorableRoomLogic.instance.LoadQuestPropsAsync(startedQuestKey, () => {
 						isBusy = false;
 					});
 					while (isBusy) {
