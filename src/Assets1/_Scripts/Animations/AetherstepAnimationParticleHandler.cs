@@ -91,9 +91,9 @@ public class AetherstepAnimationParticleHandler : AnimationParticleHandler
         this.numberOfParticles[evt.intParameter] = false;
         this.Particles[evt.intParameter].Play();
         AudioService.Instance.SFX.PlaySound("SND_Scene_Beach_Aetherstep-Flash", this.transform);
-        float num1 = evt.floatParameter * 10f % 1f * 10f;
-        float num2 = (evt.floatParameter - num1 * 0.01f) * 10f;
-        float delay = UnityEngine.Random.Range(num1, num2);
+        float minDelay = evt.floatParameter * 10f % 1f * 10f;
+        float maxDelay = (evt.floatParameter - minDelay * 0.01f) * 10f;
+        float delay = UnityEngine.Random.Range(minDelay, maxDelay);
         int i = evt.intParameter;
         yield return (object) new WaitForSeconds(delay);
         this.numberOfParticles[i] = true;
