@@ -26,59 +26,59 @@ public class Lightning_PreCache_Generator : MonoBehaviour
     public void CacheSelectedData()
     {
         this.myActiveLightningSet.myLightningData = new Lightning_PreCache_Generator.LightningData[this.lightningVariations];
-        for (int index1 = 0; index1 < this.myActiveLightningSet.myLightningData.Length; ++index1)
+        for (int variationIndex = 0; variationIndex < this.myActiveLightningSet.myLightningData.Length; ++variationIndex)
         {
-            this.myActiveLightningSet.myLightningData[index1] = new Lightning_PreCache_Generator.LightningData();
-            this.myActiveLightningSet.myLightningData[index1].maxBranchCount = this.maxBranchCount;
-            this.myActiveLightningSet.myLightningData[index1].PC_Vertices = new Vector3[this.subdivisionCount];
-            this.myActiveLightningSet.myLightningData[index1].PC_BranchActive = new bool[this.subdivisionCount];
-            this.myActiveLightningSet.myLightningData[index1].PC_HitTarget = new bool[this.subdivisionCount];
-            this.myActiveLightningSet.myLightningData[index1].myLightningBranchData = new Lightning_PreCache_Generator.LightningBranchData[this.subdivisionCount];
-            this.CalculateMainRay(ref this.myActiveLightningSet.myLightningData[index1].PC_Vertices);
-            int num = 0;
-            for (int index2 = 0; index2 < this.myActiveLightningSet.myLightningData[index1].PC_BranchActive.Length; ++index2)
+            this.myActiveLightningSet.myLightningData[variationIndex] = new Lightning_PreCache_Generator.LightningData();
+            this.myActiveLightningSet.myLightningData[variationIndex].maxBranchCount = this.maxBranchCount;
+            this.myActiveLightningSet.myLightningData[variationIndex].PC_Vertices = new Vector3[this.subdivisionCount];
+            this.myActiveLightningSet.myLightningData[variationIndex].PC_BranchActive = new bool[this.subdivisionCount];
+            this.myActiveLightningSet.myLightningData[variationIndex].PC_HitTarget = new bool[this.subdivisionCount];
+            this.myActiveLightningSet.myLightningData[variationIndex].myLightningBranchData = new Lightning_PreCache_Generator.LightningBranchData[this.subdivisionCount];
+            this.CalculateMainRay(ref this.myActiveLightningSet.myLightningData[variationIndex].PC_Vertices);
+            int branchCount = 0;
+            for (int branchIndex = 0; branchIndex < this.myActiveLightningSet.myLightningData[variationIndex].PC_BranchActive.Length; ++branchIndex)
             {
-                if ((double) UnityEngine.Random.Range(0.0f, 100f) < (double) this.branchProbability && num < this.maxBranchCount)
+                if ((double) UnityEngine.Random.Range(0.0f, 100f) < (double) this.branchProbability && branchCount < this.maxBranchCount)
                 {
-                    this.myActiveLightningSet.myLightningData[index1].PC_BranchActive[index2] = true;
-                    ++num;
+                    this.myActiveLightningSet.myLightningData[variationIndex].PC_BranchActive[branchIndex] = true;
+                    ++branchCount;
                 }
                 if ((double) UnityEngine.Random.Range(0.0f, 100f) < (double) this.branchHitEndProbability)
-                    this.myActiveLightningSet.myLightningData[index1].PC_HitTarget[index2] = true;
-                this.myActiveLightningSet.myLightningData[index1].myLightningBranchData[index2] = new Lightning_PreCache_Generator.LightningBranchData();
-                this.myActiveLightningSet.myLightningData[index1].myLightningBranchData[index2].PC_Vertices = new Vector3[this.subdivisionCount - index2];
-                this.myActiveLightningSet.myLightningData[index1].myLightningBranchData[index2].normalizedStart = (float) index2 * 1f / (float) this.subdivisionCount * 1f;
-                this.CalculateBranchRay(ref this.myActiveLightningSet.myLightningData[index1].myLightningBranchData[index2].PC_Vertices);
+                    this.myActiveLightningSet.myLightningData[variationIndex].PC_HitTarget[branchIndex] = true;
+                this.myActiveLightningSet.myLightningData[variationIndex].myLightningBranchData[branchIndex] = new Lightning_PreCache_Generator.LightningBranchData();
+                this.myActiveLightningSet.myLightningData[variationIndex].myLightningBranchData[branchIndex].PC_Vertices = new Vector3[this.subdivisionCount - branchIndex];
+                this.myActiveLightningSet.myLightningData[variationIndex].myLightningBranchData[branchIndex].normalizedStart = (float) branchIndex * 1f / (float) this.subdivisionCount * 1f;
+                this.CalculateBranchRay(ref this.myActiveLightningSet.myLightningData[variationIndex].myLightningBranchData[branchIndex].PC_Vertices);
             }
         }
     }
 
     public void CalculateMainRay(ref Vector3[] vertexList)
     {
-        Vector3 vector3_1 = Vector3.zero;
-        Vector3 vector3_2 = this.transform.forward;
-        vertexList[0] = vector3_1;
+        Vector3 start = Vector3.zero;
+        Vector3 end = this.transform.forward;
+        vertexList[0] = start;
         for (int index = 1; index < vertexList.Length; ++index)
         {
-            float num = (float) index * 1f / (float) vertexList.Length * 1f;
-            vertexList[index] = Vector3.Lerp(vector3_1, vector3_2, num);
-            vertexList[index] = vertexList[index] + (this.transform.right * UnityEngine.Random.Range(-this.amplitude, this.amplitude) + this.transform.up * UnityEngine.Random.Range(-this.amplitude, this.amplitude)) * (1f / Mathf.Max(num, 0.2f));
+            float progress = (float) index * 1f / (float) vertexList.Length * 1f;
+            vertexList[index] = Vector3.Lerp(start, end, progress);
+            vertexList[index] = vertexList[index] + (this.transform.right * UnityEngine.Random.Range(-this.amplitude, this.amplitude) + this.transform.up * UnityEngine.Random.Range(-this.amplitude, this.amplitude)) * (1f / Mathf.Max(progress, 0.2f));
         }
-        vertexList[vertexList.Length - 1] = vector3_2;
+        vertexList[vertexList.Length - 1] = end;
     }
 
     public void CalculateBranchRay(ref Vector3[] vertexList)
     {
-        Vector3 vector3_1 = Vector3.zero;
-        Vector3 vector3_2 = this.transform.forward;
-        vertexList[0] = vector3_1;
+        Vector3 start = Vector3.zero;
+        Vector3 end = this.transform.forward;
+        vertexList[0] = start;
         for (int index = 1; index < vertexList.Length; ++index)
         {
-            float num = (float) index * 1f / (float) vertexList.Length * 1f;
-            vertexList[index] = Vector3.Lerp(vector3_1, vector3_2, num);
-            vertexList[index] = vertexList[index] + (this.transform.right * UnityEngine.Random.Range(-this.amplitude, this.amplitude) + this.transform.up * UnityEngine.Random.Range(-this.amplitude, this.amplitude)) * (1f / Mathf.Max(num, 0.2f));
+            float progress = (float) index * 1f / (float) vertexList.Length * 1f;
+            vertexList[index] = Vector3.Lerp(start, end, progress);
+            vertexList[index] = vertexList[index] + (this.transform.right * UnityEngine.Random.Range(-this.amplitude, this.amplitude) + this.transform.up * UnityEngine.Random.Range(-this.amplitude, this.amplitude)) * (1f / Mathf.Max(progress, 0.2f));
         }
-        vertexList[vertexList.Length - 1] = vector3_2;
+        vertexList[vertexList.Length - 1] = end;
     }
 
     [Serializable]
