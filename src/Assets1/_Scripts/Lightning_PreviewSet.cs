@@ -93,21 +93,21 @@ public class Lightning_PreviewSet : MonoBehaviour
         this.mainRendererGO.transform.position = this.startPoint.transform.position;
         this.mainRendererGO.transform.LookAt(this.endPoint.transform.position);
         float z = (this.endPoint.transform.position - this.startPoint.transform.position).magnitude;
-        for (int index1 = 0; index1 < this.myActiveLightningSet.myLightningData[this.internalLightningID].PC_Vertices.Length; ++index1)
+        for (int vertexIndex = 0; vertexIndex < this.myActiveLightningSet.myLightningData[this.internalLightningID].PC_Vertices.Length; ++vertexIndex)
         {
-            this.mainRenderer.SetPosition(index1, this.mainRendererGO.transform.TransformPoint(this.myActiveLightningSet.myLightningData[this.internalLightningID].PC_Vertices[index1].x * this.amplitudeAttenuation, this.myActiveLightningSet.myLightningData[this.internalLightningID].PC_Vertices[index1].y * this.amplitudeAttenuation, this.myActiveLightningSet.myLightningData[this.internalLightningID].PC_Vertices[index1].z * z));
-            for (int index2 = 0; index2 < this.myActiveLightningSet.myLightningData[this.internalLightningID].myLightningBranchData.Length; ++index2)
+            this.mainRenderer.SetPosition(vertexIndex, this.mainRendererGO.transform.TransformPoint(this.myActiveLightningSet.myLightningData[this.internalLightningID].PC_Vertices[vertexIndex].x * this.amplitudeAttenuation, this.myActiveLightningSet.myLightningData[this.internalLightningID].PC_Vertices[vertexIndex].y * this.amplitudeAttenuation, this.myActiveLightningSet.myLightningData[this.internalLightningID].PC_Vertices[vertexIndex].z * z));
+            for (int branchIndex = 0; branchIndex < this.myActiveLightningSet.myLightningData[this.internalLightningID].myLightningBranchData.Length; ++branchIndex)
             {
-                this.branchRenderer[index2].enabled = false;
-                if (this.myActiveLightningSet.myLightningData[this.internalLightningID].PC_BranchActive[index2])
+                this.branchRenderer[branchIndex].enabled = false;
+                if (this.myActiveLightningSet.myLightningData[this.internalLightningID].PC_BranchActive[branchIndex])
                 {
-                    this.branchRenderer[index2].enabled = true;
-                    this.branchRenderer[index2].SetVertexCount(this.myActiveLightningSet.myLightningData[this.internalLightningID].myLightningBranchData[index2].PC_Vertices.Length);
-                    this.branchRenderer[index2].SetWidth(this.startWidth * this.myActiveLightningSet.myLightningData[this.internalLightningID].myLightningBranchData[index2].normalizedStart * 0.5f, this.endWidth);
-                    this.branchRendererGO[index2].transform.position = this.startPoint.transform.position;
-                    this.branchRendererGO[index2].transform.LookAt(this.endPoint.transform.position);
-                    for (int index3 = 0; index3 < this.myActiveLightningSet.myLightningData[this.internalLightningID].myLightningBranchData[index2].PC_Vertices.Length; ++index3)
-                        this.branchRenderer[index2].SetPosition(index3, this.branchRendererGO[index2].transform.TransformPoint(this.myActiveLightningSet.myLightningData[this.internalLightningID].myLightningBranchData[index2].PC_Vertices[index3].x * this.amplitudeAttenuation, this.myActiveLightningSet.myLightningData[this.internalLightningID].myLightningBranchData[index2].PC_Vertices[index3].y * this.amplitudeAttenuation, this.myActiveLightningSet.myLightningData[this.internalLightningID].myLightningBranchData[index2].PC_Vertices[index3].z * z));
+                    this.branchRenderer[branchIndex].enabled = true;
+                    this.branchRenderer[branchIndex].SetVertexCount(this.myActiveLightningSet.myLightningData[this.internalLightningID].myLightningBranchData[branchIndex].PC_Vertices.Length);
+                    this.branchRenderer[branchIndex].SetWidth(this.startWidth * this.myActiveLightningSet.myLightningData[this.internalLightningID].myLightningBranchData[branchIndex].normalizedStart * 0.5f, this.endWidth);
+                    this.branchRendererGO[branchIndex].transform.position = this.startPoint.transform.position;
+                    this.branchRendererGO[branchIndex].transform.LookAt(this.endPoint.transform.position);
+                    for (int branchVertexIndex = 0; branchVertexIndex < this.myActiveLightningSet.myLightningData[this.internalLightningID].myLightningBranchData[branchIndex].PC_Vertices.Length; ++branchVertexIndex)
+                        this.branchRenderer[branchIndex].SetPosition(branchVertexIndex, this.branchRendererGO[branchIndex].transform.TransformPoint(this.myActiveLightningSet.myLightningData[this.internalLightningID].myLightningBranchData[branchIndex].PC_Vertices[branchVertexIndex].x * this.amplitudeAttenuation, this.myActiveLightningSet.myLightningData[this.internalLightningID].myLightningBranchData[branchIndex].PC_Vertices[branchVertexIndex].y * this.amplitudeAttenuation, this.myActiveLightningSet.myLightningData[this.internalLightningID].myLightningBranchData[branchIndex].PC_Vertices[branchVertexIndex].z * z));
                 }
             }
         }
