@@ -41,26 +41,26 @@ public class JournalMoveScroll : MonoBehaviour
 
 	private void FocusOnCraftingBook(bool postive)
 	{
-		CraftingBookScrollviewController component = this.centerOnChild.centeredObject.GetComponentInParent<CraftingBookScrollviewController>();
-		if (component != null)
+		CraftingBookScrollviewController bookScroller = this.centerOnChild.centeredObject.GetComponentInParent<CraftingBookScrollviewController>();
+		if (bookScroller != null)
 		{
 			if (postive)
 			{
-				int num = Array.IndexOf<CraftingBookPanelController>(component.craftingBookPanelControllers, this.centerOnChild.centeredObject.GetComponent<CraftingBookPanelController>());
-				if (num < component.craftingBookPanelControllers.Length - 1)
+				int bookIndex = Array.IndexOf<CraftingBookPanelController>(bookScroller.craftingBookPanelControllers, this.centerOnChild.centeredObject.GetComponent<CraftingBookPanelController>());
+				if (bookIndex < bookScroller.craftingBookPanelControllers.Length - 1)
 				{
-					num++;
+					bookIndex++;
 				}
-				this.centerOnChild.CenterOn(component.craftingBookPanelControllers[num].transform);
+				this.centerOnChild.CenterOn(bookScroller.craftingBookPanelControllers[bookIndex].transform);
 			}
 			else
 			{
-				int num2 = Array.IndexOf<CraftingBookPanelController>(component.craftingBookPanelControllers, this.centerOnChild.centeredObject.GetComponent<CraftingBookPanelController>());
-				if (num2 > 0)
+				int bookIndex = Array.IndexOf<CraftingBookPanelController>(bookScroller.craftingBookPanelControllers, this.centerOnChild.centeredObject.GetComponent<CraftingBookPanelController>());
+				if (bookIndex > 0)
 				{
-					num2--;
+					bookIndex--;
 				}
-				this.centerOnChild.CenterOn(component.craftingBookPanelControllers[num2].transform);
+				this.centerOnChild.CenterOn(bookScroller.craftingBookPanelControllers[bookIndex].transform);
 			}
 		}
 		else
@@ -71,29 +71,29 @@ public class JournalMoveScroll : MonoBehaviour
 
 	private void FocusOnRecipes(bool postive)
 	{
-		RecipePageMasterController component = this.centerOnChild.centeredObject.GetComponentInParent<RecipePageMasterController>();
-		if (component != null)
+		RecipePageMasterController pageMaster = this.centerOnChild.centeredObject.GetComponentInParent<RecipePageMasterController>();
+		if (pageMaster != null)
 		{
 			if (postive)
 			{
-				int num = component.items.IndexOf(this.centerOnChild.centeredObject);
-				Debug.Log("Current index = " + num);
-				if (num < component.items.Count - 1)
+				int pageIndex = pageMaster.items.IndexOf(this.centerOnChild.centeredObject);
+				Debug.Log("Current index = " + pageIndex);
+				if (pageIndex < pageMaster.items.Count - 1)
 				{
-					num++;
+					pageIndex++;
 				}
-				this.centerOnChild.CenterOn(component.items[num].transform);
+				this.centerOnChild.CenterOn(pageMaster.items[pageIndex].transform);
 			}
 			else
 			{
-				int num2 = component.items.IndexOf(this.centerOnChild.centeredObject);
-				Debug.Log("Current index = " + num2);
-				if (num2 > 0)
+				int pageIndex = pageMaster.items.IndexOf(this.centerOnChild.centeredObject);
+				Debug.Log("Current index = " + pageIndex);
+				if (pageIndex > 0)
 				{
-					num2--;
+					pageIndex--;
 				}
-				Debug.Log("center index = " + num2);
-				this.centerOnChild.CenterOn(component.items[num2].transform);
+				Debug.Log("center index = " + pageIndex);
+				this.centerOnChild.CenterOn(pageMaster.items[pageIndex].transform);
 			}
 		}
 		else
