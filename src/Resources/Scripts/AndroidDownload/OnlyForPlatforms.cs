@@ -27,21 +27,21 @@ public class OnlyForPlatforms : MonoBehaviour
 
 	private void Awake()
 	{
-		bool flag = mode == InclusionMode.ExcludePlatforms;
+		bool appliesHere = mode == InclusionMode.ExcludePlatforms;
 		foreach (RuntimePlatform runtimePlatform in platforms)
 		{
 			if (mode == InclusionMode.IncludePlatforms && Utils.Platform == runtimePlatform)
 			{
-				flag = true;
+				appliesHere = true;
 				break;
 			}
 			if (mode == InclusionMode.ExcludePlatforms && Utils.Platform == runtimePlatform)
 			{
-				flag = false;
+				appliesHere = false;
 				break;
 			}
 		}
-		if (!flag)
+		if (!appliesHere)
 		{
 			return;
 		}
