@@ -46,12 +46,12 @@ public class FictionEngineMouseActions : MonoBehaviour
 	{
 		get
 		{
-			bool flag = (Input.mousePosition.x < this.lastPosition.x) ? true : false;
-			if (this.previous != flag)
+			bool movingLeft = (Input.mousePosition.x < this.lastPosition.x) ? true : false;
+			if (this.previous != movingLeft)
 			{
 				this.lastPosition = Vector3.zero;
 			}
-			this.previous = flag;
+			this.previous = movingLeft;
 			return this.previous;
 		}
 	}
