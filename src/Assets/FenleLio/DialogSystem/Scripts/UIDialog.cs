@@ -170,20 +170,20 @@ public class UIDialog : MonoBehaviour
             StartCoroutine(waitABitanimate(anm));
         }
 
-        Animation anipch = phrase.GetComponent<Animation>();
-        if (anipch != null)
+        Animation phraseAnimation = phrase.GetComponent<Animation>();
+        if (phraseAnimation != null)
         {
-            anipch.enabled = true;
-            StartCoroutine(waitABitanimate(anipch));
+            phraseAnimation.enabled = true;
+            StartCoroutine(waitABitanimate(phraseAnimation));
         }
 
-        if (phrase != null && anipch != null)
+        if (phrase != null && phraseAnimation != null)
         {
             if (options != null)
             {
                 if (options.tweenUp)
                 {
-                    anipch.Play();
+                    phraseAnimation.Play();
                 }
             }
         }
