@@ -10,7 +10,7 @@ public class ConveyorBeltLeverController : MonoBehaviour
     public UIDragScrollView DragScrollViewLink;
     public UIScrollView ScrollViewLink;
 
-    private Vector3 momentive;
+    private Vector3 momentum;
 
     private bool moving;
 
@@ -30,9 +30,9 @@ public class ConveyorBeltLeverController : MonoBehaviour
 
         if ( b.min.x < (clipRange.x - x) )
         {
-            momentive = this.ScrollViewLink.currentMomentum;
-            momentive.x += 0.01f;
-            ScrollViewLink.currentMomentum = momentive;
+            momentum = this.ScrollViewLink.currentMomentum;
+            momentum.x += 0.01f;
+            ScrollViewLink.currentMomentum = momentum;
             LeftOn.PlayForward();
             moving = true;
         }
@@ -49,9 +49,9 @@ public class ConveyorBeltLeverController : MonoBehaviour
 
         if ( b.max.x > (clipRange.x + x) )
         {
-            momentive = this.ScrollViewLink.currentMomentum;
-            momentive.x -= 0.01f;
-            ScrollViewLink.currentMomentum = momentive;
+            momentum = this.ScrollViewLink.currentMomentum;
+            momentum.x -= 0.01f;
+            ScrollViewLink.currentMomentum = momentum;
             RightOn.PlayForward();
             moving = true;
         }
