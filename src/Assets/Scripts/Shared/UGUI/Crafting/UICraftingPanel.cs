@@ -210,11 +210,11 @@ public class UICraftingPanel : UIGamePanel
 
             foreach ( string minor in minorTypes )
             {
-                List<UserItem> minorist = ItemManager.FilterUserItemsBySubcategory( subcategoryOfItems, minor );
+                List<UserItem> minorTypeItems = ItemManager.FilterUserItemsBySubcategory( subcategoryOfItems, minor );
 
-                if ( minorist.Count > 0 )
+                if ( minorTypeItems.Count > 0 )
                 {
-                    Recipes.Add( minor, minorist );
+                    Recipes.Add( minor, minorTypeItems );
                 }
 
             }
