@@ -170,14 +170,14 @@ public class CraftingBookPanelController : MonoBehaviour
     System.Collections.IEnumerator ShowBook(List<UserItem> items)
     { 
         craftingBookScrollviewController.DisableBoxCollidersOnBooks();
-		var success = new WaitForSeconds(0.6f);
-        yield return success;
+		var beforeShowWait = new WaitForSeconds(0.6f);
+        yield return beforeShowWait;
 		
         uiCraftingPanel.recipePageMasterController.ShowRecipes(items);
         uiCraftingPanel.SetView(UICraftingPanel.CraftingView.Recipe);
 		
-		var length = new WaitForSeconds(anim["Book_Open_Blast_v02"].length);
-        yield return length;
+		var bookOpenWait = new WaitForSeconds(anim["Book_Open_Blast_v02"].length);
+        yield return bookOpenWait;
 		{
 			if (bookOpen)
 			{
