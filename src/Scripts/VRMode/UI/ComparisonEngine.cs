@@ -50,8 +50,8 @@ public class ComparisonEngine
         }
         public void FromXML(XMLNode node)
         {
-            this.id = (int)(node.GetInteger("id") ?? -1);
-            this.title = (string)(node.GetAttribute("title").Replace("^^", "'"));
+            this.id = node.GetInteger("id") ?? -1;
+            this.title = node.GetAttribute("title").Replace("^^", "'");
             
             List<XMLNode> answerSetNodes = node.GetNodesOfType("AnswerSets");
             foreach (XMLNode answerSetNode in answerSetNodes)
@@ -196,7 +196,7 @@ public class ComparisonEngine
 
         public void FromXML(XMLNode node)
         {
-            this.content = (string)(node.GetAttribute("content").Replace("^^", "'"));
+            this.content = node.GetAttribute("content").Replace("^^", "'");
             this.interactable = node.GetBoolean("interactable", true);
         }
 
