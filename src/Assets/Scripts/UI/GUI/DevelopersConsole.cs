@@ -14,7 +14,7 @@ public class DevelopersConsole : Singleton<DevelopersConsole> {
 		SetupStyle ();
 		if (PlayerPrefs.HasKey ("consoleFilter")) 
 		{
-			var s = (string)PlayerPrefs.GetString ("consoleFilter");
+			var s = PlayerPrefs.GetString ("consoleFilter");
 			filter = (commandFilter)Enum.Parse (typeof(commandFilter), s);
 		} 
 	}
