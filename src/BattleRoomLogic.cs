@@ -493,7 +493,7 @@ public class BattleRoomLogic : Singleton<BattleRoomLogic>, IRoom
             if (changedVariables.Contains(user.Name + "_action"))
             {
                 // Check what type of move came through
-                var actionType = (string)room.GetVariable(user.Name + "_action").GetStringValue();
+                var actionType = room.GetVariable(user.Name + "_action").GetStringValue();
                 switch (actionType)
                 {
                     case "move":
@@ -521,7 +521,7 @@ public class BattleRoomLogic : Singleton<BattleRoomLogic>, IRoom
             }
 
             var updateType = updateTypeVariable.GetStringValue();
-            switch ((string)updateType)
+            switch (updateType)
             {
                 // Which parts need updating
                 case "refreshPcs":
