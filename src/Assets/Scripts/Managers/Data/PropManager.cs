@@ -126,10 +126,9 @@ namespace InteractionSystem.Manager
             var roomLogic = Singleton<GameCore>.Instance.CurrentRoomObject as ExplorableRoomLogic;
             if (roomLogic != null)
             {
-                var explRoomLogic = roomLogic as ExplorableRoomLogic;
-                if (explRoomLogic.RoomConfigKey.Equals(roomKey))
+                if (roomLogic.RoomConfigKey.Equals(roomKey))
                 {
-                    explRoomLogic.ChangePropActive(propKey, isActive);
+                    roomLogic.ChangePropActive(propKey, isActive);
                     handled = true;
                 }
             }
@@ -163,10 +162,9 @@ namespace InteractionSystem.Manager
             var roomLogic = Singleton<GameCore>.Instance.CurrentRoomObject as ExplorableRoomLogic;
             if (roomLogic != null)
             {
-                var explRoomLogic = roomLogic as ExplorableRoomLogic;
-                if (explRoomLogic.RoomConfigKey.Equals(roomKey))
+                if (roomLogic.RoomConfigKey.Equals(roomKey))
                 {
-                    explRoomLogic.ChangePropState(propKey, state);
+                    roomLogic.ChangePropState(propKey, state);
                     handled = true;
                 }
             }
