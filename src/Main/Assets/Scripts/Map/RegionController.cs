@@ -30,7 +30,7 @@ namespace Map
                 {
                     if (!RoomReadableNamesByKey.ContainsKey(room.Name))
                     {
-                        RoomReadableNamesByKey.Add(room.Name, ((UserVariable)room.GetVariable("name")).Value.ToString());
+                        RoomReadableNamesByKey.Add(room.Name, room.GetVariable("name").Value.ToString());
                     }
                 }
             }
