@@ -118,7 +118,7 @@ namespace Battle
                 return false;
             }
 
-            user = BattleRoom.GetUserById(((UserVariable) roomVar).GetIntValue());
+            user = BattleRoom.GetUserById(roomVar.GetIntValue());
             return user != null;
         }
 
@@ -237,7 +237,7 @@ namespace Battle
             RoomVariable roomVar;
             if (TryGetRoomVariable("roundState", out roomVar))
             {
-                RoundState.Update(((UserVariable) roomVar).GetSFSObjectValue());
+                RoundState.Update(roomVar.GetSFSObjectValue());
             }
         }
 
@@ -246,7 +246,7 @@ namespace Battle
             RoomVariable roomVar;
             if (TryGetRoomVariable("rewards", out roomVar))
             {
-                RewardsNode = XMLNodeHandler.convert(((UserVariable) roomVar).GetStringValue());
+                RewardsNode = XMLNodeHandler.convert(roomVar.GetStringValue());
             }
         }
 
@@ -255,7 +255,7 @@ namespace Battle
             RoomVariable roomVar;
             if (TryGetRoomVariable("lootTableKey", out roomVar))
             {
-                LootTableKey = ((UserVariable) roomVar).GetStringValue();
+                LootTableKey = roomVar.GetStringValue();
             }
         }
 
@@ -269,7 +269,7 @@ namespace Battle
             RoomVariable roomVar;
             if (TryGetRoomVariable("stars", out roomVar))
             {
-                foreach (SFSObject sfsRating in ((UserVariable) roomVar).GetSFSArrayValue())
+                foreach (SFSObject sfsRating in roomVar.GetSFSArrayValue())
                 {
                     var pId = sfsRating.GetInt("id");
                     var rating = sfsRating.GetFloat("rating");
@@ -283,7 +283,7 @@ namespace Battle
             RoomVariable roomVar;
             if (TryGetRoomVariable("difficulty", out roomVar))
             {
-                BattleDifficulty = ((UserVariable) roomVar).GetIntValue();
+                BattleDifficulty = roomVar.GetIntValue();
             }
         }
 
@@ -307,7 +307,7 @@ namespace Battle
         {
             if (BattleRoom != null && BattleRoom.ContainsVariable("battlecomplete"))
             {
-                string commands = ((UserVariable)BattleRoom.GetVariable("battlecomplete")).GetStringValue();
+                string commands = BattleRoom.GetVariable("battlecomplete").GetStringValue();
                 bool ready = false;
                 if (!string.IsNullOrEmpty(commands))
                 {
@@ -362,7 +362,7 @@ namespace Battle
                 return false;
             }
 
-            arr = ((UserVariable) roomVar).GetSFSArrayValue();
+            arr = roomVar.GetSFSArrayValue();
             return arr != null && arr.Count > 0;
         }
         
@@ -419,7 +419,7 @@ namespace Battle
                 return;
             }
 
-            var statuses = ((UserVariable) roomVar).GetSFSArrayValue();
+            var statuses = roomVar.GetSFSArrayValue();
             if (statuses == null || statuses.Count <= 0)
             {
                 return;
@@ -492,7 +492,7 @@ namespace Battle
                     continue;
                 }
 
-                onFoundLatestState(user, ((UserVariable) userVariable).GetSFSObjectValue());
+                onFoundLatestState(user, userVariable.GetSFSObjectValue());
             }
 
             CombatantManager.RemoveAllNotFoundPcs(users);
