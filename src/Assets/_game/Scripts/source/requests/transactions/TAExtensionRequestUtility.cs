@@ -117,7 +117,7 @@ public static class TAExtensionRequestUtility
 
 	public static bool SelectBattleMove(SmartFox sf, Action<ISFSObject> onResponse, Room battleRoom, BattleMoveRequestData move)
 	{
-		return Send(sf, "BATTLE_SELECT_MOVE", onResponse, p => (ISFSObject)p, v => v.PutSFSObject("move", move.ToSFSObject()), battleRoom);
+		return Send(sf, "BATTLE_SELECT_MOVE", onResponse, p => p, v => v.PutSFSObject("move", move.ToSFSObject()), battleRoom);
 	}
 
 	public static bool BattleHelpSignal(SmartFox sf, Action<bool> onResponse, Room battleRoom)
