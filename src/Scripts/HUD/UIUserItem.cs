@@ -191,7 +191,7 @@ public class UIUserItem : MonoBehaviour {
             return;
         }
 
-		texture.mainTexture = tex as Texture;
+		texture.mainTexture = tex;
         if (autoRotate != null) {
             autoRotate.enabled = false;
             // Reset the rotation back to 0 to ensure correct icon orientation
