@@ -88,7 +88,7 @@ public class SingleParticle : MonoBehaviour {
 		m.SetTRS (translation, rotation, scale);
 		
 		for(int i=0; i<materials.Count; i++){
-			Material mo = materials[i] as Material;
+			Material mo = materials[i];
 			mo.SetFloat("_T", Mathf.Repeat(timer,1));
 			mo.SetMatrix("_M", m);
 			mo.SetVector("_L", setTextureLayer);
