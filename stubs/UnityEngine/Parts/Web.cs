@@ -43,7 +43,7 @@ namespace UnityEngine
         public string url { get; }
         public ThreadPriority threadPriority { get; set; } = ThreadPriority.Normal;
 
-        public WWW(string url) : this(url, (byte[])null, null) { }
+        public WWW(string url) : this(url, null, null) { }
         public WWW(string url, byte[] postData) : this(url, postData, null) { }
         public WWW(string url, WWWForm form) : this(url, form.data, form.headers) { }
         public WWW(string url, byte[] postData, Dictionary<string, string> headers)
