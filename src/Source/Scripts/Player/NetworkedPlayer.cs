@@ -26,7 +26,7 @@ public class NetworkedPlayer : BasePlayer
 			var labelPrefab = Resources.Load("Prefabs/PlayerLabel") as GameObject;
 			if (labelPrefab != null)
 			{
-				var labelObj = (GameObject)Instantiate(labelPrefab);
+				var labelObj = Instantiate(labelPrefab);
 				if (UIGamePanelManager.Instance)
 					labelObj.transform.SetParent(UIGamePanelManager.Instance.transform, false);
 				playerLabel = labelObj.GetComponent<ExrPlayerLabel>();
