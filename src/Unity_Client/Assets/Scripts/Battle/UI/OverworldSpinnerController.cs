@@ -179,13 +179,13 @@ namespace Battle
         {
 			if (!particleSystemGenerated)
 			{
-				smokeSystemOne = (GameObject)Instantiate(SmokeParticleSystem);
+				smokeSystemOne = Instantiate(SmokeParticleSystem);
 
 				smokeSystemOne.transform.position = SmokeParticleSystemPosition1.transform.position;
 				smokeSystemOne.transform.rotation = SmokeParticleSystemPosition1.rotation;
 				smokeSystemOne.transform.parent = SmokeParticleSystemPosition1.transform;
 
-				smokeSystemTwo = (GameObject)Instantiate(SmokeParticleSystem);
+				smokeSystemTwo = Instantiate(SmokeParticleSystem);
 
 				smokeSystemTwo.transform.position = SmokeParticleSystemPosition2.transform.position;
 				smokeSystemTwo.transform.rotation = SmokeParticleSystemPosition2.rotation;
@@ -301,7 +301,7 @@ namespace Battle
 			if (!wedgePrefab)
 				return;
 
-			WedgeController wedge = (WedgeController)Instantiate(wedgePrefab);
+			WedgeController wedge = Instantiate(wedgePrefab);
 
 			if (!wedge)
 				return;
