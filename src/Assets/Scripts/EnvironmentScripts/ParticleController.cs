@@ -81,13 +81,13 @@ public class ParticleController : MonoBehaviour
             {
                 if (Singleton<GameCore>.Instance.IsMechanicEnabled(GameMechanic.Aether))
                 {
-                    ParticleController p = (ParticleController)Instantiate(WithAethermeterPrefab);
+                    ParticleController p = Instantiate(WithAethermeterPrefab);
                     p.system.maxParticles = amount;
                     p.ParentParticleEmitterTo(emitterTransform);
                 }
 				else
 				{
-                    GameObject p = (GameObject)Instantiate(NoAethermeterPrefab);
+                    GameObject p = Instantiate(NoAethermeterPrefab);
                     p.GetComponent<ParticleSystem>().transform.parent = emitterTransform;
                     p.GetComponent<ParticleSystem>().transform.Reset();
                 }
@@ -97,7 +97,7 @@ public class ParticleController : MonoBehaviour
             {
                 if (Singleton<GameCore>.Instance.IsMechanicEnabled(GameMechanic.RP))
                 {
-                    ParticleController p = (ParticleController) Instantiate(RPPrefab);
+                    ParticleController p = Instantiate(RPPrefab);
 	                p.system.maxParticles = amount;
 	                p.ParentParticleEmitterTo(emitterTransform);
                 }
