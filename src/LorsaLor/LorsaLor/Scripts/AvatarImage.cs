@@ -176,7 +176,7 @@ public class AvatarImage : MonoBehaviour
             return;
 
         // Add the professions badge to the bottom left corner of the image
-        var badge = (GameObject)GameObject.Instantiate(avatarBadgePrefab);
+        var badge = GameObject.Instantiate(avatarBadgePrefab);
         badge.transform.SetParent(av.transform);
         badge.transform.localPosition = new Vector3(-0.128f, 1.373f, .27339f);
         badge.transform.rotation = Quaternion.Euler(new Vector3(340f, 0, 0f));
