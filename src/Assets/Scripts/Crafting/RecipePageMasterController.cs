@@ -107,30 +107,30 @@ public class RecipePageMasterController : MonoBehaviour
 		var pageType = PageTypeUtil.TestForType (i.defn);
 
 		if (pageType == PageTypeUtil.CraftingPageType.GreatEngineer) {
-			var GreatEngineerPageVersion = Instantiate (PageGreatEngineer) as GameObject;
+			var GreatEngineerPageVersion = Instantiate (PageGreatEngineer);
 			GreatEngineerPageVersion.GetComponent<RecipePageController> ().recipe.pageType = PageTypeUtil.CraftingPageType.GreatEngineer;
 			return GreatEngineerPageVersion;
 		}
 
 		if (pageType == PageTypeUtil.CraftingPageType.SpecialClothes) {
-			var specialClothesPageVersion = Instantiate (PageSpecialClothes) as GameObject;
+			var specialClothesPageVersion = Instantiate (PageSpecialClothes);
 			specialClothesPageVersion.GetComponent<RecipePageController> ().recipe.pageType = PageTypeUtil.CraftingPageType.SpecialClothes;
 			return specialClothesPageVersion;
 		}
 
 		if (pageType == PageTypeUtil.CraftingPageType.Clothes) {
-            var clothesPageVersion = Instantiate(PageClothes) as GameObject;
+            var clothesPageVersion = Instantiate(PageClothes);
             clothesPageVersion.GetComponent<RecipePageController>().recipe.pageType = PageTypeUtil.CraftingPageType.Clothes;
             return clothesPageVersion;
         }
 
         if (pageType == PageTypeUtil.CraftingPageType.Weapons){
-            var weaponPageVersion = Instantiate(PageWeapons) as GameObject;
+            var weaponPageVersion = Instantiate(PageWeapons);
             weaponPageVersion.GetComponent<RecipePageController>().recipe.pageType = PageTypeUtil.CraftingPageType.Weapons;
             return weaponPageVersion;
         }
 
-        var standardPageVersion = Instantiate(PageStandard) as GameObject;
+        var standardPageVersion = Instantiate(PageStandard);
         standardPageVersion.GetComponent<RecipePageController>().recipe.pageType = PageTypeUtil.CraftingPageType.Standard;
         return standardPageVersion;
     }
