@@ -843,7 +843,7 @@ public class CraftingArea : MonoBehaviour
         {
             name = UnityEngine.Random.value > 0.5f ? "Whack" : "Assemble";
 
-            var fx = Instantiate(handFlurry) as GameObject;
+            var fx = Instantiate(handFlurry);
             fx.transform.parent = this.handFlurryCreationPoint;
             fx.transform.localPosition = UnityEngine.Vector3.zero;
         }
