@@ -16,7 +16,7 @@ public class DreamweaverOverlay : MonoBehaviour
     {
         while (!UIGamePanelManager.Instance || !UIGamePanelManager.Instance.TheHUD)
             yield return null;
-        screenFx = Instantiate(prefab) as GameObject;
+        screenFx = Instantiate(prefab);
         myDreamweaverScreenFX = screenFx.GetComponent<DreamweaverScreenFX>();
         screenFx.transform.parent = UIGamePanelManager.Instance.TheHUD.UIAetherMeter.transform;
         if (myDreamweaverScreenFX)
