@@ -656,7 +656,7 @@ public class LocalPlayer : NetworkedPlayer
 
 	void SpawnParticle(Vector3 point)
 	{
-		GameObject particle = GameObject.Instantiate(WalkParticle) as GameObject;
+		GameObject particle = GameObject.Instantiate(WalkParticle);
 		particle.transform.position = point + Vector3.up * 0.1f;
 	}
 
