@@ -91,7 +91,7 @@ public class SmashController : MonoBehaviour {
 	
 	void createParticle(int index)
 	{
-		GameObject particle = Instantiate(_particlePrefabs[index], _particleLocators[index].transform.position, _particleLocators[index].transform.rotation) as GameObject;
+		GameObject particle = Instantiate(_particlePrefabs[index], _particleLocators[index].transform.position, _particleLocators[index].transform.rotation);
 		_instantiatedParticles.Add(particle);	
 		
 		particle.transform.parent = _particleLocators[index].transform;
