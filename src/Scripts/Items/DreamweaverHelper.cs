@@ -85,7 +85,7 @@ public class DreamweaverHelper : MonoBehaviour {
     /// <param name="newName">New name for the game object clone</param>
     /// <returns>The cloned game object</returns>
     private GameObject CloneOriginal(string newName ) {
-		GameObject propClone = Instantiate(AetherVisualsGO) as GameObject;
+		GameObject propClone = Instantiate(AetherVisualsGO);
 		propClone.transform.parent = transform;
 		propClone.transform.position = AetherVisualsGO.transform.position;
 		propClone.transform.rotation = AetherVisualsGO.transform.rotation;
@@ -151,7 +151,7 @@ public class DreamweaverHelper : MonoBehaviour {
 			tempCenter += allTransforms[i].position;
 		}
 		tempCenter/=(float)allTransforms.Length;
-		GameObject tempGO = Instantiate ( particleSample, tempCenter, Quaternion.identity ) as GameObject;
+		GameObject tempGO = Instantiate ( particleSample, tempCenter, Quaternion.identity );
 		tempGO.transform.parent = go.transform;
 		ParticleSystem tempPS = tempGO.GetComponent< ParticleSystem > ();
         if (tempPS) {
@@ -167,7 +167,7 @@ public class DreamweaverHelper : MonoBehaviour {
     /// </summary>
 	public void RunTimeExtraSetup () {
 		if (displayWithAether.dwRenderer.Count>0) {
-			Material tempMaterial = Instantiate(displayWithAether.dwRenderer[0].material) as Material;
+			Material tempMaterial = Instantiate(displayWithAether.dwRenderer[0].material);
 			for (int i=0;i<displayWithAether.dwRenderer.Count;i++) { 
 				if (displayWithAether.dwRenderer[i]) { 
 					Material [] tempMatArray = new Material [displayWithAether.dwRenderer[i].sharedMaterials.Length];
@@ -184,7 +184,7 @@ public class DreamweaverHelper : MonoBehaviour {
 				if (displayWithAether.dwTransitionRenderer[i]) { 
 					Material [] tempMatArray = new Material [displayWithAether.dwTransitionRenderer[i].sharedMaterials.Length];
 					for (int j=0;j<displayWithAether.dwTransitionRenderer[i].sharedMaterials.Length;j++){
-						tempMatArray[j] = Instantiate(displayWithAether.dwTransitionRenderer[0].material) as Material;
+						tempMatArray[j] = Instantiate(displayWithAether.dwTransitionRenderer[0].material);
 						if (i < displayWithAether.originalRenderer.Count) {
 							tempMatArray[j].SetTexture ( "_MainTex", displayWithAether.originalRenderer[i].sharedMaterials[j].mainTexture );
 						}
