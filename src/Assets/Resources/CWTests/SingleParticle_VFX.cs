@@ -122,7 +122,7 @@ public class SingleParticle : MonoBehaviour {
 
 		Reset ();
 
-		spawned = Transform.Instantiate (effectPrefab) as Transform;
+		spawned = Transform.Instantiate (effectPrefab);
 		spawned.parent = this.transform;
 		spawned.localPosition = Vector3.zero;
 		spawned.localRotation = Quaternion.identity;	
