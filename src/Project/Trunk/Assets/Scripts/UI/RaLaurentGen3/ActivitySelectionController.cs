@@ -88,7 +88,7 @@ namespace ResistanceAcademy
             if(activityButtons.ContainsKey(activity.ActivityDefinition.Key))
                 return;
 
-            ActivityButtonController selector = GameObject.Instantiate(activitySelectorPrefab) as ActivityButtonController;
+            ActivityButtonController selector = GameObject.Instantiate(activitySelectorPrefab);
             if(!selector)
                 return;
 
