@@ -34,7 +34,7 @@ namespace ResistanceAcademy
             if(chapterButtons.ContainsKey(chapter.Key))
                 return;
 
-            ChapterButtonController selector = GameObject.Instantiate(chapterSelectorPrefab) as ChapterButtonController;
+            ChapterButtonController selector = GameObject.Instantiate(chapterSelectorPrefab);
             if(!selector)
                 return;
 
