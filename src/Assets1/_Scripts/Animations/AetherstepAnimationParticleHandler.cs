@@ -26,7 +26,7 @@ public class AetherstepAnimationParticleHandler : AnimationParticleHandler
         this.currentState = this.anim.GetCurrentAnimatorStateInfo(0).nameHash;
         if (this.currentState != Animator.StringToHash("Base Layer.TeleIn"))
             return;
-        Debug.Log((object) ("[TEST] Animator: " + (object) this.currentState));
+        Debug.Log("[TEST] Animator: " + this.currentState);
     }
 
     private IEnumerator UpperLightCoroutine()
@@ -34,9 +34,9 @@ public class AetherstepAnimationParticleHandler : AnimationParticleHandler
         while (true)
         {
             this.SetUpperLight(0.0f);
-            yield return (object) new WaitForSeconds(UnityEngine.Random.Range(this.flashInterval, this.flashInterval * 5f));
-            yield return (object) this.StartCoroutine(this.FlashUpperLightCoroutine(FlashDuration));
-            yield return (object) this.StartCoroutine(this.FlashUpperLightCoroutine(FlashDuration));
+            yield return new WaitForSeconds(UnityEngine.Random.Range(this.flashInterval, this.flashInterval * 5f));
+            yield return this.StartCoroutine(this.FlashUpperLightCoroutine(FlashDuration));
+            yield return this.StartCoroutine(this.FlashUpperLightCoroutine(FlashDuration));
         }
     }
 
@@ -45,9 +45,9 @@ public class AetherstepAnimationParticleHandler : AnimationParticleHandler
         while (true)
         {
             this.SetLowerLight(0.0f);
-            yield return (object) new WaitForSeconds(UnityEngine.Random.Range(this.flashInterval, this.flashInterval * 5f));
-            yield return (object) this.StartCoroutine(this.FlashLowerLightCoroutine(FlashDuration));
-            yield return (object) this.StartCoroutine(this.FlashLowerLightCoroutine(FlashDuration));
+            yield return new WaitForSeconds(UnityEngine.Random.Range(this.flashInterval, this.flashInterval * 5f));
+            yield return this.StartCoroutine(this.FlashLowerLightCoroutine(FlashDuration));
+            yield return this.StartCoroutine(this.FlashLowerLightCoroutine(FlashDuration));
         }
     }
 
@@ -57,11 +57,11 @@ public class AetherstepAnimationParticleHandler : AnimationParticleHandler
         RenderSettings.ambientLight = this.oldColor * 0.8f;
         this.AetherStepLight.intensity = 1f;
         AudioService.Instance.SFX.PlaySound("SND_Scene_Beach_Aetherstep-Flash", this.transform);
-        yield return (object) new WaitForSeconds(time / 2f);
+        yield return new WaitForSeconds(time / 2f);
         this.SetUpperLight(0.0f);
         RenderSettings.ambientLight = this.oldColor;
         this.AetherStepLight.intensity = 0.0f;
-        yield return (object) new WaitForSeconds(time / 2f);
+        yield return new WaitForSeconds(time / 2f);
     }
 
     private IEnumerator FlashLowerLightCoroutine(float time)
@@ -72,11 +72,11 @@ public class AetherstepAnimationParticleHandler : AnimationParticleHandler
         RenderSettings.ambientLight = this.oldColor * 0.8f;
         this.AetherStepLight.intensity = 1f;
         AudioService.Instance.SFX.PlaySound("SND_Scene_Beach_Aetherstep-Flash", this.transform);
-        yield return (object) new WaitForSeconds(time / 2f);
+        yield return new WaitForSeconds(time / 2f);
         this.SetLowerLight(0.0f);
         RenderSettings.ambientLight = this.oldColor;
         this.AetherStepLight.intensity = 0.0f;
-        yield return (object) new WaitForSeconds(time / 2f);
+        yield return new WaitForSeconds(time / 2f);
     }
 
     private void PlayRandomTime(AnimationEvent evt)
@@ -95,7 +95,7 @@ public class AetherstepAnimationParticleHandler : AnimationParticleHandler
         float maxDelay = (evt.floatParameter - minDelay * 0.01f) * 10f;
         float delay = UnityEngine.Random.Range(minDelay, maxDelay);
         int i = evt.intParameter;
-        yield return (object) new WaitForSeconds(delay);
+        yield return new WaitForSeconds(delay);
         this.numberOfParticles[i] = true;
     }
 
@@ -114,7 +114,7 @@ public class AetherstepAnimationParticleHandler : AnimationParticleHandler
         this.Particles[0].Play();
         this.Particles[1].Play();
         this.Particles[2].Play();
-        Debug.Log((object) "in PlaySmoke");
+        Debug.Log("in PlaySmoke");
     }
 
     public void Play(AnimationEvent evt)
