@@ -6,7 +6,7 @@ public class AnimationEmissionHandler : MonoBehaviour
 
     private void SetEmissionValue(float val)
     {
-        Debug.Log((object) ("Emission set to " + (object) val));
+        Debug.Log("Emission set to " + val);
         this.renderer.material.SetFloat("Emission", val);
     }
 
