@@ -11,11 +11,11 @@ public class AnimationParticleHandler : MonoBehaviour
     {
         if (key >= this.Particles.Count)
         {
-            Debug.LogWarning((object) "Requsted particle system doesn't exist");
+            Debug.LogWarning("Requsted particle system doesn't exist");
         }
         else
         {
-            if ((UnityEngine.Object) this.Particles[key] != (UnityEngine.Object) null)
+            if (this.Particles[key] != null)
             {
                 this.Particles[key].Play(true);
             }
@@ -23,7 +23,7 @@ public class AnimationParticleHandler : MonoBehaviour
             {
                 if (this.errorReported)
                     return;
-                Debug.LogError((object) ("Requsted particle key doesn't exist [" + (object) key + "] on objecty [" + this.name + "]"));
+                Debug.LogError("Requsted particle key doesn't exist [" + key + "] on objecty [" + this.name + "]");
                 this.errorReported = true;
             }
         }
