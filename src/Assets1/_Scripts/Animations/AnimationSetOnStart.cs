@@ -10,7 +10,7 @@ public class AnimationSetOnStart : MonoBehaviour
     private void Start()
     {
         Animator component = this.GetComponent<Animator>();
-        if ((UnityEngine.Object) component == (UnityEngine.Object) null)
+        if (component == null)
             return;
         for (int layerIndex = 0; layerIndex < component.layerCount; ++layerIndex)
         {
