@@ -8,7 +8,7 @@ public class AnimationSetTriggerOnStart : MonoBehaviour
 
     private void Start()
     {
-        if ((UnityEngine.Object) this.anim == (UnityEngine.Object) null)
+        if (this.anim == null)
             this.anim = this.GetComponent<Animator>();
         this.anim.SetTrigger(this.triggerName);
     }
