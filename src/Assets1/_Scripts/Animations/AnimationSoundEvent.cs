@@ -21,7 +21,7 @@ public class AnimationSoundEvent
       return true;
     foreach (SoundEventCondition condition in this.Conditions)
     {
-      if ((UnityEngine.Object) condition != (UnityEngine.Object) null && condition.IsConditionMet())
+      if (condition != null && condition.IsConditionMet())
       {
         if (!this.AllConditionsMustBeMet)
           return true;
