@@ -14,7 +14,7 @@ public class AnimationSoundEventHandler : MonoBehaviour
 
   private void Awake()
   {
-    if (!((UnityEngine.Object) this.targetTransform == (UnityEngine.Object) null))
+    if (!(this.targetTransform == null))
       return;
     this.targetTransform = this.transform;
   }
@@ -35,10 +35,10 @@ public class AnimationSoundEventHandler : MonoBehaviour
   {
     if (!this.sceneTypeIsCurrent)
       return;
-    AnimationSoundEvent animationSoundEvent1 = this.animationSoundEvents.Find((Predicate<AnimationSoundEvent>) (x => x.EventID == eventID));
+    AnimationSoundEvent animationSoundEvent1 = this.animationSoundEvents.Find(x => x.EventID == eventID);
     if (animationSoundEvent1 == null)
     {
-      Debug.LogWarning((object) ("[AUD] AnimationSoundEventHandler on " + this.gameObject.name + " couldn't find a sound event with ID " + eventID));
+      Debug.LogWarning("[AUD] AnimationSoundEventHandler on " + this.gameObject.name + " couldn't find a sound event with ID " + eventID);
     }
     else
     {
@@ -66,7 +66,7 @@ public class AnimationSoundEventHandler : MonoBehaviour
     IRoom currentRoomObject = Singleton<GameCore>.Instance.CurrentRoomObject;
     if (currentRoomObject == null)
     {
-      Debug.LogWarning((object) ("[AUD] AnimationSoundEventHandler on " + this.gameObject.name + " couldn't find GameCore CurrentRoomObject. No AnimationSoundEvents will play."));
+      Debug.LogWarning("[AUD] AnimationSoundEventHandler on " + this.gameObject.name + " couldn't find GameCore CurrentRoomObject. No AnimationSoundEvents will play.");
       return false;
     }
     if (currentRoomObject is ExplorableRoomLogic && this.sceneType == AnimationSoundEventHandler.SceneType.Explorable)
@@ -78,7 +78,7 @@ public class AnimationSoundEventHandler : MonoBehaviour
   {
     if ((double) maxDistance <= 0.0 || this.sceneType != AnimationSoundEventHandler.SceneType.Explorable)
       return true;
-    return (UnityEngine.Object) ExplorableRoomLogic.instance != (UnityEngine.Object) null && (UnityEngine.Object) ExplorableRoomLogic.instance.listener != (UnityEngine.Object) null && (double) Vector3.Distance(this.transform.position, ExplorableRoomLogic.instance.listener.transform.position) < (double) maxDistance;
+    return ExplorableRoomLogic.instance != null && ExplorableRoomLogic.instance.listener != null && (double) Vector3.Distance(this.transform.position, ExplorableRoomLogic.instance.listener.transform.position) < (double) maxDistance;
   }
 
   public enum SceneType
