@@ -22,9 +22,9 @@ public class AnimationSoundHandler : MonoBehaviour
 
     private void PlaySoundIfParentAvatarRunning(int soundGroupIndex)
     {
-        if ((UnityEngine.Object) this.avatar == (UnityEngine.Object) null)
+        if (this.avatar == null)
             this.avatar = this.GetComponentInParent<VisualAvatar>();
-        if (!((UnityEngine.Object) this.avatar != (UnityEngine.Object) null) || !this.avatar.IsRunning)
+        if (!(this.avatar != null) || !this.avatar.IsRunning)
             return;
         this.PlaySound(soundGroupIndex);
     }
