@@ -12,7 +12,7 @@ public class AnimationTextureHandler : MonoBehaviour
 
     public void ChangeTexture(int id)
     {
-        this.mesh.GetComponent<Renderer>().material.mainTexture = (Texture) this.Textures[id];
+        this.mesh.GetComponent<Renderer>().material.mainTexture = this.Textures[id];
     }
 
     public void ChangeTexture(AnimationEvent evt)
