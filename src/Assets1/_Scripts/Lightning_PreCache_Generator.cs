@@ -20,7 +20,7 @@ public class Lightning_PreCache_Generator : MonoBehaviour
             return;
         this.CacheSelectedData();
         this.doCacheSelectedData = false;
-        Debug.Log((object) "Cache generated");
+        Debug.Log("Cache generated");
     }
 
     public void CacheSelectedData()
