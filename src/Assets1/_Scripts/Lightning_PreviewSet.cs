@@ -24,7 +24,7 @@ public class Lightning_PreviewSet : MonoBehaviour
 
     private void Update()
     {
-        if (!this.preview || !((UnityEngine.Object) this.myMaterial != (UnityEngine.Object) null) || (!((UnityEngine.Object) this.startPoint != (UnityEngine.Object) null) || !((UnityEngine.Object) this.endPoint != (UnityEngine.Object) null)) || !((UnityEngine.Object) this.myActiveLightningSet != (UnityEngine.Object) null))
+        if (!this.preview || !(this.myMaterial != null) || (!(this.startPoint != null) || !(this.endPoint != null)) || !(this.myActiveLightningSet != null))
             return;
         if (this.specificLightningID > 0 && this.specificLightningID < this.myActiveLightningSet.myLightningData.Length)
             this.internalLightningID = this.specificLightningID;
@@ -39,14 +39,14 @@ public class Lightning_PreviewSet : MonoBehaviour
                 this.variationTimer = 0.0f;
             }
         }
-        if ((UnityEngine.Object) this.mainRendererGO == (UnityEngine.Object) null)
+        if (this.mainRendererGO == null)
         {
             this.mainRendererGO = new GameObject();
             this.mainRendererGO.name = "LightningRay";
         }
         this.mainRendererGO.transform.parent = this.transform;
         this.mainRendererGO.transform.localPosition = Vector3.zero;
-        if ((UnityEngine.Object) this.mainRenderer == (UnityEngine.Object) null)
+        if (this.mainRenderer == null)
             this.mainRenderer = this.mainRendererGO.AddComponent<LineRenderer>();
         this.mainRenderer.SetVertexCount(this.myActiveLightningSet.myLightningData[0].PC_Vertices.Length);
         this.mainRenderer.material = this.myMaterial;
@@ -59,17 +59,17 @@ public class Lightning_PreviewSet : MonoBehaviour
         {
             for (int index = 0; index < this.branchRendererGO.Length; ++index)
             {
-                if ((UnityEngine.Object) this.branchRendererGO[index] != (UnityEngine.Object) null)
-                    UnityEngine.Object.DestroyImmediate((UnityEngine.Object) this.branchRendererGO[index]);
+                if (this.branchRendererGO[index] != null)
+                    UnityEngine.Object.DestroyImmediate(this.branchRendererGO[index]);
             }
             this.branchRendererGO = new GameObject[this.myActiveLightningSet.myLightningData[0].PC_Vertices.Length];
         }
         for (int index = 0; index < this.branchRendererGO.Length; ++index)
         {
-            if ((UnityEngine.Object) this.branchRendererGO[index] == (UnityEngine.Object) null)
+            if (this.branchRendererGO[index] == null)
             {
                 this.branchRendererGO[index] = new GameObject();
-                this.branchRendererGO[index].name = "LightningRayBranch " + (object) index;
+                this.branchRendererGO[index].name = "LightningRayBranch " + index;
                 this.branchRendererGO[index].transform.parent = this.transform;
                 this.branchRendererGO[index].transform.localPosition = Vector3.zero;
             }
@@ -78,7 +78,7 @@ public class Lightning_PreviewSet : MonoBehaviour
             this.branchRenderer = new LineRenderer[this.myActiveLightningSet.myLightningData[0].PC_Vertices.Length];
         for (int index = 0; index < this.branchRenderer.Length; ++index)
         {
-            if ((UnityEngine.Object) this.branchRenderer[index] == (UnityEngine.Object) null)
+            if (this.branchRenderer[index] == null)
             {
                 this.branchRenderer[index] = this.branchRendererGO[index].AddComponent<LineRenderer>();
                 this.branchRenderer[index].SetVertexCount(this.myActiveLightningSet.myLightningData[0].PC_Vertices.Length - index);
