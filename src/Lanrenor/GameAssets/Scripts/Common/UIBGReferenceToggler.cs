@@ -56,8 +56,7 @@ public class UIBGReferenceToggler : MonoBehaviour {
             return -1;
         }
 
-        int index = Array.IndexOf(cyclableBGs, activeBG);
-        return index;
+        return Array.IndexOf(cyclableBGs, activeBG);
     }
 
     private Texture2D GetNextBG(Texture2D bg) {
