@@ -99,8 +99,7 @@ public class UIAetherMeter : UIHUDElement
         if (background == null) { return Vector2.zero; }
 
         var camera = NGUITools.FindCameraForLayer(background.gameObject.layer);
-        var screenPos = camera.WorldToScreenPoint(background.transform.position);
-        return screenPos;
+        return camera.WorldToScreenPoint(background.transform.position);
     }
 
     public GameObject GetBackground()
