@@ -751,8 +751,7 @@ public class UIInventoryBarController : UIHUDElement
     {
         if (!disableFrustrum && FilteredItems.Count > ON_SCREEN_SLOTS)
         {
-            int trustedOffSet = TRUSTED_OFFSET;
-            int offSegmentIndex = (cogSegmentIndex + trustedOffSet * direction + TOTAL_SLOTS) % TOTAL_SLOTS;
+            int offSegmentIndex = (cogSegmentIndex + TRUSTED_OFFSET * direction + TOTAL_SLOTS) % TOTAL_SLOTS;
 
             if ((offSegmentIndex >= 0) && (offSegmentIndex < CogsPool.Count))
             {
