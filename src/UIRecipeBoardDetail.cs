@@ -84,8 +84,7 @@ public class UIRecipeBoardDetail : UIGamePanel
             return;
         }
 
-        var itemKey = item.key;
-        Item.ItemManager.Instance.AddItem(itemKey, 1);
+        Item.ItemManager.Instance.AddItem(item.key, 1);
 
         UnityEngine.Object.Destroy(widget.gameObject);
         Hide();
