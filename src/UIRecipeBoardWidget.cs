@@ -67,8 +67,7 @@ public class UIRecipeBoardWidget : MonoBehaviour
             return;
         }
 
-        var itemKey = itemDefn.key;
-        Item.ItemManager.Instance.AddItem(itemKey, 1);
+        Item.ItemManager.Instance.AddItem(itemDefn.key, 1);
 
         UnityEngine.Object.Destroy(this.gameObject);
     }
