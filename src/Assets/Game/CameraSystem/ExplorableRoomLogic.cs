@@ -1267,8 +1267,7 @@ public class ExplorableRoomLogic : MonoBehaviour, IRoom
 
                     emote = char.ToUpper(emote[0]) + emote.Substring(1);
 
-                    UIChatBox.ChatMessageType type = UIChatBox.ChatMessageType.emote;
-                    UIChatBox.ProcessStaticChatSpeech(emote, type);
+                    UIChatBox.ProcessStaticChatSpeech(emote, UIChatBox.ChatMessageType.emote);
 
                     if (em.isAnimated)
                     {
@@ -1359,30 +1358,25 @@ public class ExplorableRoomLogic : MonoBehaviour, IRoom
                 break;
 
             case "ANN":
-                UIChatBox.ChatMessageType announceT = UIChatBox.ChatMessageType.announcement;
-                UIChatBox.ProcessStaticChatSpeech(messageContent, announceT);
+                UIChatBox.ProcessStaticChatSpeech(messageContent, UIChatBox.ChatMessageType.announcement);
                 break;
 
             case "MIS":
-                UIChatBox.ChatMessageType missT = UIChatBox.ChatMessageType.combat_miss;
-                UIChatBox.ProcessStaticChatSpeech(messageContent, missT);
+                UIChatBox.ProcessStaticChatSpeech(messageContent, UIChatBox.ChatMessageType.combat_miss);
                 break;
 
             case "HIT":
-                UIChatBox.ChatMessageType hitT = UIChatBox.ChatMessageType.combat_hit;
-                UIChatBox.ProcessStaticChatSpeech(messageContent, hitT);
+                UIChatBox.ProcessStaticChatSpeech(messageContent, UIChatBox.ChatMessageType.combat_hit);
                 break;
 
             case "ITM":
-                UIChatBox.ChatMessageType itemT = UIChatBox.ChatMessageType.use_item;
-                UIChatBox.ProcessStaticChatSpeech(messageContent, itemT);
+                UIChatBox.ProcessStaticChatSpeech(messageContent, UIChatBox.ChatMessageType.use_item);
                 break;
 
             case "PRS":
                 if (user.IsItMe)
                 {
-                    UIChatBox.ChatMessageType perksT = UIChatBox.ChatMessageType.use_item;
-                    UIChatBox.ProcessStaticChatSpeech(messageContent, perksT);
+                    UIChatBox.ProcessStaticChatSpeech(messageContent, UIChatBox.ChatMessageType.use_item);
                 }
                 break;
         }
