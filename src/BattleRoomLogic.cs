@@ -677,8 +677,7 @@ public class BattleRoomLogic : Singleton<BattleRoomLogic>, IRoom
                         outputText = c + outputText.Substring(1);
                     }
 
-                    UIChatBox.ChatMessageType emoteType = UIChatBox.ChatMessageType.emote;
-                    UIChatBox.ProcessStaticChatSpeech(outputText, emoteType);
+                    UIChatBox.ProcessStaticChatSpeech(outputText, UIChatBox.ChatMessageType.emote);
 
                     //Emote Animation
                     if (emoteCommand.isAnimated)
@@ -783,34 +782,29 @@ public class BattleRoomLogic : Singleton<BattleRoomLogic>, IRoom
 
             //Announce
             case "ANN":
-                UIChatBox.ChatMessageType announceType = UIChatBox.ChatMessageType.announcement;
-                UIChatBox.ProcessStaticChatSpeech(chatInput, announceType);
+                UIChatBox.ProcessStaticChatSpeech(chatInput, UIChatBox.ChatMessageType.announcement);
                 break;
 
             //Miss
             case "MIS":
-                UIChatBox.ChatMessageType missType = UIChatBox.ChatMessageType.combat_miss;
-                UIChatBox.ProcessStaticChatSpeech(chatInput, missType);
+                UIChatBox.ProcessStaticChatSpeech(chatInput, UIChatBox.ChatMessageType.combat_miss);
                 break;
 
             //Hit
             case "HIT":
-                UIChatBox.ChatMessageType hitType = UIChatBox.ChatMessageType.combat_hit;
-                UIChatBox.ProcessStaticChatSpeech(chatInput, hitType);
+                UIChatBox.ProcessStaticChatSpeech(chatInput, UIChatBox.ChatMessageType.combat_hit);
                 break;
 
             //Item
             case "ITM":
-                UIChatBox.ChatMessageType itemType = UIChatBox.ChatMessageType.use_item;
-                UIChatBox.ProcessStaticChatSpeech(chatInput, itemType);
+                UIChatBox.ProcessStaticChatSpeech(chatInput, UIChatBox.ChatMessageType.use_item);
                 break;
 
             //Profession
             case "PRS":
                 if(sender.IsItMe)
                 {
-                    UIChatBox.ChatMessageType profType = UIChatBox.ChatMessageType.use_item;
-                    UIChatBox.ProcessStaticChatSpeech(chatInput, profType);
+                    UIChatBox.ProcessStaticChatSpeech(chatInput, UIChatBox.ChatMessageType.use_item);
                 }
                 break;
 
