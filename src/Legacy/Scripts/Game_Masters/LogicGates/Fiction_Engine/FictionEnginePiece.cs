@@ -111,19 +111,19 @@ public class FictionEnginePiece : MonoBehaviour
 	{
 		if (this.frustrum)
 		{
-			if (base.transform.localPosition.x > this.frustrum.ConstructionPointRight.transform.localPosition.x + 600f)
+			if (base.transform.localPosition.x > this.frustrum.ConstructionPointRight.transform.localPosition.x + margin)
 			{
 				base.GetComponentInParent<FictionEngineConstructor>().FireObject(base.gameObject);
 			}
-			if (base.transform.localPosition.x < -(this.frustrum.ConstructionPointRight.transform.localPosition.x + 600f))
+			if (base.transform.localPosition.x < -(this.frustrum.ConstructionPointRight.transform.localPosition.x + margin))
 			{
 				base.GetComponentInParent<FictionEngineConstructor>().FireObject(base.gameObject);
 			}
-			if (base.transform.localPosition.y < this.frustrum.ConstructionPointBottom.transform.localPosition.y - 600f)
+			if (base.transform.localPosition.y < this.frustrum.ConstructionPointBottom.transform.localPosition.y - margin)
 			{
 				base.GetComponentInParent<FictionEngineConstructor>().FireObject(base.gameObject);
 			}
-			if (base.transform.localPosition.y > this.frustrum.ConstructionPointRoof.transform.localPosition.y + 600f)
+			if (base.transform.localPosition.y > this.frustrum.ConstructionPointRoof.transform.localPosition.y + margin)
 			{
 				base.GetComponentInParent<FictionEngineConstructor>().FireObject(base.gameObject);
 			}
@@ -166,7 +166,7 @@ public class FictionEnginePiece : MonoBehaviour
 		{
 			return;
 		}
-		if (coll.gameObject.layer == 27 && coll.rigidbody != null)
+		if (coll.gameObject.layer == fictionEnginePieceLayer && coll.rigidbody != null)
 		{
 			if (coll.rigidbody.velocity.magnitude > 0.7f)
 			{
@@ -182,7 +182,7 @@ public class FictionEnginePiece : MonoBehaviour
 				AudioService.Instance.SFX.PlaySound("SND_UI_RA_FictionEngine-PicketBumpPicket", base.transform, 0.5f, 0f, true);
 			}
 		}
-		else if (coll.gameObject.layer == 28)
+		else if (coll.gameObject.layer == groundLayer)
 		{
 			if (base.GetComponent<Rigidbody2D>().velocity.magnitude > 1.8f && UnityEngine.Random.Range(0, 3) == 0)
 			{
