@@ -18,7 +18,7 @@ public class AccessKeyRedeemButton : MonoBehaviour
 	
 	void Update()
 	{
-		if (pageHandler.CurrentPage != 1) 
+		if (pageHandler.CurrentPage != (int)PageType.AccessKey) 
 		{
 			return;	
 		}
