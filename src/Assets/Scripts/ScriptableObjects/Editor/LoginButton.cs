@@ -43,7 +43,7 @@ public class LoginButton : MonoBehaviour
 	
 	public void LogIn()
 	{
-		if (pageHandler.CurrentPage != 0) 
+		if (pageHandler.CurrentPage != (int)PageType.Login) 
 		{
 			return;	
 		}
