@@ -34,16 +34,16 @@ namespace Battle
         {
             get
             {
-                return RoundsLeft == -1;
+                return RoundsLeft == StatusEffectDefn.DurationForPermanency;
             }
         }
 
         protected BaseStatusEffect(StatusEffectDefn defn)
         {
             this.defn = defn;
-            SourceCombatantId = -1;
+            SourceCombatantId = BaseCombatantState.InvalidId;
             endOfTurnMoveHistory = new Dictionary<MoveRecordId, MoveRecord>();
-            RoundsLeft = -1;
+            RoundsLeft = StatusEffectDefn.DurationForPermanency;
         }
 
         public virtual SpinnerData OnPreProcessSpinner(SpinnerData data)
