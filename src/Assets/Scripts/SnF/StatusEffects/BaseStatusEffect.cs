@@ -185,7 +185,7 @@ namespace Battle
                 return null;
             }
             
-            instance.SourceCombatantId = obj.ContainsKey("src") ? obj.GetInt("src") : -1;
+            instance.SourceCombatantId = obj.ContainsKey("src") ? obj.GetInt("src") : BaseCombatantState.InvalidId;
             instance.UpdateState(obj);
             return instance;
         }
