@@ -45,7 +45,7 @@ namespace Battle
 					StatusEffectRecord record = StatusEffectRecord.FromSFSObject(recordsArray.GetSFSObject(i));
 
 					// Skip old, bad data.
-					if (record.CombatantId == -1)
+					if (record.CombatantId == BaseCombatantState.InvalidId)
 					{
 						continue;
 					}
