@@ -370,7 +370,7 @@ namespace Battle
         {
             obj = null;
 
-            if (combatantId == -1)
+            if (combatantId == BaseCombatantState.InvalidId)
             {
                 return false;
             }
