@@ -794,7 +794,7 @@ namespace Battle
                 for (int i = 0; i < recs.Count; ++i)
                 {
                     HitRecord record = HitRecord.FromSFSObject(recs.GetSFSObject(i));
-                    if (record.CombatantId != -1)
+                    if (record.CombatantId != BaseCombatantState.InvalidId)
                     {
                         records[record.CombatantId] = record;
                     }
