@@ -63,7 +63,7 @@ namespace Battle
                 context.LoadingProgress = UICreationProgress + (context.CombatantManager.ControllerInitialisationPercentage * 0.8f);
             }
 
-            context.LoadingProgress = 1f;
+            context.LoadingProgress = CombatantLoadingProgress;
             context.OnLoaded(true);
             UnityEngine.Debug.Log("[BATTLE] Joined room with mob \"" + context.MobData.Name + "\", now ready for battle!");
 
