@@ -52,7 +52,7 @@ public class TitleSequenceAudioController : MonoBehaviour {
         };
     }
 
-    private IEnumerator FadeInAudioSource(AudioSource source, float fadeTime = 2f) {
+    private IEnumerator FadeInAudioSource(AudioSource source, float fadeTime = defaultFadeTime) {
         if (source.clip == null) {
             yield break;
         }
@@ -66,7 +66,7 @@ public class TitleSequenceAudioController : MonoBehaviour {
         }
     }
 
-    private IEnumerator FadeOutAudioSource(AudioSource source, float fadeTime = 2f) {
+    private IEnumerator FadeOutAudioSource(AudioSource source, float fadeTime = defaultFadeTime) {
         if (source.clip == null) {
             yield break;
         }
