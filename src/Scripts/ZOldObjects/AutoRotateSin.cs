@@ -4,7 +4,7 @@ public class AutoRotateSin : MonoBehaviour {
     public enum RotAxis { x, y, z }
     public RotAxis rotAxis;
     Vector3 rot = new Vector3(0f, 0f, 0f);
-    float deg2Rad = 0.017453292f;
+    float deg2Rad = Mathf.Deg2Rad;
     public float amp;
     public float freq;
     float angle;
