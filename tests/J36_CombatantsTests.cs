@@ -24,6 +24,21 @@ public class J36_CombatantsTests : EngineTest
     }
 
     [Fact]
+    public void J36_AnNpcsArmourGoesWithItsLastEffect()
+    {
+        BattleHost.StartBattle();
+        var automaton = BattleHost.Combatant(BattleHost.NpcId);
+        // Round 2 starts with the automaton armoured; in round 3 it has no effect left.
+        BattleHost.SetRoom(("roundState", BattleHost.Round(2, 0)), ("npcs", BattleHost.Arr(BattleHost.Npc(20, BattleHost.Arr(BattleHost.Obj(("def", "<sed key=\"Armour\"/>"), ("left", 2), ("value", 3)))))), ("updateType", "end"));
+        EngineStandIn.Run(2f);
+        Assert.Equal(3, automaton.NpcArmorValue);
+
+        BattleHost.SetRoom(("roundState", BattleHost.Round(3, 0)), ("npcs", BattleHost.Arr(BattleHost.Npc(20))), ("updateType", "end"));
+        EngineStandIn.Run(2f);
+        Assert.Equal(0, automaton.NpcArmorValue);
+    }
+
+    [Fact]
     public void J36_ARightClickOnACombatantOpensItsInfoWithItsEffects()
     {
         BattleHost.StartBattle();

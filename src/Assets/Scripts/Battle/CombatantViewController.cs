@@ -707,11 +707,11 @@ namespace Battle
 				}
 
 				AddOrUpdateStatusEffect(sef);
+			}
 
-				if (!IsPlayer)
-				{
-					UpdateNpcStats(sefs);
-				}
+			if (!IsPlayer)
+			{
+				UpdateNpcStats(sefs);
 			}
 
 			cantMoveBecauseOfStatusEffects = canCombatantMove;
