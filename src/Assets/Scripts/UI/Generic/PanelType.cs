@@ -41,7 +41,7 @@ public static class PanelTypeExtensions
 		case PanelType.MissionBoard:
 			return typeof(UIMissionBoardPanel);
         case PanelType.GenericNotification:
-            return typeof(GenericConfirmationPanel);
+            return typeof(GenericNotificationPanel);
         case PanelType.GenericConfirmation:
             return typeof(GenericConfirmationPanel);
 		case PanelType.Feedback:
