@@ -214,6 +214,7 @@ public class TutorialManager : UIHUDElement {
 				}
                 TutorialLog.UpdateLog("Entering battle mode;");
                 TutorialLog.UpdateLog((UIGamePanelManager.Instance==null).ToString());
+                UIGamePanelManager.Instance.OnShow.Unsubscribe(intermediaryBattle.HandlePanelShow);
                 UIGamePanelManager.Instance.OnShow.Subscribe(intermediaryBattle.HandlePanelShow);
                 break;
         }
