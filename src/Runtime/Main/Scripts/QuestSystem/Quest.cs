@@ -470,6 +470,7 @@ namespace QuestSystem
 
             taskNode.SetAttribute("key", key);
             taskNode.SetAttribute("completed", _isCompleted.ToString());
+            taskNode.SetAttribute("handed", _handedIn.ToString());
 
             foreach (QuestCondition condition in conditions)
             {
