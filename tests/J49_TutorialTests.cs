@@ -26,5 +26,17 @@ public class J49_TutorialTests : EngineTest
         Assert.False(tutorial.arrowHelper.arrowHelperShowing);
         Assert.True(tutorial.tapHelper.tapSymbol.activeSelf);
         Assert.Equal(TapHelper.HelperStates.TapWorldObject, TapHelper.state);
+
+        // A banter over an item got hides the pointer; it comes back once both have closed.
+        UIGamePanelManager panels = UIGamePanelManager.Instance;
+        panels.Show<UIItemGetPanel>(false);
+        panels.Show<UIBanterPanel>(false);
+        EngineStandIn.Run(0.5f);
+        panels.Hide<UIItemGetPanel>();
+        EngineStandIn.Run(0.5f);
+        Assert.Null(tutorial.arrowHelper.targetObject);
+        panels.Hide<UIBanterPanel>();
+        EngineStandIn.Run(0.5f);
+        Assert.Same(lever.gameObject, tutorial.arrowHelper.targetObject);
     }
 }

@@ -113,7 +113,7 @@ public class TutorialManager : UIHUDElement {
 			if (IsTutorialObstructed()) OnPanelIsObstructing();
 		});
 		UIGamePanelManager.Instance.OnHide.Subscribe(panel => {
-			if (isObstructedByPanels) OnNoMorePanelsObstructing();
+			if (isObstructedByPanels && !IsTutorialObstructed()) OnNoMorePanelsObstructing();
 		});
 	}
     private void initVars() {
