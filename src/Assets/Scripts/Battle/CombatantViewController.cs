@@ -319,7 +319,7 @@ namespace Battle
 			HealthBar.DamageNumbersController.GenerateHit((int)-healthAmount, IsAlly, null);
 			var newHealth = currentHealth + Mathf.RoundToInt(healthAmount - remainder);
 
-			var remainingAether = remainder * HealthToAetherRatio;
+			var remainingAether = remainder * HealthToAetherRatio / StatsManager.Instance.GetStatModifier(StatsManager.Stat.FirstAid);
 			var aetherCost = Mathf.RoundToInt(aetherAmount - remainingAether);
 
 			// send aether heal to server
