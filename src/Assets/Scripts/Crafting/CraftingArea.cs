@@ -537,7 +537,7 @@ public class CraftingArea : MonoBehaviour
         craftingPanel.CraftingStateChange("finishedIngredients");
         SetThoughtBubble(false);
         inProcessOfMasterCrafting = false;
-        StartCoroutine(InitHammerTime());
+        StartCoroutine("InitHammerTime");
     }
 
     /// <summary>
